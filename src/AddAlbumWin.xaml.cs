@@ -148,9 +148,6 @@ namespace MusicApp
                         // values.
                         _ExistAlbum.UpdateCounterStr();
 
-                        //Get all albums
-                        _ExistAlbum.SortIndex = albumManager.Albums.Count > 0 ? albumManager.Albums.Count - 1 : 0;
-
                         // Edits change the instance held by the manager in place, so only a save
                         // is needed, with no re-read as for a new album.
                         bool isUpdated = await albumManager.SaveAlbums();

@@ -115,7 +115,7 @@ namespace MusicApp
                     {
                         foreach (var item in _FilesToDelete)
                         {
-                            if (config.ConnectedCloudDrive != CloudDriveOptions.Off)
+                            if (config.ConnectedCloudDrive != CloudDriveOptions.None)
                             {
                                 // PrepareCloudDriveTodeleteSong takes no argument and reads this
                                 // field, so the path must be set before that call.
@@ -156,7 +156,8 @@ namespace MusicApp
                             }
                         }
                     });
-
+                    // DeleteSong untags the songs from the albums in memory; this stores that.
+                    await albumManager.SaveAlbums();
                 }
                 if (shouldRefresh)
                 {

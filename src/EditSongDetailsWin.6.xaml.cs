@@ -30,17 +30,7 @@ namespace MusicApp
     {
         public string ConvertHtmlToText(string htmlString)
         {
-            // Null, empty or whitespace-only input returns an empty string rather than parsing, so
-            // callers never get null back.
-            if (string.IsNullOrWhiteSpace(htmlString))
-                return string.Empty;
-
-            var doc = new HtmlDocument();
-            doc.LoadHtml(htmlString);
-
-            // InnerText keeps entities such as &amp; as written, so it is HTML-decoded after tag
-            // stripping; the result is trimmed of surrounding whitespace.
-            return WebUtility.HtmlDecode(doc.DocumentNode.InnerText).Trim();
+            return XamlConverter.ConvertHtmlToText(htmlString);
         }
 
         private async void BtnCancel_Click(object sender, RoutedEventArgs e)

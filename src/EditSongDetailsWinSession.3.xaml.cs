@@ -32,20 +32,7 @@ namespace MusicApp
         /// </summary>
         public string ConvertHtmlToText(string htmlString)
         {
-            if (string.IsNullOrWhiteSpace(htmlString))
-            {
-                return string.Empty;
-            }
-            // InnerText drops the tags but leaves entities such as &amp; encoded, so decoding has
-            // to run after the text is taken out of the document.
-            var doc = new HtmlAgilityPack.HtmlDocument();
-            doc.LoadHtml(htmlString);
-
-            // Decode the HTML and convert it to plain text
-            string plainText = WebUtility.HtmlDecode(doc.DocumentNode.InnerText);
-
-            // Trim any excess whitespace
-            return plainText.Trim();
+            return XamlConverter.ConvertHtmlToText(htmlString);
         }
 
         //Cancel Button

@@ -171,9 +171,12 @@ namespace MusicApp
                     await Task.Delay(TimeSpan.FromSeconds(2));
                 }
 
-                // Setting DialogResult closes the window. This only works when it was opened with
-                // ShowDialog.
-                this.DialogResult = true;
+                // Setting DialogResult closes the window when it was opened with ShowDialog. App
+                // runs the restore without showing the window, and then there is nothing to close.
+                if (this.IsVisible)
+                {
+                    this.DialogResult = true;
+                }
                 res = true;
             }
             catch (Exception) { }

@@ -226,9 +226,9 @@ namespace MusicApp
                         {
                             foreach (MusicFileData _Obj in _FilesList)
                             {
-                                // ProgressFindFiles leaves FileName empty unless the copy was
-                                // renamed. Either way the title then comes from the path, e.g.
-                                // C:\Lib\Song(1).mp3 gives "Song(1)".
+                                // FileName holds the title read from the file's tag. When the
+                                // file name is preferred, or the tag has no title, the title
+                                // comes from the path, e.g. C:\Lib\Song(1).mp3 gives "Song(1)".
                                 if (_UseFileNameAsTitle || string.IsNullOrEmpty(_Obj.FileName))
                                 {
                                     string filename = System.IO.Path.GetFileNameWithoutExtension(_Obj.FilePath);
@@ -322,7 +322,6 @@ namespace MusicApp
                 {
                     using (var transaction = mrg.con.BeginTransaction())
                     {
-                        List<SqliteDataModel> data = config._SqliteManager.GetDataFrommusictable();
                         foreach (MusicFileData _Obj in _FilesList)
                         {
                             string enFilename = Encrypt(_Obj.FileName);
@@ -346,7 +345,7 @@ namespace MusicApp
                             cmd.Parameters.AddWithValue("@Style", enStyle);
                             cmd.Parameters.AddWithValue("@Tempo", _Obj.Tempo);
                             cmd.Parameters.AddWithValue("@Mood1", _Obj.Mood1);
-                            cmd.Parameters.AddWithValue("@Mood2", _Obj.Mood1);
+                            cmd.Parameters.AddWithValue("@Mood2", _Obj.Mood2);
                             cmd.Parameters.AddWithValue("@Rating", _Obj.Rating);
                             cmd.Parameters.AddWithValue("@CompletedStatus", _Obj.CompletedStatus);
                             cmd.Parameters.AddWithValue("@RecordingStatus", _Obj.RecordingStatus);
@@ -491,7 +490,6 @@ namespace MusicApp
                     // newFilePath was chosen not to exist, so the copy does not need to overwrite.
                     File.Copy(obj.FilePath, newFilePath);
                     obj.FilePath = newFilePath;
-                    obj.FileName = newFileName;
                     obj.DateRecorded = null;
 
                     // Only copied songs enter _FilesList. Both skip paths return before

@@ -121,8 +121,15 @@ namespace MusicApp.Models
                             string filePath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads"), "albums.txt");
 
                             // Runs before the sort below, so the file lists decoded titles in
-                            // table order rather than SortIndex order.
-                            SaveAlbumsToTextFile(albums, filePath);
+                            // table order rather than SortIndex order. A failed write (e.g. no
+                            // Downloads folder) must not keep the albums from loading.
+                            try
+                            {
+                                SaveAlbumsToTextFile(albums, filePath);
+                            }
+                            catch (Exception)
+                            {
+                            }
 
                             if (albums.Count > 0)
                             {

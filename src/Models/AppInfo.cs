@@ -1,9 +1,6 @@
-using MusicApp.Utils;
 using System;
 using System.Collections.Generic;
 using System.IO;
-
-using Dropbox.Api.Files;
 
 namespace MusicApp.Models
 {

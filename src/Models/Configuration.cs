@@ -513,16 +513,17 @@ namespace MusicApp.Models
                             try
                             {
                                 var songID = Convert.ToInt32(row["ID"]);
-                                // FilePath is stored percent-escaped over Base64, so it is
-                                // unescaped before decoding.
+                                // FilePath is stored as the Base64 of the bare file name,
+                                // which the in-memory songs hold as a full path.
                                 var songPath = Decrypt(Uri.UnescapeDataString(row["FilePath"].ToString()));
                                 var cloudFileId = Decrypt(row["CloudFileId"].ToString());
                                 if (!string.IsNullOrEmpty(songPath))
                                 {
-                                    // Songs are matched on both path and cloud id. If several
+                                    // Songs are matched on both file name and cloud id; an empty
+                                    // cloud id is stored as "" and held as null. If several
                                     // in-memory songs match, only the first one receives the
                                     // database id.
-                                    var newSongData = _Songs.FirstOrDefault(i => i.FilePath == songPath && i.CloudFileId == cloudFileId);
+                                    var newSongData = _Songs.FirstOrDefault(i => Path.GetFileName(i.FilePath) == songPath && (i.CloudFileId ?? "") == cloudFileId);
                                     if (newSongData != null)
                                     {
                                         newSongData.SongId = songID;
@@ -626,19 +627,19 @@ namespace MusicApp.Models
                 }
 
                 //Cloud Drive Email
-                string cde = !string.IsNullOrEmpty(this.CloudDriveEmail) ? Convert.ToBase64String(System.Text.Encoding.Default.GetBytes(this.CloudDriveEmail)) : "";
+                string cde = !string.IsNullOrEmpty(this.CloudDriveEmail) ? Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(this.CloudDriveEmail)) : "";
 
                 // User Email
-                string ue = !string.IsNullOrEmpty(this.UserEmail) && this.RememberMe ? Convert.ToBase64String(System.Text.Encoding.Default.GetBytes(this.UserEmail)) : "";
+                string ue = !string.IsNullOrEmpty(this.UserEmail) && this.RememberMe ? Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(this.UserEmail)) : "";
 
                 // User ID
-                string ui = !string.IsNullOrEmpty(this.UserId) && this.RememberMe ? Convert.ToBase64String(System.Text.Encoding.Default.GetBytes(this.UserId)) : "";
+                string ui = !string.IsNullOrEmpty(this.UserId) && this.RememberMe ? Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(this.UserId)) : "";
 
                 // User Full Name
-                string ufn = !string.IsNullOrEmpty(this.UserFullName) && this.RememberMe ? Convert.ToBase64String(System.Text.Encoding.Default.GetBytes(this.UserFullName)) : "";
+                string ufn = !string.IsNullOrEmpty(this.UserFullName) && this.RememberMe ? Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(this.UserFullName)) : "";
 
                 // Token
-                string token = !string.IsNullOrEmpty(this.Token) && this.RememberMe ? Convert.ToBase64String(System.Text.Encoding.Default.GetBytes(this.Token)) : "";
+                string token = !string.IsNullOrEmpty(this.Token) && this.RememberMe ? Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(this.Token)) : "";
 
                 //DefaultMic
                 string defMic = !string.IsNullOrEmpty(this.DefaultMic) ?
@@ -674,7 +675,7 @@ namespace MusicApp.Models
                         "'" + ufn + "', " +
                         "'" + token + "', " +
                        $"{ lastDbBackup}, " +
-                       $"{ Convert.ToInt16(IsDbBackupOn = true)});";
+                       $"{ Convert.ToInt16(IsDbBackupOn)});";
 
                 }
                 else
@@ -724,8 +725,8 @@ namespace MusicApp.Models
 
 
                 string removeQue =
-                    @"DELETE FROM tbl_MusicFilesData WHERE FileName='" + Uri.EscapeDataString(fileNameEnc) + "' " +
-                    "AND FilePath='" + Uri.EscapeDataString(fileName1) + "'";
+                    @"DELETE FROM tbl_MusicFilesData WHERE FileName='" + fileNameEnc + "' " +
+                    "AND FilePath='" + fileName1 + "'";
 
                 _SqliteManager.ExecuteNonQuery(removeQue);
 

@@ -182,9 +182,9 @@ namespace MusicApp.Models
                     }
                     else
                     {
-                        // With no tags, the title falls back to the file name including its
+                        // With no tags, the title falls back to the file name without its
                         // extension.
-                        fd.FileName = fileName;
+                        fd.FileName = Path.GetFileNameWithoutExtension(fileName);
                     }
                     var genre = FilterSongGenre(fd.Style);
                     fd.Style = genre;

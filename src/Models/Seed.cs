@@ -1,7 +1,4 @@
 using MusicApp.Converters;
-using MusicApp.Pages;
-using MusicApp.PopUps;
-using MusicApp.PopUps.A_Share;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -508,7 +508,7 @@ namespace MusicApp.Models
             try
             {
 
-                currentAppManager = new SqliteManager(AppInfo.AppDbFileName);
+                currentAppManager = new SqliteManager(AppInfo.AppDbFilePath);
                 currentAppManager.OpenConnection();
                 currentAppManager.CreateTblMusicFileDataIfNotAvailable();
                 using (var cmd = new SQLiteCommand(currentAppManager.con))
@@ -520,7 +520,7 @@ namespace MusicApp.Models
                             // Each song's DateRecorded is overwritten with the current time before
                             // insert, and the caller's objects see the change.
                             fileData.DateRecorded = DateTime.Now;
-                            var songName = fileData.FileName;
+                            var songName = Encrypt(fileData.FileName);
 
                             var fileName = System.IO.Path.GetFileName(fileData.FilePath);
                             var encryptedFileName = Encrypt(fileName);
@@ -564,7 +564,7 @@ namespace MusicApp.Models
             try
             {
 
-                currentAppManager = new SqliteManager(AppInfo.AppDbFileName);
+                currentAppManager = new SqliteManager(AppInfo.AppDbFilePath);
                 currentAppManager.OpenConnection();
                 currentAppManager.CreateTblMusicFileDataIfNotAvailable();
                 using (var cmd = new SQLiteCommand(currentAppManager.con))
@@ -610,7 +610,7 @@ namespace MusicApp.Models
             SqliteManager currentAppManager = null;
             try
             {
-                currentAppManager = new SqliteManager(AppInfo.AppDbFileName);
+                currentAppManager = new SqliteManager(AppInfo.AppDbFilePath);
                 currentAppManager.OpenConnection();
                 using (var cmd = new SQLiteCommand(currentAppManager.con))
                 {
@@ -668,7 +668,7 @@ namespace MusicApp.Models
             try
             {
 
-                currentAppManager = new SqliteManager(AppInfo.AppDbFileName);
+                currentAppManager = new SqliteManager(AppInfo.AppDbFilePath);
                 currentAppManager.OpenConnection();
                 currentAppManager.CreateTblMusicFileDataIfNotAvailable();
                 using (var cmd = new SQLiteCommand(currentAppManager.con))
@@ -881,11 +881,10 @@ namespace MusicApp.Models
                                 var style = Decrypt(reader["Style"].ToString());
                                 var tempo = Convert.ToInt16(reader["Tempo"].ToString());
 
-                                // These reads have no NULL guard, unlike GetDataFrommusictable. A
-                                // NULL Mood value makes Convert.ToInt16("") throw, and the catch
-                                // ends the read early.
-                                var mood1 = Convert.ToInt16(reader["Mood1"].ToString());
-                                var mood2 = Convert.ToInt16(reader["Mood2"].ToString());
+                                // Rows written before the Mood columns existed hold NULL there,
+                                // which reads as 0.
+                                var mood1 = reader["Mood1"] == DBNull.Value ? 0 : Convert.ToInt16(reader["Mood1"].ToString());
+                                var mood2 = reader["Mood2"] == DBNull.Value ? 0 : Convert.ToInt16(reader["Mood2"].ToString());
 
                                 var rating = Convert.ToInt16(reader["Rating"].ToString());
                                 var completedStatus = Convert.ToInt16(reader["CompletedStatus"].ToString());
@@ -1129,7 +1128,7 @@ namespace MusicApp.Models
             SqliteManager currentAppManager = null;
             try
             {
-                currentAppManager = new SqliteManager(AppInfo.AppDbFileName);
+                currentAppManager = new SqliteManager(AppInfo.AppDbFilePath);
                 currentAppManager.OpenConnection();
 
                 var style = Encrypt(fileData.Style);
@@ -1171,7 +1170,7 @@ namespace MusicApp.Models
             SqliteManager currentAppManager = null;
             try
             {
-                currentAppManager = new SqliteManager(AppInfo.AppDbFileName);
+                currentAppManager = new SqliteManager(AppInfo.AppDbFilePath);
                 currentAppManager.OpenConnection();
 
                 var sentTo = Encrypt(fileData.SentTo);
@@ -1214,7 +1213,7 @@ namespace MusicApp.Models
             SqliteManager currentAppManager = null;
             try
             {
-                currentAppManager = new SqliteManager(AppInfo.AppDbFileName);
+                currentAppManager = new SqliteManager(AppInfo.AppDbFilePath);
                 currentAppManager.OpenConnection();
 
                 using (var cmd = new SQLiteCommand(currentAppManager.con))
@@ -3517,6 +3516,8 @@ namespace MusicApp.Models
                 // present in the x86 and x64 folders, so a failed open can be traced in the log.
                 string x86Dll = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x86", "SQLite.Interop.dll");
                 string x64Dll = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x64", "SQLite.Interop.dll");
+                // AppendAllText does not create the log's folder, and nothing else creates it.
+                Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), AppInfo.AppName));
                 File.AppendAllText(
     Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),

@@ -210,6 +210,9 @@ namespace MusicApp.Views.SettingsViews
         /// <param name="e"></param>
         private void MenuAscending_Click(object sender, System.Windows.RoutedEventArgs e)
         {
+            // The two items act as one choice: PerformGenreSorting reads only MenuAscending.
+            MenuAscending.IsChecked = true;
+            MenuDescending.IsChecked = false;
             PerformGenreSorting();
         }
 
@@ -220,6 +223,8 @@ namespace MusicApp.Views.SettingsViews
         /// <param name="e"></param>
         private void MenuDescending_Click(object sender, System.Windows.RoutedEventArgs e)
         {
+            MenuAscending.IsChecked = false;
+            MenuDescending.IsChecked = true;
             PerformGenreSorting();
         }
 

@@ -1,8 +1,5 @@
-using Dropbox.Api;
-using Dropbox.Api.Files;
 using Google.Apis.Drive.v3.Data;
 using MusicApp.Models;
-using MusicApp.Models.SqliteManager;
 using Newtonsoft.Json;
 using System;
 using System.IO;
@@ -14,11 +11,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
-using MusicApp.PopupWindows;
-using static MusicApp.Models.CloudDrives.OneDriveHandler;
 using static MusicApp.Models.CloudDrives.CloudManager;
 using MusicApp.Models.CloudDrives;
-using MusicApp.Models.Apis.SqliteManager;
 using System.Data.SQLite;
 using MaterialDesignThemes.Wpf;
 
@@ -85,7 +79,7 @@ namespace MusicApp.Views.SettingsViews
         {
             try
             {
-                if (config.ConnectedCloudDrive == CloudDriveOptions.NONE)
+                if (config.ConnectedCloudDrive == CloudDriveOptions.None)
                 {
                     string msg1 = "Please sign in to cloud drive to start auto backup.";
 
@@ -107,10 +101,9 @@ namespace MusicApp.Views.SettingsViews
             try
             {
                 DateTime DbBackupCreatedOn = config._SqliteManager.GetLastDbBackupCreatedFromDB();
-                // These parsed dates are treated as "no backup recorded". DateTime.Parse uses the
-                // current culture, so on day-first locales they may parse differently or throw,
-                // and the throw is swallowed.
-                if (DbBackupCreatedOn != DateTime.Parse("1/1/1970 5:30:00 AM") && DbBackupCreatedOn != DateTime.Parse("1/1/0001 12:00:00 AM") && DbBackupCreatedOn != DateTime.Parse("1/1/0001 00:00:00 AM"))
+                // The Unix epoch in local time (a stored 0) and DateTime.MinValue (nothing
+                // stored) are treated as "no backup recorded".
+                if (DbBackupCreatedOn != Utility.ConvertFromUnixTimeToDT(0) && DbBackupCreatedOn != DateTime.MinValue)
                 {
                     config.LastDbBackupCreatedOn = DbBackupCreatedOn;
                 }
