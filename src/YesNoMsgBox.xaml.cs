@@ -38,7 +38,7 @@ namespace MusicApp
             }
         }
 
-        public YesNoMsgBox(string txtTitle, string msg, bool IsYesDefault, bool isYesNoDialog, bool IsSuccess = false, bool shouldShowBackup = false, 
+        public YesNoMsgBox(string txtTitle, string msg, bool IsYesDefault = true, bool isYesNoDialog = false, bool IsSuccess = false, bool shouldShowBackup = false, 
             bool shouldShowUpgradetoPro = false, bool isDeleteDialoBox = false) : this()
         {
             try

@@ -39,7 +39,7 @@ namespace MusicApp.Models
         public bool hasPlayerWindowPopedOut = false;
 
         public bool programrunning = false;
-        public PlayerWin playerWin = null;
+        public PlayerWin playerWin;
         public List<DirectoryModel> ScanFolderPath { get; set; } = new List<DirectoryModel>();
 
         public List<MusicFileData> _Songs = new List<MusicFileData>();
@@ -47,7 +47,7 @@ namespace MusicApp.Models
         public List<VersionModel.VersionData> _AllVersionSongs = new List<VersionModel.VersionData>();
         
         public bool lyricstab = false;
-        public SidePreviewpopup sidePreviewpopup = null;
+        public SidePreviewpopup sidePreviewpopup;
 
         public List<string> Genre { get; set; } = new List<string>();
        

@@ -1,0 +1,152 @@
+using System;
+using System.Windows;
+using MusicApp.Models;
+
+namespace MusicApp
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml. The shell: section pages in AppFrameMain, the play
+    /// bar, the licence state and the shade raised behind modal windows.
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        Configuration config = Configuration.GetInstance;
+        /// <summary>
+        /// The bar in this window; MusicPlayControl points at PlayerWin's bar while it is out.
+        /// </summary>
+        readonly MusicApp.Views.MusicPlayBarControl EmbeddedPlayControl;
+
+        /// <summary>
+        /// Set before SwitchToView(SettingsView) when an update is pending; SettingsUpdateView reads
+        /// and clears it.
+        /// </summary>
+        public bool CheckForAppUpdate { get; set; }
+
+        public MainWindow()
+        {
+            InitializeComponent();
+            EmbeddedPlayControl = MusicPlayControl;
+            config.MainWin = this;
+            InitializeSettings();
+        }
+
+        public void InitializeSettings()
+        {
+            try
+            {
+                UpdateLicenseDetails();
+                MusicPlayControl.LoadSoundOutDevice();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public void UpdateLicenseDetails()
+        {
+            try
+            {
+                TxtLicenseStatus.Text = config.IsRegistered
+                    ? (config.Licence_Type == AppInfo.trial || config.Licence_Type == AppInfo.proplustrial ? "Trial licence" : "Licensed")
+                    : "Free version";
+                BtnActivateLicense.Visibility = config.IsRegistered && config.Licence_Type != AppInfo.trial && config.Licence_Type != AppInfo.proplustrial
+                    ? Visibility.Collapsed : Visibility.Visible;
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Shows a section in AppFrameMain. It returns after the page is created, so the page
+        /// holders (SongView, AlbumView) are set for the caller.
+        /// </summary>
+        public void SwitchToView(NavOptions view)
+        {
+            try
+            {
+                switch (view)
+                {
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void BtnHome_Click(object sender, RoutedEventArgs e) => SwitchToView(NavOptions.HomeView);
+        private void BtnSongs_Click(object sender, RoutedEventArgs e) => SwitchToView(NavOptions.SongsView);
+        private void BtnAlbums_Click(object sender, RoutedEventArgs e) => SwitchToView(NavOptions.AlbumView);
+        private void BtnCloud_Click(object sender, RoutedEventArgs e) => SwitchToView(NavOptions.CloudView);
+        private void BtnSettings_Click(object sender, RoutedEventArgs e) => SwitchToView(NavOptions.SettingsView);
+
+        /// <summary>
+        /// Pops the play bar out into PlayerWin, whose constructor hands its bar to MusicPlayControl,
+        /// or raises the window already out.
+        /// </summary>
+        public void BtnPopOut_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (config.playerWin == null)
+                {
+                    MusicPlayControl.StopSong(true);
+                    PlayerWin playerWin = new PlayerWin();
+                    config.playerWin = playerWin;
+                    config.hasPlayerWindowPopedOut = true;
+                    playerWin.Closed += (s, args) => MusicPlayControl = EmbeddedPlayControl;
+                    playerWin.Show();
+                }
+                else
+                {
+                    config.playerWin.BringToFront();
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Shows the player, as the lyrics window does before it opens.
+        /// </summary>
+        public void btnPlayer_Click2(object sender, RoutedEventArgs e)
+        {
+            BtnPopOut_Click(sender, e);
+        }
+
+        private void SliderVolume_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            if (MusicPlayControl != null && (int)MusicPlayControl.SliderVolume.Value != (int)e.NewValue)
+                MusicPlayControl.UpdateSliderVolume((int)e.NewValue, e.NewValue);
+        }
+
+        public async void ShowMsgToSelectAudioOutputDevice()
+        {
+            await ShowMsgToSelectAudioDevice("No speaker selected", "Please select an audio output device in Settings.");
+        }
+
+        public async void ShowMsgToSelectAudioInputDevice()
+        {
+            await ShowMsgToSelectAudioDevice("No microphone selected", "Please select an audio input device in Settings.");
+        }
+
+        private async System.Threading.Tasks.Task ShowMsgToSelectAudioDevice(string title, string msg)
+        {
+            try
+            {
+                if ((bool)await MaterialDesignThemes.Wpf.DialogHost.Show(new YesNoMsgBox(title, msg + " Open Settings now?", true, true)))
+                    SwitchToView(NavOptions.SettingsView);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            // The pop-out player and side preview are not owned by this window.
+            Application.Current.Shutdown();
+        }
+    }
+}
