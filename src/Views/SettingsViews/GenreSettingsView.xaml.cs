@@ -128,7 +128,7 @@ namespace MusicApp.Views.SettingsViews
                     {
                         string sMsg = $"'{TxtGenre.Text}' added as genre successfully.";
                         var yesnoMsg2 = new YesNoMsgBox("Add Genre", sMsg,
-                            bShowOk: true);
+                            isYesNoDialog: false);
                         if ((bool)await MaterialDesignThemes.Wpf.DialogHost.Show(yesnoMsg2) == true)
                         {
                             // Order matters: update config.Genre, then SetGenre and SortGenre,
@@ -173,7 +173,7 @@ namespace MusicApp.Views.SettingsViews
                             string sMsg = $"Are you sure you wish to delete this genre?{Environment.NewLine}" +
                                        $"All associated songs with this genre will be set to 'Blank'.";
                             var yesnoMsg = new YesNoMsgBox("Delete Genre", sMsg,
-                                bShowCancel: true);
+                                isYesNoDialog: true);
                             if ((bool)await MaterialDesignThemes.Wpf.DialogHost.Show(yesnoMsg) == true)
                             {
                                 config.Genre.Remove(sCurrentGenre);
@@ -181,7 +181,7 @@ namespace MusicApp.Views.SettingsViews
                                 config.SortGenre();
                                 sMsg = $"Genre '{sCurrentGenre}' removed successfully.";
                                 var yesnoMsg2 = new YesNoMsgBox("Delete Genre", sMsg,
-                                    bShowOk: true);
+                                    isYesNoDialog: false);
                                 await MaterialDesignThemes.Wpf.DialogHost.Show(yesnoMsg2);
                                 // Rebuilt after the result dialog closes, so the deleted row stays
                                 // visible until then.
