@@ -98,6 +98,9 @@ namespace MusicApp
         {
             try
             {
+                // An older database is imported first; a successful import sets hasImportedData.
+                PerformImportIfRequired();
+
                 string logPath = Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                     "SongwritersdB", "installation_log.txt");
