@@ -484,6 +484,17 @@ namespace MusicApp.Models
                     }
 
                 }
+
+                // Favourite scan folders, kept by SaveSettings. A database without the table keeps
+                // the list as it is.
+                using (DataTable folders = sqliteConn.ExecuteQuery("SELECT DirectoryName FROM tbl_ScanFolders"))
+                {
+                    if (folders != null)
+                    {
+                        ScanFolderPath.Clear();
+                        ScanFolderPath.AddRange(folders.Rows.Cast<DataRow>().Select(r => new DirectoryModel { DirectoryName = r["DirectoryName"].ToString() }));
+                    }
+                }
                 return true;
 
             }
@@ -703,6 +714,15 @@ namespace MusicApp.Models
                 }
 
                 sqliteConn.ExecuteNonQuery(query);
+
+                // The favourite scan folders get a table of their own, one row a folder.
+                sqliteConn.ExecuteNonQuery("CREATE TABLE IF NOT EXISTS `tbl_ScanFolders` (`DirectoryName` TEXT);");
+                sqliteConn.ExecuteNonQuery("DELETE FROM tbl_ScanFolders");
+                foreach (var folder in ScanFolderPath)
+                {
+                    sqliteConn.ExecuteNonQuerywithparams("INSERT INTO tbl_ScanFolders (DirectoryName) VALUES (@DirectoryName);",
+                        new Dictionary<string, object> { { "@DirectoryName", folder.DirectoryName } }).GetAwaiter().GetResult();
+                }
                 return true;
             }
             catch (Exception ex)

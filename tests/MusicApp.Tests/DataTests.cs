@@ -110,17 +110,21 @@ namespace MusicApp.Tests
             config.CloudDriveEmail = "me@example.com";
             config.ConnectedCloudDrive = CloudDriveOptions.DropBox;
             config.DefaultMic = "Mic (USB) #1";
+            config.ScanFolderPath.Add(new DirectoryModel { DirectoryName = "/music/it's mine" });
             Assert.True(config.SaveSettings());
             config.UserFullName = config.CloudDriveEmail = config.DefaultMic = null;
             config.ConnectedCloudDrive = CloudDriveOptions.None;
+            config.ScanFolderPath.Clear();
 
             Assert.True(config.GetSettings());
             Assert.Equal("Zoë Ångström", config.UserFullName);
             Assert.Equal("me@example.com", config.CloudDriveEmail);
             Assert.Equal(CloudDriveOptions.DropBox, config.ConnectedCloudDrive);
             Assert.Equal("Mic (USB) #1", config.DefaultMic);
+            Assert.Equal("/music/it's mine", Assert.Single(config.ScanFolderPath).DirectoryName);
             Assert.Single(config._SqliteManager.ExecuteQuery("SELECT * FROM tbl_Settings").Rows.Cast<DataRow>());
             config.RememberMe = false;
+            config.ScanFolderPath.Clear();
             config.UserFullName = config.CloudDriveEmail = null;
             config.ConnectedCloudDrive = CloudDriveOptions.None;
         }
