@@ -1,6 +1,11 @@
 using System;
 using System.Windows;
 using MusicApp.Models;
+using MusicApp.Views;
+using MusicApp.Views.AboutWinViews;
+using MusicApp.Views.CloudViews;
+using MusicApp.Views.FeedbackWinView;
+using MusicApp.Views.SettingsViews;
 
 namespace MusicApp
 {
@@ -22,12 +27,31 @@ namespace MusicApp
         /// </summary>
         public bool CheckForAppUpdate { get; set; }
 
+        /// <summary>
+        /// True while a sync started from the cloud pages runs.
+        /// </summary>
+        public bool isUserOnSyncedManuallyFromStatusPage { get; set; }
+
+        /// <summary>
+        /// The Songs page; set to null to have it rebuilt on the next visit.
+        /// </summary>
+        public SongView SongView { get; set; }
+        /// <summary>
+        /// The Albums page; AlbumView's constructor registers itself here.
+        /// </summary>
+        public AlbumView AlbumView { get; set; }
+        public GeneralSettingsView GeneralSettingsView { get; set; }
+        public SettingsDbBackupView SettingsDbBackupView { get; set; }
+        public ActiveUserList ActiveUserList { get; set; }
+        public CloudSettings CloudStatusView { get; set; }
+
         public MainWindow()
         {
             InitializeComponent();
             EmbeddedPlayControl = MusicPlayControl;
             config.MainWin = this;
             InitializeSettings();
+            SwitchToView(NavOptions.HomeView);
         }
 
         public void InitializeSettings()
@@ -67,6 +91,26 @@ namespace MusicApp
             {
                 switch (view)
                 {
+                    case NavOptions.HomeView:
+                        AppFrameMain.Navigate(new HomeView());
+                        break;
+                    case NavOptions.SongsView:
+                        if (SongView == null)
+                            SongView = new SongView();
+                        AppFrameMain.Navigate(SongView);
+                        break;
+                    case NavOptions.AlbumView:
+                        AppFrameMain.Navigate(new AlbumView());
+                        break;
+                    case NavOptions.CloudView:
+                        if (config.ConnectedCloudDrive != CloudDriveOptions.None)
+                            AppFrameMain.Navigate(new CloudSettings());
+                        else
+                            AppFrameMain.Navigate(new CloudDriveLoginView());
+                        break;
+                    case NavOptions.SettingsView:
+                        AppFrameMain.Navigate(new SettingsView());
+                        break;
                 }
             }
             catch (Exception)
@@ -79,6 +123,69 @@ namespace MusicApp
         private void BtnAlbums_Click(object sender, RoutedEventArgs e) => SwitchToView(NavOptions.AlbumView);
         private void BtnCloud_Click(object sender, RoutedEventArgs e) => SwitchToView(NavOptions.CloudView);
         private void BtnSettings_Click(object sender, RoutedEventArgs e) => SwitchToView(NavOptions.SettingsView);
+        private void BtnAbout_Click(object sender, RoutedEventArgs e) => AppFrameMain.Navigate(new AboutView());
+        private void BtnHelp_Click(object sender, RoutedEventArgs e) => AppFrameMain.Navigate(new HelpnSupportView());
+
+        private void BtnFeedback_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                new FeedbackView { Owner = this }.ShowDialog();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Opens the licence activation; sender and e may be null.
+        /// </summary>
+        public void BtnActivateLicense_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                new ActivationWin().ShowDialog();
+                UpdateLicenseDetails();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Shows the auto-sync state; callers may be on a background thread.
+        /// </summary>
+        public void UpdateSyncState(AutoSyncStateOptions state)
+        {
+            Dispatcher.BeginInvoke(new Action(() => AutoSyncControl.UpdateState(state)));
+        }
+
+        public void ShowCloudInProgress(bool showAnimation)
+        {
+            Dispatcher.BeginInvoke(new Action(() => ProgressCloud.Visibility = showAnimation ? Visibility.Visible : Visibility.Collapsed));
+        }
+
+        /// <summary>
+        /// Called after songs arrive from the cloud drive: refreshes the open page and says so.
+        /// </summary>
+        public void NotifyUserForNewSongsAndRefreshSongsView()
+        {
+            Dispatcher.BeginInvoke(new Action(async () =>
+            {
+                try
+                {
+                    TxtCloudNotice.Text = "New songs were downloaded from your cloud drive.";
+                    TxtCloudNotice.Visibility = Visibility.Visible;
+                    if (AppFrameMain.Content is HomeView)
+                        SwitchToView(NavOptions.HomeView);
+                    else if (SongView != null)
+                        await SongView.RefreshContent();
+                }
+                catch (Exception)
+                {
+                }
+            }));
+        }
 
         /// <summary>
         /// Pops the play bar out into PlayerWin, whose constructor hands its bar to MusicPlayControl,

@@ -84,6 +84,10 @@ namespace MusicApp.Views
                 {
                     FrameMain.Navigate(new SettingsViews.ContactView());
                 }
+                else if (MainWinTab.SelectedIndex == 6)
+                {
+                    FrameMain.Navigate(new SettingsViews.SettingsDbBackupView());
+                }
 
             }
             catch (Exception ex) { }
@@ -93,8 +97,8 @@ namespace MusicApp.Views
         {
             try
             {
-                // DbBackupSettings maps to index 4, the Devices tab; options with no case, such as
-                // the Contact tab, leave the current selection unchanged.
+                // Options with no case, such as the Contact tab, leave the current selection
+                // unchanged.
                 switch (viewOption)
                 {
                     case SettingsNavOptions.GeneralAppSettings:
@@ -111,7 +115,7 @@ namespace MusicApp.Views
                         MainWinTab.SelectedIndex = 3;
                         break;
                     case SettingsNavOptions.DbBackupSettings:
-                        MainWinTab.SelectedIndex = 4;
+                        MainWinTab.SelectedIndex = 6;
                         break;
 
                 }

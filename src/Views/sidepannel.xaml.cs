@@ -197,8 +197,9 @@ namespace MusicApp.Views
                 var yesNoMsgBox = new YesNoCancelMsgBox("Save Changes", msg, true
                                                         , true, false, false);
                 var result = await ShowDialogMessage(yesNoMsgBox);
-                // The dialog result can be a bool or a short. ShowDialogMessage returns false when
-                // the dialog cannot be shown, which closes the panel without saving.
+                // The dialog closes with Yes (save), No (close without saving) or Cancel (stay
+                // open). ShowDialogMessage returns false when the dialog cannot be shown, which
+                // closes the panel without saving.
                 if (result is bool)
                 {
                     if ((bool)result == false)
@@ -206,15 +207,13 @@ namespace MusicApp.Views
                         config.sidePreviewpopup.btnClose_Click(sender, e);
                     }
                 }
-                else if (result is short)
+                else if (result is MessageBoxResult)
                 {
-                    // A short 1 saves, 3 closes without saving, and any other value leaves the
-                    // panel open.
-                    if ((short)result == 1)
+                    if ((MessageBoxResult)result == MessageBoxResult.Yes)
                     {
                         BtnPreviewPaneSaveHide_Click(sender, e);
                     }
-                    else if ((short)result == 3)
+                    else if ((MessageBoxResult)result == MessageBoxResult.No)
                     {
                         config.sidePreviewpopup.btnClose_Click(sender, e);
                     }
@@ -393,7 +392,7 @@ namespace MusicApp.Views
                 }
                 // Selects and scrolls to the edited song in whichever song view is active. The
                 // object comes from this panel, not from the reloaded collection.
-                if (config._CurrentView == SongViewOptions.ThumbnailView)
+                if (config._CurrentView == SongViewOptions.TilesView)
                 {
 
                     _MainWin.SongView.ListThumbnails.SelectedItem = song;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using MusicApp.Models;
 using System.Diagnostics;
-using MusicApp.Models.DropBox;
 
 namespace MusicApp.Views.AboutWinViews
 {
