@@ -618,7 +618,7 @@ namespace MusicApp
                     // scan.
                     if (config._allUniqueSongs.Count > 20)
                     {
-                        TrialExpiredWarningWin dlg = new TrialExpiredWarningWin();
+                        TrialExpiredWarningWin dlg = new TrialExpiredWarningWin(false, IsSongLimit: true);
                         dlg.ShowDialog();
 
                         // The shade is set visible again after the warning dialog closes, since
@@ -634,10 +634,9 @@ namespace MusicApp
                 }
 
 
-                // Setting DialogResult closes a window shown with ShowDialog;
-                // config.ScanFolderPath is cleared only after the result is set.
+                // Setting DialogResult closes a window shown with ShowDialog; the chosen folders
+                // stay in config.ScanFolderPath for the first scan.
                 this.DialogResult = true;
-                config.ScanFolderPath.Clear();
             }
             catch (Exception)
             { }

@@ -1111,12 +1111,11 @@ namespace MusicApp.Views
                 AddNewSongWave win = new AddNewSongWave();
                 win.Owner = _MainWin;
                 win.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                // The free limit counts database rows. This handler blocks only at exactly 20;
-                // BtnAddFolder_Click blocks at 20 or more.
+                // The free limit counts database rows; at 20 or more, no song can be added.
                 int count = config._SqliteManager.GetDataFrommusictable().Count();
-                if (!config.IsRegistered && count == 20)
+                if (!config.IsRegistered && count >= 20)
                 {
-                    TrialExpiredWarningWin twin = new TrialExpiredWarningWin(false);
+                    TrialExpiredWarningWin twin = new TrialExpiredWarningWin(false, IsSongLimit: true);
                     twin.ShowDialog();
                     _MainWin.GridShade.Visibility = Visibility.Collapsed;
                 }
@@ -2034,9 +2033,10 @@ namespace MusicApp.Views
                             // Marks playback as started from the song list rather than from an
                             // album.
                             config.Albumbplay = false;
-                            //tell music player about song status change
-                            _MainWin.MusicPlayControl.UpdateSongList(_DisplayList);
+                            // The player is popped out first, so the list goes to the bar
+                            // that plays it.
                             _MainWin.BtnPopOut_Click(sender, e);
+                            _MainWin.MusicPlayControl.UpdateSongList(_DisplayList);
                             // If the player refuses the song, the playing flag is cleared again so
                             // the row does not show as playing.
                             if (!_MainWin.MusicPlayControl.PlaySong(selectedItem))
@@ -2179,7 +2179,7 @@ namespace MusicApp.Views
                 int count = config._SqliteManager.GetDataFrommusictable().Count();
                 if (!config.IsRegistered && count>=20)
                 {
-                    TrialExpiredWarningWin twin = new TrialExpiredWarningWin(false);
+                    TrialExpiredWarningWin twin = new TrialExpiredWarningWin(false, IsSongLimit: true);
                     twin.ShowDialog();
                     _MainWin.GridShade.Visibility = Visibility.Collapsed;
                 }

@@ -356,6 +356,9 @@ namespace MusicApp.Views.SettingsViews
         {
             try
             {
+                // Index 0 is the "Select input device" placeholder, not a device name.
+                if (CmbMic.SelectedIndex <= 0)
+                    return;
                 string _SelectedMic = CmbMic.SelectedItem.ToString();
                 config.DefaultMic = _SelectedMic;
                 config.SaveSettings();
@@ -369,6 +372,8 @@ namespace MusicApp.Views.SettingsViews
         {
             try
             {
+                if (CmbSpeaker.SelectedIndex <= 0)
+                    return;
                 string _SelectedSpeaker = CmbSpeaker.SelectedItem.ToString();
                 config.DefaultSpeaker = _SelectedSpeaker;
                 config.SaveSettings();
