@@ -387,12 +387,13 @@ namespace MusicApp.Views
                     List<MusicFileData> localData = new List<MusicFileData>();
 
                     // Songs are added in the album's tagged order. An id with no match in
-                    // config._Songs adds a null entry here.
+                    // config._Songs is skipped.
                     foreach (var taggedSongId in taggedSongIds)
                     {
                         MusicFileData songs = config._Songs.FirstOrDefault(x => x.SongId == taggedSongId);
 
-                        localData.Add(songs);
+                        if (songs != null)
+                            localData.Add(songs);
                     }
 
                     if (localData.Any())
@@ -475,7 +476,7 @@ namespace MusicApp.Views
                     Updater appUpdater = new Updater();
                     // A second check goes through Updater. The update window opens only when it
                     // also reports an app update.
-                    UpdateInfo updateInfo = await appUpdater.CheckForUpdate();
+                    Updater.UpdateInfo updateInfo = await appUpdater.CheckForUpdate();
 
 
                     if (updateInfo.HasAppUpdateAvailable)

@@ -1267,10 +1267,10 @@ namespace MusicApp.Views
                     // Enable song auto-play
                     config.SongAutoPlay = true;
 
-                    // Uncheck the checkbox in general settings view
+                    // Check the checkbox in general settings view
                     if (_MainWin.GeneralSettingsView != null)
                     {
-                        _MainWin.GeneralSettingsView.ChkAutoPlay.IsChecked = false;
+                        _MainWin.GeneralSettingsView.ChkAutoPlay.IsChecked = true;
                     }
 
                     // Save the updated configuration
@@ -1336,7 +1336,7 @@ namespace MusicApp.Views
                 // Update the checkbox in general settings view
                 if (_MainWin != null && _MainWin.GeneralSettingsView != null)
                 {
-                    _MainWin.GeneralSettingsView.ChkAutoPlay.IsChecked = true;
+                    _MainWin.GeneralSettingsView.ChkAutoPlay.IsChecked = false;
                 }
 
                 // Save the updated configuration

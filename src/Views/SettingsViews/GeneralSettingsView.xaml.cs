@@ -387,8 +387,8 @@ namespace MusicApp.Views.SettingsViews
         #endregion
 
         /// <summary>
-        /// With auto play on, the repeat button is shown and the repeat-off button hidden; with it
-        /// off, the reverse. An unset checkbox state counts as off.
+        /// With auto play on, the repeat-off button is shown and the repeat button hidden, as the
+        /// play bar does; with it off, the reverse. An unset checkbox state counts as off.
         /// </summary>
         private void ChkAutoPlay_Click(object sender, RoutedEventArgs e)
         {
@@ -397,8 +397,8 @@ namespace MusicApp.Views.SettingsViews
                 config.SongAutoPlay = ChkAutoPlay.IsChecked.GetValueOrDefault() ? true : false;
                 if (_MainWin != null)
                 {
-                    _MainWin.MusicPlayControl.BtnRepeatSong.Visibility = config.SongAutoPlay ? Visibility.Visible : Visibility.Collapsed;
-                    _MainWin.MusicPlayControl.BtnRepeatOffSong.Visibility = config.SongAutoPlay ? Visibility.Collapsed : Visibility.Visible;
+                    _MainWin.MusicPlayControl.BtnRepeatSong.Visibility = config.SongAutoPlay ? Visibility.Collapsed : Visibility.Visible;
+                    _MainWin.MusicPlayControl.BtnRepeatOffSong.Visibility = config.SongAutoPlay ? Visibility.Visible : Visibility.Collapsed;
                 }
                 config.SaveSettings();
             }
