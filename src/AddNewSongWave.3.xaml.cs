@@ -1,7 +1,6 @@
 using CSCore.CoreAudioAPI;
 using CSCore.SoundOut;
 using HtmlAgilityPack;
-using MaterialDesignColors.WpfExample.Domain;
 using MaterialDesignThemes.Wpf;
 using Microsoft.VisualBasic;
 using Microsoft.Win32;

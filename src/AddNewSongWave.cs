@@ -2,7 +2,6 @@ using CSCore;
 using CSCore.CoreAudioAPI;
 using CSCore.Streams;
 using Google.Apis.Drive.v3;
-using Microsoft.Graph;
 using Microsoft.Identity.Client;
 using MusicApp.Models;
 using MusicApp.Models.Recording;

@@ -1,6 +1,5 @@
 using MusicApp.Models;
 using MusicApp.Models.VersionModel;
-using MusicApp.Models.VersionModel.Implementation;
 using NAudio.FileFormats.Mp3;
 using NAudio.Utils;
 using NAudio.Wave;

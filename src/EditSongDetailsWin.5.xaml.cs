@@ -1,23 +1,13 @@
 using MaterialDesignThemes.Wpf;
 using Microsoft.SqlServer.Server;
 using MusicApp.Converters;
-using MusicApp.Windows;
 using System;
-using MusicApp.Resources.UserControls;
 using System.IO;
 using System.Text;
 using System.ComponentModel.Design;
 using System.Linq;
 using System.Windows;
-using static MusicApp.Resources.UserControls.DownHoldButton;
-using static MusicApp.Resources.UserControls.LongPressButton;
-using static MusicApp.Resources.UserControls.MainView;
-using static MusicApp.Resources.UserControls.OutlineText;
-using static MusicApp.Models.ReadWriteMetaDataCls;
 using System.Windows.Controls;
-using static MusicApp.Resources.UserControls.DoubleSlider;
-using static MusicApp.Resources.UserControls.BackgroundUp0adProgressBarModel;
-using static MusicApp.Resources.UserControls.CustomPlayer.CustomPlayerModel;
 using Newtonsoft.Json.Linq;
 namespace MusicApp
 {

@@ -1,7 +1,5 @@
 using MaterialDesignThemes.Wpf;
 using MusicApp.Models;
-using MusicApp.PlaybackServices;
-using MusicApp.ViewModels;
 using NAudio.Wave;
 using System;
 using System.Collections.Generic;

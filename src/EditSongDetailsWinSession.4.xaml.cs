@@ -24,7 +24,6 @@ using System.Text.RegularExpressions;
 using MaterialDesignThemes.Wpf;
 using HtmlAgilityPack;
 using NAudio.Lame;
-using MusicApp.Models.ErrorLogger;
 using System.Web;
 using System.Security.Policy;
 using System.Diagnostics.PerformanceData;

@@ -18,14 +18,10 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Shapes;
-using static MusicApp.Models.DropBoxClass;
 using CSCore.Codecs.WAV;
 using CSCore.SoundIn;
 using CSCore.Streams;
-using CSCore.FluentExtensions;
 using CSCore;
-using CSCore.Streams.Effects;
-using NAudio.Vorbis;
 using Microsoft.Win32;
 
 namespace MusicApp

@@ -1,16 +1,6 @@
-using MusicApp.EditSongWindowAPI;
-using MusicApp.Helpers;
 using MusicApp.Models;
 using MusicApp.Models.ContactDetails;
-using MusicApp.Models.HistoryDeleted;
-using MusicApp.Models.HistoryModel;
-using MusicApp.Models.RhymeInfo;
 using MusicApp.Models.SessionModel;
-using MusicApp.PrivateMessageAPI;
-using MusicApp.Views.ContactDetails;
-using MusicApp.Views.Palettes;
-using MusicApp.Views.Pages;
-using MusicApp.Views.Social_Media;
 using NAudio.Wave;
 using Newtonsoft.Json;
 using System;

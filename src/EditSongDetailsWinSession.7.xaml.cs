@@ -1,4 +1,3 @@
-using Dropbox.Api.Users;
 
 using Microsoft.CSharp.RuntimeBinder;
 

@@ -2,11 +2,8 @@ using CSCore;
 using CSCore.Codecs.WAV;
 using CSCore.CoreAudioAPI;
 using CSCore.SoundIn;
-using MusicApp.Converter;
 using MusicApp.Models;
 using MusicApp.Models.CloudDrives;
-using MusicApp.UI.Tours;
-using MusicApp.Utilities;
 using Newtonsoft.Json;
 using System.Windows.Threading;
 using System;
@@ -23,22 +20,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
-using MusicApp.WindowsPages.Admin;
-using MusicApp.Interface;
-using MusicApp.UI.Extensions;
 using System.Windows.Media.Effects;
 using static MusicApp.Models.MusicFileData;
 using MusicApp.Models.Recording;
 using NAudio.Wave;
 using NAudio.CoreAudioApi;
-using ListController = MusicApp.Models.ListController;
-using static MusicApp.Models.VersionModel;
 using Formatting = System.Xml.Formatting;
 using MusicApp.Models.MediaPlayer;
-using static MusicApp.Models.Migrations;
 using System.Threading;
-using MusicApp.UI.Windows.LyricsDictionary;
-using static MusicApp.Models.MoodsAndStyleGenerator;
 
 namespace MusicApp
 {

@@ -15,7 +15,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using CSCore.CoreAudioAPI;
 using NAudio.Wave;
-using MusicApp.Commands;
 using MusicApp.Models;
 using static System.Net.Mime.MediaTypeNames;
 using System.Xml.Linq;

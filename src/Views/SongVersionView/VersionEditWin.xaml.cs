@@ -1,6 +1,3 @@
-using MusicApp.Models.Common;
-using MusicApp.Models.DbHelper;
-using MusicApp.UserControls;
 using MaterialDesignThemes.Wpf;
 using NAudio.CoreAudioApi;
 using NAudio.Utils;
@@ -18,7 +15,6 @@ using Ionic.Zip;
 using MusicApp.Models.APIModels;
 using System.Security.Policy;
 using System.Media;
-using MusicApp.Models.Services;
 
 namespace MusicApp.Views.SongVersionView
 {
