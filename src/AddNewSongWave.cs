@@ -129,7 +129,6 @@ namespace MusicApp
 
         private bool closing = false;
         private int RecSecCounter = 0;
-        private VolumeSource _volumeSource;
         private bool _isPlayerMuted;
 
         private bool isSelecting;
@@ -154,7 +153,7 @@ namespace MusicApp
             InitializeSettings();
             if (config._redirectToLyrics)
             {
-                var tab = MainWinTab.Items[2] as TabItem;
+                var tab = MainWinTab.Items[1] as TabItem;
                 if (tab != null)
                     tab.IsSelected = true;
                 config._redirectToLyrics = false;
@@ -919,7 +918,7 @@ namespace MusicApp
             {
                 // Each option sets the whole group of controls, so switching between them always
                 // leaves a consistent state; playback controls are disabled in all three branches.
-                if (recordingOptions == RecordingSectionOptions.RecordNewSong)
+                if (recordingOptions == RecordingSectionOptions.RecordSong)
                 {
                     RadioRecordSong.IsChecked = true;
                     RadioWithoutSongFile.IsChecked = false;

@@ -31,6 +31,7 @@ using MediaPlayer = System.Windows.Media.MediaPlayer;
 using Path = System.IO.Path;
 using RichTextBox = System.Windows.Controls.RichTextBox;
 using Timer = System.Timers.Timer;
+using VersionModel = MusicApp.Models.VersionModel;
 
 namespace MusicApp
 {

@@ -12,6 +12,7 @@ using System.Media;
 using System.Runtime.Remoting.Messaging;
 using System.Windows;
 using System.Windows.Controls;
+using VersionModel = MusicApp.Models.VersionModel;
 
 namespace MusicApp
 {

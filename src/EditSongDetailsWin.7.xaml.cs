@@ -29,6 +29,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 
 using WinForms = System.Windows.Forms;
+using VersionModel = MusicApp.Models.VersionModel;
 
 namespace MusicApp
 {

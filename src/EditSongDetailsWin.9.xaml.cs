@@ -13,6 +13,7 @@ using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using System.Xml;
+using VersionModel = MusicApp.Models.VersionModel;
 
 namespace MusicApp
 {

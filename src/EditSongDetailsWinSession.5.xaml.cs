@@ -23,6 +23,7 @@ using CSCore.SoundIn;
 using CSCore.Streams;
 using CSCore;
 using Microsoft.Win32;
+using VersionModel = MusicApp.Models.VersionModel;
 
 namespace MusicApp
 {

@@ -17,6 +17,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using VersionModel = MusicApp.Models.VersionModel;
 
 namespace MusicApp
 {

@@ -28,6 +28,8 @@ using NAudio.CoreAudioApi;
 using Formatting = System.Xml.Formatting;
 using MusicApp.Models.MediaPlayer;
 using System.Threading;
+using MusicApp.Models.VersionModel;
+using SessionModel = MusicApp.Models.SessionModel;
 
 namespace MusicApp
 {

@@ -20,7 +20,6 @@ using static System.Net.Mime.MediaTypeNames;
 using System.Xml.Linq;
 using Newtonsoft.Json;
 using MaterialDesignThemes.Wpf;
-using static MusicApp.Common;
 using Application = System.Windows.Application;
 using Button = System.Windows.Controls.Button;
 using Color = System.Windows.Media.Color;
@@ -531,25 +530,25 @@ namespace MusicApp
                 }
 
                 // Reload waveform
-                List<float> samples = MusicApp.Models.Common.GetWaveformSamples(_Song.FilePath);
+                List<float> samples = GetWaveformSamples(_Song.FilePath);
                 // The length is recomputed only when it is 1 second or less. Otherwise the stored
                 // length is kept even when undo or redo has changed the file.
-                if (_Song.LengthSeconds <= 1)
+                if (_Song.SongLengthInSec <= 1)
                 {
-                    _Song.LengthSeconds = (int)Math.Ceiling(MusicApp.Models.Common.GetAudioDurationSeconds(_Song.FilePath));
+                    _Song.SongLengthInSec = (int)Math.Ceiling(GetAudioLengthFromFile(_Song.FilePath).TotalSeconds);
                 }
 
-                DrawWaveform(samples, _Song.LengthSeconds);
+                DrawWaveform(samples, _Song.SongLengthInSec);
 
                 // Recreate player
                 if (_MMDevice != null)
                 {
                     _musicPlayer = new MusicPlayer();
                     _musicPlayer.Open(_Song.FilePath, _MMDevice);
-                    _musicPlayer.Volume = Common.CurrentVolume;
+                    _musicPlayer.Volume = 100;
 
                     // Update total time display
-                    TimeSpan tsTotal = TimeSpan.FromSeconds(_Song.LengthSeconds);
+                    TimeSpan tsTotal = TimeSpan.FromSeconds(_Song.SongLengthInSec);
                     // The third field is whole seconds padded to three digits, not milliseconds.
                     // Example: 65 s shows as 00:01:065.
                     TxtTotalLength.Text = string.Format("{0:D2}:{1:D2}:{2:D3}",
