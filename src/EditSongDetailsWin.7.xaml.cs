@@ -3,18 +3,12 @@ using CSCore.Codecs.WAV;
 using CSCore.CoreAudioAPI;
 using CSCore.SoundIn;
 using CSCore.Streams;
-using CSCore.Win32;
 using HtmlAgilityPack;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
 using MusicApp.Converters;
 using MusicApp.Models;
-using MusicApp.Models.Articulate;
-using MusicApp.Models.Database;
-using MusicApp.Models.Synonyms;
-using MusicApp.Models.YouTube;
 using MusicApp.Views;
-using MusicApp.Views.Lyrics;
 using MusicApp.Views.NagViews;
 using NAudio.Wave;
 using Newtonsoft.Json.Linq;
@@ -35,6 +29,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 
 using WinForms = System.Windows.Forms;
+using VersionModel = MusicApp.Models.VersionModel;
 
 namespace MusicApp
 {
