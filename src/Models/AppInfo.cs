@@ -38,6 +38,16 @@ namespace MusicApp.Models
         public const int free = 0; //Free-Full
 
         public const string ServerURL = "https://admin.ixnonor.example";
+
+        /// <summary>
+        /// Points an API address at the base URL in the MUSICAPP_API_URL environment variable (for
+        /// example a local stand-in of the server), keeping its path; unset, the address stays.
+        /// </summary>
+        public static string ApiURL(string url)
+        {
+            string baseUrl = Environment.GetEnvironmentVariable("MUSICAPP_API_URL");
+            return string.IsNullOrEmpty(baseUrl) ? url : baseUrl.TrimEnd('/') + new Uri(url).PathAndQuery;
+        }
     
         public const string LinkFacebook = "https://www.facebook.com/IxnoNor";
         public const string LinkYoutube  = "https://www.youtube.com/@ixnonor";
@@ -178,27 +188,27 @@ namespace MusicApp.Models
         public static readonly string TempAppDbFileName = Path.Combine(AppDataTempDirPath, AppDbFileName);
         public static readonly string Outputexcelfile = Path.Combine(Necessaryhiddenfiles, "Output.xlsx");
         public static readonly string Feedbacksite = "https://feedback.ixnonor.example/";
-        public static readonly string LoginAPI = ServerURL + "/api/authservice/login";
-        public static readonly string RegisterAPI = ServerURL + "/api/authservice/signup";
-        public static readonly string ForgotPwAPI = ServerURL + "/api/authservice/forgotpw";
-        public static readonly string CheakVersion = ServerURL + "/api/service/WinCheakVersion";
-        public static readonly string versionDesc = ServerURL + "/api/service/versionDesc";
+        public static readonly string LoginAPI = ApiURL(ServerURL + "/api/authservice/login");
+        public static readonly string RegisterAPI = ApiURL(ServerURL + "/api/authservice/signup");
+        public static readonly string ForgotPwAPI = ApiURL(ServerURL + "/api/authservice/forgotpw");
+        public static readonly string CheakVersion = ApiURL(ServerURL + "/api/service/WinCheakVersion");
+        public static readonly string versionDesc = ApiURL(ServerURL + "/api/service/versionDesc");
 
-        public static readonly string LicenseActivateURL = ServerURL + "/api/service/activate";
-        public static readonly string CheckLicenseURL = ServerURL + "/api/service/checksubscription";
+        public static readonly string LicenseActivateURL = ApiURL(ServerURL + "/api/service/activate");
+        public static readonly string CheckLicenseURL = ApiURL(ServerURL + "/api/service/checksubscription");
 
-        public static readonly string Keytype = ServerURL + "/api/service/Keytype";
-        public static readonly string getUserDetails = ServerURL + "/api/service/getUserDetails";
-        public static readonly string addUserTrialDetails = ServerURL + "/api/service/addUserTrialDetails";
-        public static readonly string removeSecondLicense = ServerURL + "/api/service/removeSecondLicense";
+        public static readonly string Keytype = ApiURL(ServerURL + "/api/service/Keytype");
+        public static readonly string getUserDetails = ApiURL(ServerURL + "/api/service/getUserDetails");
+        public static readonly string addUserTrialDetails = ApiURL(ServerURL + "/api/service/addUserTrialDetails");
+        public static readonly string removeSecondLicense = ApiURL(ServerURL + "/api/service/removeSecondLicense");
 
-        public static readonly string getRhymes = ServerURL + "/api/service/GetRhymesAsync";
+        public static readonly string getRhymes = ApiURL(ServerURL + "/api/service/GetRhymesAsync");
 
-        public static readonly string uploadAlbumImage = ServerURL + "/api/service/uploadAlbumImage";
-        public static readonly string ActiveDeviceList = ServerURL + "/api/service/ActiveDeviceList";
-        public static readonly string ActiveDeactivateDevice = ServerURL + "/api/service/ActiveDeactivateDevice";
-        public static readonly string DeleteDevice = ServerURL + "/api/service/DeleteDevice";
-        public static readonly string ValidateSubscriptionURL = ServerURL + "/api/service/validatesubscriptionWithMachineId";
+        public static readonly string uploadAlbumImage = ApiURL(ServerURL + "/api/service/uploadAlbumImage");
+        public static readonly string ActiveDeviceList = ApiURL(ServerURL + "/api/service/ActiveDeviceList");
+        public static readonly string ActiveDeactivateDevice = ApiURL(ServerURL + "/api/service/ActiveDeactivateDevice");
+        public static readonly string DeleteDevice = ApiURL(ServerURL + "/api/service/DeleteDevice");
+        public static readonly string ValidateSubscriptionURL = ApiURL(ServerURL + "/api/service/validatesubscriptionWithMachineId");
 
         /// <summary>
         /// Both fields hold the same path, temp\backup.zip.
@@ -381,7 +391,7 @@ namespace MusicApp.Models
 
         #region Update
 
-        public static string AppIniFileURL { get { return "https://admin.ixnonor.example/update/update.ini"; } }
+        public static string AppIniFileURL { get { return ApiURL("https://admin.ixnonor.example/update/update.ini"); } }
         public static string TrayBaloonTipMsg { get { return "IxnoNor is running in background."; } }
 
         /// <summary>

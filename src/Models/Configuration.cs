@@ -452,6 +452,8 @@ namespace MusicApp.Models
                             if (!string.IsNullOrEmpty(token1))
                             {
                                 this.Token = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(token1));
+                                // A token is stored only when "Remember me" was ticked.
+                                this.RememberMe = true;
 
 
                             }
@@ -1208,11 +1210,12 @@ namespace MusicApp.Models
 
 
 
-                string licencekeyencypt = Encrypt(this.LicenseKey);
-                // .Value throws when Licence_ActiveDate or LicenseCreatedDate is null. The catch
-                // below swallows it, so in that case no licence row is written or updated.
-                double actpdt = Utility.UnixDTstamp(this.Licence_ActiveDate.Value);
-                double createdDate = Utility.UnixDTstamp(this.LicenseCreatedDate.Value);
+                string licencekeyencypt = Encrypt(this.LicenseKey ?? "");
+                // A fresh install has no key and no dates, and a licence may come without a creation
+                // date: the key is written empty, the activation date as now, the creation date as
+                // DefaultDate.
+                double actpdt = Utility.UnixDTstamp(this.Licence_ActiveDate ?? DateTime.Now);
+                double createdDate = Utility.UnixDTstamp((this.LicenseCreatedDate ?? DefaultDate).Value);
 
                 if (rowAdd)
                 {

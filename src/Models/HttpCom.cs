@@ -67,8 +67,9 @@ namespace MusicApp.Models
                             {
                                 config.UserFullName = res.userFullName;
                                 // The email stored is the one the caller passed in, not a value
-                                // from the reply.
+                                // from the reply. The device, share and trial calls read Email.
                                 config.UserEmail = email;
+                                config.Email = email;
                                 config.UserId = res.userId;
                                 config.Token = res.token;
                             }
@@ -419,8 +420,8 @@ namespace MusicApp.Models
 
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", config.Token);
 
-                    // The share endpoints use a fixed address rather than an AppInfo setting.
-                    var httpResponseMessage = await httpClient.PostAsync("https://admin.example/api/service/sharesong", httpContent);
+                    // The share endpoints use their own host rather than ServerURL.
+                    var httpResponseMessage = await httpClient.PostAsync(AppInfo.ApiURL("https://admin.example/api/service/sharesong"), httpContent);
 
                     if (httpResponseMessage != null && httpResponseMessage.Content != null)
                     {
@@ -454,7 +455,7 @@ namespace MusicApp.Models
                     var httpContent = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json");
 
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", config.Token);
-                    var httpResponseMessage = await httpClient.PostAsync("https://admin.example/api/service/songsharehistory", httpContent, cts);
+                    var httpResponseMessage = await httpClient.PostAsync(AppInfo.ApiURL("https://admin.example/api/service/songsharehistory"), httpContent, cts);
 
                     if (httpResponseMessage != null && httpResponseMessage.Content != null)
                     {
@@ -678,7 +679,7 @@ namespace MusicApp.Models
                     var httpContent = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json");
 
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", config.Token);
-                    var httpResponseMessage = await httpClient.PostAsync("https://admin.example/api/service/songunshare", httpContent, cts);
+                    var httpResponseMessage = await httpClient.PostAsync(AppInfo.ApiURL("https://admin.example/api/service/songunshare"), httpContent, cts);
 
                     if (httpResponseMessage != null && httpResponseMessage.Content != null)
                     {

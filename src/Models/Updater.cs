@@ -52,7 +52,7 @@ namespace MusicApp.Models
                 string updateINIPath = AppInfo.AppUpdateINIPath;
 
                 HttpCommunication http = new HttpCommunication();
-                bool downloaded = await http.Download(url, this._UpdateFolderPath + @"\Update.ini", false);
+                bool downloaded = await http.Download(url, updateINIPath, false);
 
                 if (downloaded)
                 {
@@ -81,7 +81,7 @@ namespace MusicApp.Models
                 // Get update info for application 
                 string appVersion = updateIni.ReadValue(updateSection, "program_version");
                 this._UpdateHash = updateIni.ReadValue(updateSection, "program_hash");
-                this._AppDownloadUpdateFileName = "SongwritersdB.zip";
+                this._AppDownloadUpdateFileName = AppInfo.AppzipName;
                 this._AppDownloadSize = Convert.ToInt32(updateIni.ReadValue(updateSection, "program_size"));
                 this._AppUpdateURL = updateIni.ReadValue(updateSection, "program_url");
                 this.ForceUpdate = Convert.ToBoolean(Convert.ToInt16(updateIni.ReadValue(updateSection, "force_update")));
