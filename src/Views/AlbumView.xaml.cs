@@ -104,6 +104,10 @@ namespace MusicApp.Views
                 ListSongs.ItemsSource = _Songs;
 
                 // Dragging stuff everything here
+                _AlbumListDragManager = new ListViewDragDropManager<AlbumInfo>(ListAlbums);
+                _AlbumListDragManager.ProcessDrop += dragMgr_ProcessDrop;
+                _SongListDragManager = new ListViewDragDropManager<MusicFileData>(ListSongs);
+                _SongListDragManager.ProcessDrop += dragMgr_ProcessDrop;
                 ListAlbums.DragEnter += ListAlbums_DragEnter;
                 ListAlbums.Drop += ListAlbums_Drop;
                 
@@ -753,7 +757,7 @@ namespace MusicApp.Views
         #endregion
 
         #region Sorting Logics UI
-        private void dragMgr_ProcessDrop(object sender, ProcessDropEventArgs<Task> e)
+        private void dragMgr_ProcessDrop<T>(object sender, ProcessDropEventArgs<T> e) where T : class
         {
             try
             {
