@@ -954,7 +954,7 @@ namespace MusicApp
                             BtnListenPause_Click(sender, null);
                             BtnBackward_Click(sender, null);
                             _SongPlayTimer.Stop();
-                            Reset_Click(sender, null);
+                            ResetPlayback_Click(sender, null);
                         }
                     }
 

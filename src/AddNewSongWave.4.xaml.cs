@@ -23,6 +23,7 @@ using NAudio.Lame;
 using NAudio.MediaFoundation;
 using NAudio.Wave;
 using Path = System.IO.Path;
+using PlaybackState = CSCore.SoundOut.PlaybackState;
 namespace MusicApp
 {
     /// <summary>

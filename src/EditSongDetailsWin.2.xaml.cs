@@ -196,7 +196,7 @@ namespace MusicApp
 
                 // All playback buttons start disabled and are enabled only after the temp copies
                 // are written; if a conversion throws, the catch below leaves them disabled.
-                PlaybackBtnController(isPlayEnabled: false, isPauseEnabled: false, isStopEnabled: false);
+                PlaybackBtnController(false, false, false);
 
                 if (_Song != null)
                 {
@@ -214,7 +214,7 @@ namespace MusicApp
                     // The player opens the song's own path, not the temp WAV copies, on the
                     // current _MMDevice.
                     _musicPlayer.Open(_OriginalSongPath, _MMDevice);
-                    PlaybackBtnController(isPlayEnabled: true, isPauseEnabled: false, isStopEnabled: false);
+                    PlaybackBtnController(true, false, false);
                 }
                 else if (_SelectedVersionSong != null)
                 {
@@ -228,7 +228,7 @@ namespace MusicApp
                     await ConvertMp3AndCopyFile(_SelectedVersionSong.FilePath, duplicateFilePath);
 
 
-                    PlaybackBtnController(isPlayEnabled: true, isPauseEnabled: false, isStopEnabled: false);
+                    PlaybackBtnController(true, false, false);
                 }
             }
             catch (Exception ex)

@@ -569,7 +569,7 @@ namespace MusicApp
                     // file is set only when _Song or _SelectedVersionSong is set; with neither,
                     // this throws and the outer catch skips the rest of the stop sequence,
                     // including the merge.
-                    TxtRecFileSize.Text = file.Length.ToFileSizeString();
+                    TxtRecFileSize.Text = Utility.ToFileSizeString(file.Length);
                     TxtTotalLength.Text = time.Hours.ToString("00") + ":" +
                                         time.Minutes.ToString("00") + ":" +
                                         time.Seconds.ToString("00"); ;
@@ -578,7 +578,7 @@ namespace MusicApp
 
                     // Merging and reloading happen only if the loader reports true and the window
                     // is not closing, so a close during stop leaves the temp files as they are.
-                    if (await loadder(true) && !_IsClose)
+                    if (await ShowLoadingOverlay(true) && !_IsClose)
                     {
                         await ProcessAudioFilesAsync(sender, e);
 
@@ -599,7 +599,7 @@ namespace MusicApp
             {
                 _IsDontSplitAudio = false;
                 await Task.Delay(5000);
-                await loadder(false);
+                await ShowLoadingOverlay(false);
             }
         }
 
@@ -921,7 +921,7 @@ namespace MusicApp
                 if (_Song != null)
                 {
                     GridShade.Visibility = Visibility.Visible;
-                    TagAlbumsWin tagSongWin = new TagAlbumsWin(_Song, isFromEditSongdetailWin : true)
+                    TagAlbumsWin tagSongWin = new TagAlbumsWin(_Song, true)
                     {
                         Owner = _MainWin,
                         WindowStartupLocation = WindowStartupLocation.CenterOwner

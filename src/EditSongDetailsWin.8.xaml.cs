@@ -705,9 +705,9 @@ namespace MusicApp
                             {
                                 // The loader is shown around the split because SplitAudio reads
                                 // and writes the whole file.
-                                await loadder(true);
+                                await ShowLoadingOverlay(true);
                                 await SplitAudio(filePath, splitTimeSeconds);
-                                await loadder(false);
+                                await ShowLoadingOverlay(false);
                             }
                         }
                         if (File.Exists(filePath))
@@ -737,8 +737,8 @@ namespace MusicApp
                             // Check if the current time is not equal to the total time
                             if (totalTime != currentTime || totalTime > currentTime)
                             {
-                                await loadder(true);
-                                await loadder(false);
+                                await ShowLoadingOverlay(true);
+                                await ShowLoadingOverlay(false);
 
                             }
                         }

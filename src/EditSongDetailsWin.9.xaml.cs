@@ -236,13 +236,13 @@ namespace MusicApp
         {
             try
             {
-                if (config.ConnectedCloudDrive == Enums.CloudDrive.NoDrive)
+                if (config.ConnectedCloudDrive == CloudDriveOptions.None)
                 {
                     this.Close();
                     var msg = "You are not connected to any Cloud Drive currently." + Environment.NewLine +
                         "Please go to Cloud Drive section and login to use share feature." + Environment.NewLine +
                         "After connecting to drive, please sync it manually to" + Environment.NewLine + "enable sharing.";
-                    await DialogHost.Show(new YesNoMsgBox("Share Song", msg, showCancelButton: true));
+                    await DialogHost.Show(new YesNoMsgBox("Share Song", msg, true, false));
                     return;
                 }
                 else if (cloudManager.cloudDrive == null)
@@ -253,7 +253,7 @@ namespace MusicApp
                     {
                         var msg = "Unable to connect with " + Utility.GetCloudDriveName(config.ConnectedCloudDrive) + "." + Environment.NewLine +
                        "Please go to Cloud Drive section and login to use share feature.";
-                        await DialogHost.Show(new YesNoMsgBox("Unable to connect", msg, showCancelButton: true));
+                        await DialogHost.Show(new YesNoMsgBox("Unable to connect", msg, true, false));
                         return;
                     }
 

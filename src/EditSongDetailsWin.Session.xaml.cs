@@ -955,8 +955,7 @@ namespace MusicApp
                         // updated with them.
                         if (session.FullLegalName != null && session.Email != null)
                         {
-                            bool exists =
-                           CheckContactDetailsAndUpdate(session.FullLegalName, session.Email);
+                            CheckContactDetailsAndUpdate(session.FullLegalName, session.Email);
                         }
 
                         // Determine if this is a new session or an update

@@ -566,7 +566,7 @@ namespace MusicApp
                         BtnListenPause_Click(sender, null);
                         BtnBackward_Click(sender, null);
                         _SongPlayTimer.Stop();
-                        Reset_Click(sender, null);
+                        MouseMickeyDown(sender, null);
                     }
                     if (_Song != null)
                     {

@@ -84,13 +84,13 @@ namespace MusicApp
                 _MainWin.MusicPlayControl.Closesong(sender, e);
                 if (string.IsNullOrEmpty(TxtSongTitle.Text))
                 {
-                    var result = await ShowDialogMessage(new YesNoMsgBox("Title not found.", "Title is required.", false, showCloseButton: false));
+                    var result = await ShowDialogMessage(new YesNoMsgBox("Title not found.", "Title is required.", false, false));
                     return;
                 }
 
                 if (_IsRecording)
                 {
-                    var result = await ShowDialogMessage(new YesNoMsgBox("Recording", "Song is being recorded, please stop recording to proceed.", true, showCloseButton: true));
+                    var result = await ShowDialogMessage(new YesNoMsgBox("Recording", "Song is being recorded, please stop recording to proceed.", true, true));
                     if ((bool)result)
                     {
                         // Stopping only happens if the user confirms. Either way this click ends
@@ -111,7 +111,7 @@ namespace MusicApp
                     filepath = _SelectedVersionSong.FilePath;
                 }
 
-                ShowHideProgress(show: false);
+                ShowHideProgress(false);
 
                 if (!String.IsNullOrEmpty(filepath))
                 {
@@ -141,7 +141,7 @@ namespace MusicApp
                     {
                         var msgResult = await ShowDialogMessage(new YesNoMsgBox("Invalid Song File",
                           $"Selected song file is not valid. Please select / record a valid song file to save song details.",
-                          go: false, show: false));
+                          false, false));
                         return;
                     }
 
@@ -169,7 +169,7 @@ namespace MusicApp
                     {
                         var msgResult = await ShowDialogMessage(new YesNoMsgBox("Invalid Song File",
                           $"Selected song file is not valid. Please select / record a valid song file to save song details.",
-                          go: false, show: false));
+                          false, false));
                         return;
                     }
 
@@ -427,13 +427,13 @@ namespace MusicApp
                 _MainWin.MusicPlayControl.Closesong(sender, e);
                 if (string.IsNullOrEmpty(TxtSongTitle.Text))
                 {
-                    var result = await ShowDialogMessage(new YesNoMsgBox("Title not found.", "Title is required.", false, showCloseButton: false));
+                    var result = await ShowDialogMessage(new YesNoMsgBox("Title not found.", "Title is required.", false, false));
                     return;
                 }
 
                 if (_IsRecording)
                 {
-                    var result = await ShowDialogMessage(new YesNoMsgBox("Recording", "Song is being recorded, please stop recording to proceed.", true, showCloseButton: true));
+                    var result = await ShowDialogMessage(new YesNoMsgBox("Recording", "Song is being recorded, please stop recording to proceed.", true, true));
                     if ((bool)result)
                     {
                         BtnStop_Click(sender, e);
@@ -452,7 +452,7 @@ namespace MusicApp
                     filepath = _SelectedVersionSong.FilePath;
                 }
 
-                ShowHideProgress(show: false);
+                ShowHideProgress(false);
 
                 if (!String.IsNullOrEmpty(filepath))
                 {
@@ -479,7 +479,7 @@ namespace MusicApp
                     {
                         var msgResult = await ShowDialogMessage(new YesNoMsgBox("Invalid Song File",
                           $"Selected song file is not valid. Please select / record a valid song file to save song details.",
-                          go: false, show: false));
+                          false, false));
                         return;
                     }
 
@@ -502,7 +502,7 @@ namespace MusicApp
                     {
                         var msgResult = await ShowDialogMessage(new YesNoMsgBox("Invalid Song File",
                           $"Selected song file is not valid. Please select / record a valid song file to save song details.",
-                          go: false, show: false));
+                          false, false));
                         return;
                     }
 
