@@ -485,19 +485,18 @@ namespace MusicApp
         }
 
         /// <summary>
-        /// Copies raw sample bytes with no format conversion. The input therefore has to match the
-        /// writer's format to play back correctly.
+        /// Copies the samples, converted to the writer's format.
         /// </summary>
         private async Task AppendFile(WaveFileWriter writer, string inputPath)
         {
             using (var reader = new AudioFileReader(inputPath))
             {
-                byte[] buffer = new byte[1024];
-                int bytesRead;
+                float[] buffer = new float[1024];
+                int samplesRead;
 
-                while ((bytesRead = reader.Read(buffer, 0, buffer.Length)) > 0)
+                while ((samplesRead = reader.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    writer.Write(buffer, 0, bytesRead);
+                    writer.WriteSamples(buffer, 0, samplesRead);
                 }
             }
         }

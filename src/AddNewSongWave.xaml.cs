@@ -145,14 +145,14 @@ namespace MusicApp
                         string msg = "Want to save your changes?";
 
                         var ret_ = await ShowDialogMessage2(new YesNoCancelMsgBox("Save Changes", msg, true, true));
-                        // The dialog result is unboxed as a short. 1 means save, 3 means discard,
-                        // and any other value returns with the window left open. A non-short
-                        // result, such as the false that ShowDialogMessage2 returns on failure,
-                        // throws here and the outer catch returns.
-                        short m = (short)ret_;
+                        // Yes means save, No means discard,
+                        // and any other value returns with the window left open. A result that is
+                        // no MessageBoxResult, such as the false that ShowDialogMessage2 returns on
+                        // failure, throws here and the outer catch returns.
+                        MessageBoxResult m = (MessageBoxResult)ret_;
 
                         // YES 
-                        if (m == 1)
+                        if (m == MessageBoxResult.Yes)
                         {
                             // Stopping before saving means the temp WAV is finalized before the
                             // save handler reads it.
@@ -162,7 +162,7 @@ namespace MusicApp
                         else
                         {
                             // CANCEL 
-                            if (m == 3)
+                            if (m == MessageBoxResult.No)
                             {
                                 BtnStop_Click(sender, e);
 

@@ -121,17 +121,17 @@ namespace MusicApp
                         return;
                     }
                     string message = "Want to save your changes?";
-                    // The result is read as a short: 1 means save and 3 means discard and close.
+                    // Yes means save and No means discard and close.
                     // Any other value, such as cancel, leaves the window open with nothing
                     // changed.
                     var result = await ShowDialogMessage2(new YesNoCancelMsgBox("Save Changes", message, true, true, false, false));
-                    if ((short)result == 1)
+                    if ((MessageBoxResult)result == MessageBoxResult.Yes)
                     {
                         // BtnSave_Click is async void and is not awaited, so execution continues
                         // to the version-window block below while the save is still running.
                         this.BtnSave_Click(sender, e);
                     }
-                    else if ((short)result == 3)
+                    else if ((MessageBoxResult)result == MessageBoxResult.No)
                     {
                         _MainWin.SongView?.UpdateDisplaySongList(false, null);
                         PlaybackBtnController(false, true, true);
@@ -546,8 +546,7 @@ namespace MusicApp
                     _Song.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
                     _Song.Comments = TxtComments.Text;
 
-                    // The lyrics are stored as HTML converted from the editor's XAML. The version
-                    // branch stores raw XAML instead.
+                    // The lyrics are stored as HTML converted from the editor's XAML.
                     string lyrics_ = XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
 
                     _Song.Lyrics = lyrics_;
@@ -832,7 +831,7 @@ namespace MusicApp
                         versiondata.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
                         versiondata.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
                         versiondata.Comments = TxtComments.Text;
-                        versiondata.Lyrics = GetRichTextBoxContentAsXaml();
+                        versiondata.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
                         versiondata.LastEdited = DateTime.Now;
                         versiondata.UpdateLyricsTitle();
 
@@ -871,7 +870,7 @@ namespace MusicApp
                         _SelectedVersionSong.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
                         _SelectedVersionSong.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
                         _SelectedVersionSong.Comments = TxtComments.Text;
-                        _SelectedVersionSong.Lyrics = GetRichTextBoxContentAsXaml();
+                        _SelectedVersionSong.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
                         _SelectedVersionSong.LastEdited = DateTime.Now;
                         _SelectedVersionSong.UpdateLyricsTitle();
 

@@ -675,7 +675,7 @@ namespace MusicApp
 
                         string appPath = AppInfo.AppDataTempDirPath;
                         string sourceFilePath = System.IO.Path.Combine(appPath, "tmpRecording.wav");
-                        originalDUplicateFilePath = System.IO.Path.Combine(appPath, "tmpRecording.wav");
+                        originalDUplicateFilePath = System.IO.Path.Combine(appPath, "tmpRecordingDuplicate.wav");
                         if (File.Exists(sourceFilePath))
                         {
                             File.Delete(sourceFilePath);
@@ -726,7 +726,7 @@ namespace MusicApp
 
                             string appPath = AppInfo.AppDataTempDirPath;
                             string sourceFilePath = System.IO.Path.Combine(appPath, "tmpRecording.wav");
-                            originalDUplicateFilePath = System.IO.Path.Combine(appPath, "tmpRecording.wav");
+                            originalDUplicateFilePath = System.IO.Path.Combine(appPath, "tmpRecordingDuplicate.wav");
                             if (File.Exists(sourceFilePath))
                             {
                                 File.Delete(sourceFilePath);

@@ -1105,19 +1105,18 @@ namespace MusicApp
         }
 
         /// <summary>
-        /// Copies the float samples from AudioFileReader unchanged. The writer's format has to
-        /// match them, or the output will not play correctly.
+        /// Copies the float samples from AudioFileReader, converted to the writer's format.
         /// </summary>
         private async Task AppendFile(WaveFileWriter writer, string inputPath)
         {
             using (AudioFileReader reader = new AudioFileReader(inputPath))
             {
-                byte[] buffer = new byte[1024]; // Adjust buffer size as needed
-                int bytesRead;
+                float[] buffer = new float[1024]; // Adjust buffer size as needed
+                int samplesRead;
 
-                while ((bytesRead = reader.Read(buffer, 0, buffer.Length)) > 0)
+                while ((samplesRead = reader.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    writer.Write(buffer, 0, bytesRead);
+                    writer.WriteSamples(buffer, 0, samplesRead);
                 }
             }
         }

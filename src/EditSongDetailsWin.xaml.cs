@@ -1156,12 +1156,12 @@ namespace MusicApp
         {
             using (var reader = new AudioFileReader(inputPath))
             {
-                var buffer = new byte[1024];
-                int bytesRead;
+                float[] buffer = new float[1024];
+                int samplesRead;
 
-                while ((bytesRead = reader.Read(buffer, 0, buffer.Length)) > 0)
+                while ((samplesRead = reader.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    writer.Write(buffer, 0, bytesRead);
+                    writer.WriteSamples(buffer, 0, samplesRead);
                 }
             }
         }

@@ -136,11 +136,11 @@ namespace MusicApp
 
                         // Yes hands over to the save handler, which closes the window itself on
                         // success. Cancel falls through without closing anything.
-                        if ((short)result == (short)ResultDialog.yes)
+                        if ((short)(MessageBoxResult)result == (short)ResultDialog.yes)
                         {
                             BtnSave_Click(sender, e);
                         }
-                        else if ((short)result == (short)ResultDialog.no)
+                        else if ((short)(MessageBoxResult)result == (short)ResultDialog.no)
                         {
                         // No discards the edits. Reloading the session resets the form from the
                         // stored data before the windows are closed.
@@ -783,9 +783,8 @@ namespace MusicApp
                         _Song.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
                         _Song.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
                         _Song.Comments = TxtComments.Text;
-                        // In this branch the lyrics are stored as XAML, without the HTML
-                        // conversion used for the primary song.
-                        _Song.Lyrics = GetRichTextBoxContentAsXaml();
+                        // The lyrics are stored as HTML, as for the primary song.
+                        _Song.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
                         _Song.LastEdited = DateTime.Now;
                         _Song.UpdateLyricsTitle();
 
@@ -826,7 +825,7 @@ namespace MusicApp
                         _SelectedVersionSong.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
                         _SelectedVersionSong.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
                         _SelectedVersionSong.Comments = TxtComments.Text;
-                        _SelectedVersionSong.Lyrics = GetRichTextBoxContentAsXaml();
+                        _SelectedVersionSong.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
                         _SelectedVersionSong.LastEdited = DateTime.Now;
                         _SelectedVersionSong.UpdateLyricsTitle();
 

@@ -318,9 +318,9 @@ namespace MusicApp
                     updatedSong.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
                     updatedSong.Comments = TxtComments.Text;
 
-                    // Lyrics are stored as XAML from the rich text box. `UpdateLyricsTitle` runs
+                    // Lyrics are stored as HTML from the rich text box. `UpdateLyricsTitle` runs
                     // after they are set so it sees the new text.
-                    updatedSong.Lyrics = GetRichTextBoxContentAsXaml();
+                    updatedSong.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
                     updatedSong.LastEdited = DateTime.Now;
                     updatedSong.UpdateLyricsTitle();
                     updatedSong.AssociatedWithVersion = 1;
@@ -376,7 +376,7 @@ namespace MusicApp
                     updatedVersionSong.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
                     updatedVersionSong.Comments = TxtComments.Text;
 
-                    updatedVersionSong.Lyrics = GetRichTextBoxContentAsXaml();
+                    updatedVersionSong.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
                     updatedVersionSong.LastEdited = DateTime.Now;
                     updatedVersionSong.UpdateLyricsTitle();
                     config._SqliteManager.CreateTblMusicVersionDataIfNotAvailable();
@@ -632,7 +632,7 @@ namespace MusicApp
                     updatedSong.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
                     updatedSong.Comments = TxtComments.Text;
 
-                    updatedSong.Lyrics = GetRichTextBoxContentAsXaml();
+                    updatedSong.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
                     updatedSong.LastEdited = DateTime.Now;
                     updatedSong.UpdateLyricsTitle();
                     updatedSong.AssociatedWithVersion = 1;
@@ -683,7 +683,7 @@ namespace MusicApp
                     updatedVersionSong.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
                     updatedVersionSong.Comments = TxtComments.Text;
 
-                    updatedVersionSong.Lyrics = GetRichTextBoxContentAsXaml();
+                    updatedVersionSong.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
                     updatedVersionSong.LastEdited = DateTime.Now;
                     updatedVersionSong.UpdateLyricsTitle();
                     config._SqliteManager.CreateTblMusicVersionDataIfNotAvailable();

@@ -800,7 +800,7 @@ namespace MusicApp
             {
                 var currentLocation = AppInfo.AppDataTempDirPath;
                 string tempLocation = System.IO.Path.Combine(currentLocation, "tmpRecording.wav");
-                string tempLocation2 = System.IO.Path.Combine(currentLocation, "tmpRecording.wav");
+                string tempLocation2 = System.IO.Path.Combine(currentLocation, "tmpRecordingDuplicate.wav");
 
                 if (_IsRecording || _IsPaused)
                 {
@@ -820,7 +820,7 @@ namespace MusicApp
 
                         currentLocation = AppInfo.AppDataTempDirPath;
                         tempLocation = System.IO.Path.Combine(currentLocation, "tmpRecording.wav");
-                        tempLocation2 = System.IO.Path.Combine(currentLocation, "tmpRecording.wav");
+                        tempLocation2 = System.IO.Path.Combine(currentLocation, "tmpRecordingDuplicate.wav");
 
                         if (File.Exists(tempLocation))
                         {
@@ -831,8 +831,7 @@ namespace MusicApp
                             File.Delete(tempLocation2);
                         }
 
-                        // tempLocation and tempLocation2 are the same path, so the second
-                        // conversion overwrites the first.
+                        // The song is restored into the recording and its duplicate.
                         await ConvertMp3AndCopyFile(_OriginalSongPath, tempLocation);
                         await ConvertMp3AndCopyFile(_OriginalSongPath, tempLocation2);
 
@@ -875,7 +874,7 @@ namespace MusicApp
 
                             currentLocation = AppInfo.AppDataTempDirPath;
                             tempLocation = System.IO.Path.Combine(currentLocation, "tmpRecording.wav");
-                            tempLocation2 = System.IO.Path.Combine(currentLocation, "tmpRecording.wav");
+                            tempLocation2 = System.IO.Path.Combine(currentLocation, "tmpRecordingDuplicate.wav");
 
                             if (File.Exists(tempLocation))
                             {

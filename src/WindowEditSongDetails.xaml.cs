@@ -287,7 +287,7 @@ namespace MusicApp
                     updatedSong.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
                     updatedSong.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
                     updatedSong.Comments = TxtComments.Text;
-                    updatedSong.Lyrics = GetRichTextBoxContentAsXaml();
+                    updatedSong.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
                     updatedSong.LastEdited = DateTime.Now;
 
                     updatedSong.UpdateLyricsTitle();
@@ -353,7 +353,7 @@ namespace MusicApp
                     updatedSong.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
                     updatedSong.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
                     updatedSong.Comments = TxtComments.Text;
-                    updatedSong.Lyrics = GetRichTextBoxContentAsXaml();
+                    updatedSong.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
                     updatedSong.LastEdited = DateTime.Now;
 
                     updatedSong.UpdateLyricsTitle();
@@ -635,7 +635,7 @@ namespace MusicApp
                     updatedSong.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
                     updatedSong.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
                     updatedSong.Comments = TxtComments.Text;
-                    updatedSong.Lyrics = GetRichTextBoxContentAsXaml();
+                    updatedSong.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
                     updatedSong.LastEdited = DateTime.Now;
 
                     updatedSong.UpdateLyricsTitle();
@@ -690,7 +690,7 @@ namespace MusicApp
                     updatedSong.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
                     updatedSong.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
                     updatedSong.Comments = TxtComments.Text;
-                    updatedSong.Lyrics = GetRichTextBoxContentAsXaml();
+                    updatedSong.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
                     updatedSong.LastEdited = DateTime.Now;
 
                     updatedSong.UpdateLyricsTitle();

@@ -150,9 +150,9 @@ namespace MusicApp.Converters
 					}
 					else if (xmlReader.NodeType == XmlNodeType.Text)
 					{
-						// Trimming removes spaces at run edges, so "Hello " followed by a bold
-						// "world" becomes "Helloworld".
-						string text = xmlReader.Value.Trim(); // Trim any unnecessary whitespace
+						// Spaces at run edges are kept, so "Hello " followed by a bold "world"
+						// stays "Hello <b>world</b>".
+						string text = xmlReader.Value;
 						if (text.Equals("[instrumental section]", StringComparison.OrdinalIgnoreCase))
 						{
 							htmlBuilder.Append(text);
@@ -229,9 +229,9 @@ namespace MusicApp.Converters
 				string tag = match.Groups[1].Value.ToLower(); // The tag name, e.g., b, i, u
 				// Text between the previous tag and this one is emitted before the tag takes
 				// effect, so it carries the formatting active up to that point.
-				string text = html.Substring(lastIndex, match.Index - lastIndex).Trim();
+				string text = html.Substring(lastIndex, match.Index - lastIndex);
 
-				if (!string.IsNullOrEmpty(text))
+				if (!string.IsNullOrWhiteSpace(text))
 				{
 					// If there's text before the tag, wrap it in a <Run> with the current formatting
 					if (!isParagraphOpen)
@@ -317,8 +317,8 @@ namespace MusicApp.Converters
 			}
 
 			// Add any remaining text after the last tag (with the current formatting)
-			string remainingText = html.Substring(lastIndex).Trim();
-			if (!string.IsNullOrEmpty(remainingText))
+			string remainingText = html.Substring(lastIndex);
+			if (!string.IsNullOrWhiteSpace(remainingText))
 			{
 				// Open paragraph if it's not already open
 				if (!isParagraphOpen)
