@@ -229,7 +229,7 @@ namespace MusicApp
                 if(newItem != null && newItem.Header != null && BtnPlayLyrics != null && BtnRhyme != null)
                 {
                     btnPanel.Visibility = newItem.Header.ToString() == "Lyrics" ? Visibility.Visible : Visibility.Hidden;
-                    btnSessionPanel.Visibility = newItem.Header.ToString() == "Sessions" ? Visibility.Visible : Visibility.Hidden;
+                    btnSessionPanel.Visibility = newItem.Header.ToString() == "Session" ? Visibility.Visible : Visibility.Hidden;
                     BtnRhyme.Visibility = config.IsRegistered ? Visibility.Visible : Visibility.Hidden;
                     BtnPrint.Visibility = config.IsRegistered ? Visibility.Visible : Visibility.Hidden;
                     // Version saving is offered only to registered licence types 4, 5 and 7, and
