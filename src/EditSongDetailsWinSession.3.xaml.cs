@@ -1,7 +1,6 @@
 using CSCore.CoreAudioAPI;
 using HtmlAgilityPack;
 using MusicApp.Converters;
-using MusicApp.Enums;
 using MusicApp.Models;
 using MusicApp.Models.CloudDrives;
 using MusicApp.Models.ContactDetails;
@@ -124,11 +123,11 @@ namespace MusicApp
 
                         // Yes hands over to the save handler, which closes the window itself on
                         // success. Cancel falls through without closing anything.
-                        if ((short)result == (short)ResultDialog.yes)
+                        if ((short)(MessageBoxResult)result == (short)ResultDialog.yes)
                         {
                             BtnSave_Click(sender, e);
                         }
-                        else if ((short)result == (short)ResultDialog.no)
+                        else if ((short)(MessageBoxResult)result == (short)ResultDialog.no)
                         {
                         // No discards the edits. Reloading the session resets the form from the
                         // stored data before the windows are closed.
@@ -359,10 +358,10 @@ namespace MusicApp
                         }
                     }
 
-                    // The cloud copy is deleted when the title changed or any file path is stored.
-                    // The local file has already been replaced or renamed by then, so the old
+                    // The cloud copy is deleted when the title of a song with a file changed.
+                    // The local file has already been renamed by then, so the old
                     // cloud id is dropped and the song is left without a cloud copy.
-                    if (getlyrics.FileName != TxtSongTitle.Text || !string.IsNullOrEmpty(filepath))//if song changed
+                    if (getlyrics.FileName != TxtSongTitle.Text && !string.IsNullOrEmpty(filepath))//if song changed
                     {
                         var fileid = _Song.FilePath;
                         ICloudDrive cloudDrive = null;
@@ -771,9 +770,8 @@ namespace MusicApp
                         _Song.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
                         _Song.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
                         _Song.Comments = TxtComments.Text;
-                        // In this branch the lyrics are stored as XAML, without the HTML
-                        // conversion used for the primary song.
-                        _Song.Lyrics = GetRichTextBoxContentAsXaml();
+                        // The lyrics are stored as HTML, as for the primary song.
+                        _Song.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
                         _Song.LastEdited = DateTime.Now;
                         _Song.UpdateLyricsTitle();
 
@@ -814,7 +812,7 @@ namespace MusicApp
                         _SelectedVersionSong.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
                         _SelectedVersionSong.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
                         _SelectedVersionSong.Comments = TxtComments.Text;
-                        _SelectedVersionSong.Lyrics = GetRichTextBoxContentAsXaml();
+                        _SelectedVersionSong.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
                         _SelectedVersionSong.LastEdited = DateTime.Now;
                         _SelectedVersionSong.UpdateLyricsTitle();
 
