@@ -727,27 +727,6 @@ namespace MusicApp.Views
             }
         }
 
-        private void closeWin()
-        {
-            try
-            {
-                // Check if the pause button is visible, change to play button state
-                if (_editSongDetailsWin.BtnOriginalVersionPause.Visibility == Visibility.Visible)
-                {
-                    _editSongDetailsWin.BtnOriginalVersionPlay.Visibility = Visibility.Visible;
-                    _editSongDetailsWin.BtnOriginalVersionPause.Visibility = Visibility.Collapsed;
-                }
-
-                // Recursive call to close window
-                closeWin();
-            }
-            catch (Exception ex)
-            {
-                // Handle any unexpected exceptions
-                throw;
-            }
-        }
-
         private void SliderVolume_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             try
@@ -1288,10 +1267,10 @@ namespace MusicApp.Views
                     // Enable song auto-play
                     config.SongAutoPlay = true;
 
-                    // Uncheck the checkbox in general settings view
+                    // Check the checkbox in general settings view
                     if (_MainWin.GeneralSettingsView != null)
                     {
-                        _MainWin.GeneralSettingsView.ChkAutoPlay.IsChecked = false;
+                        _MainWin.GeneralSettingsView.ChkAutoPlay.IsChecked = true;
                     }
 
                     // Save the updated configuration
@@ -1357,7 +1336,7 @@ namespace MusicApp.Views
                 // Update the checkbox in general settings view
                 if (_MainWin != null && _MainWin.GeneralSettingsView != null)
                 {
-                    _MainWin.GeneralSettingsView.ChkAutoPlay.IsChecked = true;
+                    _MainWin.GeneralSettingsView.ChkAutoPlay.IsChecked = false;
                 }
 
                 // Save the updated configuration
