@@ -948,6 +948,24 @@ namespace MusicApp.Models
             return tags;
         }
         /// <summary>
+        /// A file name fit for the cloud drive and the backup's temp folder: characters a file name
+        /// cannot hold become "_", and with makeUnique the current time is added before the
+        /// extension (backup_yyyy-MM-dd_HH-mm-ss.zip).
+        /// </summary>
+        public static string MakeCloudNameUniqueIfNeeded(string name, bool makeUnique)
+        {
+            foreach (char c in Path.GetInvalidFileNameChars())
+            {
+                name = name.Replace(c, '_');
+            }
+            if (makeUnique)
+            {
+                name = Path.GetFileNameWithoutExtension(name) + "_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + Path.GetExtension(name);
+            }
+            return name;
+        }
+
+        /// <summary>
         /// Format Byte size to KB, MB, GB
         /// </summary>
         /// <param name="byteCount"></param>

@@ -1,6 +1,5 @@
 using MusicApp.Models;
 using MusicApp.Models.CloudDrives;
-using MusicApp.ViewModels;
 
 using System;
 using System.Linq;

@@ -25,6 +25,12 @@ namespace MusicApp.Models.CloudDrives
             get; set;
         }
 
+        /// <summary>
+        /// The backup's folder inside its zip, and in the temp folder while it is restored: a named
+        /// backup keeps its files under its own file name.
+        /// </summary>
+        public string FilePath => FileName;
+
         public string Description
         {
             get; set;

@@ -271,13 +271,9 @@ namespace MusicApp.Models.CloudDrives
                 {
                     foreach (var song in config._Songs.Where(x => x.IsEnabled).ToList())
                     {
-                        string songNameToCompare = song.FileName;
-                        // Google Drive keeps the file name with its extension, so the local path's
-                        // file name is used for matching. Other drives match on FileName.
-                        if (config.ConnectedCloudDrive == CloudDriveOptions.GoogleDrive)
-                        {
-                            songNameToCompare = Path.GetFileName(song.FilePath);
-                        }
+                        // Cloud files carry the local file name with its extension, so the
+                        // local path's file name is used for matching.
+                        string songNameToCompare = Path.GetFileName(song.FilePath);
 
                         // An exact, case-sensitive name match. The first cloud file that matches
                         // wins.
@@ -323,11 +319,7 @@ namespace MusicApp.Models.CloudDrives
                 {
                     foreach (var song in config._AllVersionSongs.Where(x => x.IsEnabled).ToList())
                     {
-                        string songNameToCompare = song.FileName;
-                        if (config.ConnectedCloudDrive == CloudDriveOptions.GoogleDrive)
-                        {
-                            songNameToCompare = Path.GetFileName(song.FilePath);
-                        }
+                        string songNameToCompare = Path.GetFileName(song.FilePath);
 
                         // Versions match by substring. For example, "take" also matches
                         // "take2.mp3", so the wrong id can be taken.
@@ -718,9 +710,9 @@ namespace MusicApp.Models.CloudDrives
                 _cts.Token.ThrowIfCancellationRequested();
 
                 // A cloud file counts as already on the device when its name without extension
-                // matches a local song's FileName. Lyrics .txt files never count as existing here,
-                // so a .txt always gets through this check.
-                var existingSongOnDevice = config._Songs.FirstOrDefault(i => Path.GetFileNameWithoutExtension(i.FileName) == Path.GetFileNameWithoutExtension(songFileOnDrive.FileName) && Path.GetExtension(songFileOnDrive.FileName) != ".txt");
+                // matches a local song's FileName or file name. Lyrics .txt files never count as
+                // existing here, so a .txt always gets through this check.
+                var existingSongOnDevice = config._Songs.FirstOrDefault(i => (Path.GetFileNameWithoutExtension(i.FileName) == Path.GetFileNameWithoutExtension(songFileOnDrive.FileName) || Path.GetFileNameWithoutExtension(i.FilePath) == Path.GetFileNameWithoutExtension(songFileOnDrive.FileName)) && Path.GetExtension(songFileOnDrive.FileName) != ".txt");
 
                 // Only the four listed extensions are handled. The check is case-sensitive, so
                 // "Song.MP3" is skipped.
@@ -730,10 +722,9 @@ namespace MusicApp.Models.CloudDrives
                     string downloadDestination = AppInfo.AppSongDir;
                     string downloadPath = Path.Combine(downloadDestination, Path.GetFileName(songFileOnDrive.FileName));
                     string fileNameWithoutExtention = Path.GetFileNameWithoutExtension(downloadPath);
-                    // This lookup compares FileName with the extensionless cloud name directly.
-                    // That is a different test from the one used for existingSongOnDevice, and it
-                    // decides whether lyrics get merged into a local song.
-                    var existsingSongOnDevice = config._Songs.FirstOrDefault(x => x.FileName == Path.GetFileNameWithoutExtension(songFileOnDrive.FileName));
+                    // This lookup compares FileName, or the local file name, with the extensionless
+                    // cloud name directly. It decides whether lyrics get merged into a local song.
+                    var existsingSongOnDevice = config._Songs.FirstOrDefault(x => x.FileName == Path.GetFileNameWithoutExtension(songFileOnDrive.FileName) || Path.GetFileNameWithoutExtension(x.FilePath) == Path.GetFileNameWithoutExtension(songFileOnDrive.FileName));
                     string textFileContent = string.Empty;
 
                     var newMusicFile = new MusicFileData();
@@ -1109,7 +1100,7 @@ namespace MusicApp.Models.CloudDrives
                 if (await DownloadFile(song, _FilePath))
                 {
                     song.ItemTypeStr = "Downloaded successfully";
-                    song.Status = DriveItemStatus.Completed;
+                    song.Status = FileDownloadStatus.DOWNLOADED;
 
                     // The downloaded file's metadata is read back from disk and tagged with its
                     // cloud id, so later steps know it is already in the cloud.
@@ -1118,15 +1109,15 @@ namespace MusicApp.Models.CloudDrives
                     DownloadedSongs.Add(tempData);
                     return;
                 }
-                song.Status = DriveItemStatus.Failed;
+                song.Status = FileDownloadStatus.FAILED;
             }
             catch (OperationCanceledException)
             {
-                song.Status = DriveItemStatus.Failed;
+                song.Status = FileDownloadStatus.FAILED;
             }
             catch (Exception ex)
             {
-                song.Status = DriveItemStatus.Failed;
+                song.Status = FileDownloadStatus.FAILED;
                 // After a general failure the partial file is removed. A cancellation leaves the
                 // file in place.
                 Utility.RemoveFileIfExists(_FilePath);
@@ -1568,7 +1559,7 @@ namespace MusicApp.Models.CloudDrives
                 // because a newly created folder may not appear in the list straight away.
                 if (res == null)
                 {
-                    string rootDirId = await cloudDrive.CreateFolder("SongwritersdB");
+                    string rootDirId = await cloudDrive.CreateFolder(cloudDrive.CloudDriveBackupDirName);
                     if (!string.IsNullOrEmpty(rootDirId))
                     {
                         cloudDirList = await cloudDrive.GetDriveFolders(true);
@@ -1583,9 +1574,9 @@ namespace MusicApp.Models.CloudDrives
                             // can still go ahead.
                             res = new CloudDriveDirInfo
                             {
-                                DirName = "SongwritersdB",
+                                DirName = cloudDrive.CloudDriveBackupDirName,
                                 DirId = rootDirId,
-                                CloudDirPath = "/SongwritersdB"
+                                CloudDirPath = "/" + cloudDrive.CloudDriveBackupDirName
                             };
                         }
                     }
@@ -1810,22 +1801,22 @@ namespace MusicApp.Models.CloudDrives
                                             var song = new CloudSongFileModel(backupFile);
 
                                             res = await cloudDrive.DownloadFile(song, tmpDbFile);
-                                            if (_SongsCloudDir != null)
-                                            {
-                                                // The cloud song, version and mobile folders are
-                                                // deleted whether or not the download succeeded.
-                                                await cloudDrive.DeleteFolderById(_SongsCloudDir.DirId);
-                                            }
-                                            if (_VersionCloudDir != null)
-                                            {
-                                                await cloudDrive.DeleteFolderById(_VersionCloudDir.DirId);
-                                            }
-                                            if (_MobileSongsCloudDir != null)
-                                            {
-                                                await cloudDrive.DeleteFolderById(_MobileSongsCloudDir.DirId);
-                                            }
                                             if (res)
                                             {
+                                                // The cloud song, version and mobile folders are
+                                                // deleted once the backup is on this device.
+                                                if (_SongsCloudDir != null)
+                                                {
+                                                    await cloudDrive.DeleteFolderById(_SongsCloudDir.DirId);
+                                                }
+                                                if (_VersionCloudDir != null)
+                                                {
+                                                    await cloudDrive.DeleteFolderById(_VersionCloudDir.DirId);
+                                                }
+                                                if (_MobileSongsCloudDir != null)
+                                                {
+                                                    await cloudDrive.DeleteFolderById(_MobileSongsCloudDir.DirId);
+                                                }
                                                 // The database connection must be closed while the
                                                 // restored file replaces it, then reopened before
                                                 // settings are written back.
@@ -1895,20 +1886,22 @@ namespace MusicApp.Models.CloudDrives
                                             var song = new CloudSongFileModel(backupFile);
 
                                             res = await cloudDrive.DownloadFile(song, tmpDbFile);
-                                            if (_SongsCloudDir != null)
-                                            {
-                                                await cloudDrive.DeleteFolderById(_SongsCloudDir.DirId);
-                                            }
-                                            if (_VersionCloudDir != null)
-                                            {
-                                                await cloudDrive.DeleteFolderById(_VersionCloudDir.DirId);
-                                            }
-                                            if (_MobileSongsCloudDir != null)
-                                            {
-                                                await cloudDrive.DeleteFolderById(_MobileSongsCloudDir.DirId);
-                                            }
                                             if (res)
                                             {
+                                                // The cloud song, version and mobile folders are
+                                                // deleted once the backup is on this device.
+                                                if (_SongsCloudDir != null)
+                                                {
+                                                    await cloudDrive.DeleteFolderById(_SongsCloudDir.DirId);
+                                                }
+                                                if (_VersionCloudDir != null)
+                                                {
+                                                    await cloudDrive.DeleteFolderById(_VersionCloudDir.DirId);
+                                                }
+                                                if (_MobileSongsCloudDir != null)
+                                                {
+                                                    await cloudDrive.DeleteFolderById(_MobileSongsCloudDir.DirId);
+                                                }
                                                 config.CloseConnection();
                                                 await _zipConverter.CopyRestoreSinglezipFile(folderName, fileName);
                                                 config.OpenConnection();

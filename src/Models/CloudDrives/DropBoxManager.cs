@@ -60,7 +60,9 @@ namespace MusicApp.Models.CloudDrives
             LogWriter.Log("AuthenticateDrive", "Initialize");
             await Logout();
             DBB = new DropboxBase();
-            return await DBB.Run();
+            bool res = await DBB.Run();
+            CloudUserEmail = DBB.Email;
+            return res;
         }
 
         public async Task<bool> DeleteFilerequest(string filepathTodelete)
@@ -518,18 +520,52 @@ namespace MusicApp.Models.CloudDrives
             return files;
         }
         /// <summary>
-        /// fileId is not used; this always targets "backup.zip" in the "data" folder. True means
-        /// only that no exception was thrown.
+        /// Deletes the file with this id. True means only that no exception was thrown.
         /// </summary>
         public async Task<bool> DeleteFile(string fileId)
         {
             try
             {
-                await DBB.DeleteDropboxFile("data", "backup.zip");
+                await DBB.Delete(fileId);
                 return true;
             }
             catch (Exception EX)
             {
+                return false;
+            }
+        }
+
+        public Task<bool> DeleteFolderById(string folderId)
+        {
+            return DeleteFile(folderId);
+        }
+
+        public async Task<bool> RenameCloudFile(string newName, string cloudFileId)
+        {
+            try
+            {
+                return await DBB.Rename(cloudFileId, newName);
+            }
+            catch (Exception EX)
+            {
+                LogWriter.Log("ex RenameCloudFile", EX.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Access given by ChangeFilepermission is its shared link, so unsharing revokes that link;
+        /// email is not used.
+        /// </summary>
+        public async Task<bool> UnShareFile(string cloudFileId, string email)
+        {
+            try
+            {
+                return await DBB.RevokeSharedLink(cloudFileId);
+            }
+            catch (Exception EX)
+            {
+                LogWriter.Log("ex UnShareFile", EX.Message);
                 return false;
             }
         }

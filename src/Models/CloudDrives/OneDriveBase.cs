@@ -133,6 +133,87 @@ namespace MusicApp.Models.CloudDrives
             return res;
         }
 
+        internal async Task<bool> DeleteItem(string itemId)
+        {
+            try
+            {
+                await _OneDriveClient.Drive.Items[itemId].Request().DeleteAsync();
+                return true;
+            }
+            catch (Exception e)
+            {
+                PresentServiceException(e);
+            }
+            return false;
+        }
+
+        internal async Task<bool> RenameItem(string itemId, string newName)
+        {
+            try
+            {
+                await _OneDriveClient.Drive.Items[itemId].Request().UpdateAsync(new DriveItem { Name = newName });
+                return true;
+            }
+            catch (Exception e)
+            {
+                PresentServiceException(e);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// A view link anyone can open, or null.
+        /// </summary>
+        internal async Task<string> CreateShareLink(string itemId)
+        {
+            try
+            {
+                var permission = await _OneDriveClient.Drive.Items[itemId].CreateLink("view", "anonymous").Request().PostAsync();
+                return permission?.Link?.WebUrl;
+            }
+            catch (Exception e)
+            {
+                PresentServiceException(e);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Gives the email read access to the item; RemovePermission takes it back.
+        /// </summary>
+        internal async Task<bool> Invite(string itemId, string email)
+        {
+            try
+            {
+                await _OneDriveClient.Drive.Items[itemId].Invite(new[] { new DriveRecipient { Email = email } }, true, new[] { "read" }, true).Request().PostAsync();
+                return true;
+            }
+            catch (Exception e)
+            {
+                PresentServiceException(e);
+            }
+            return false;
+        }
+
+        internal async Task<bool> RemovePermission(string itemId, string email)
+        {
+            try
+            {
+                var permissions = await _OneDriveClient.Drive.Items[itemId].Permissions.Request().GetAsync();
+                var permission = permissions.FirstOrDefault(i => string.Equals(i.Invitation?.Email, email, StringComparison.OrdinalIgnoreCase));
+                if (permission != null)
+                {
+                    await _OneDriveClient.Drive.Items[itemId].Permissions[permission.Id].Request().DeleteAsync();
+                    return true;
+                }
+            }
+            catch (Exception e)
+            {
+                PresentServiceException(e);
+            }
+            return false;
+        }
+
         internal Task GetDriveInfo()
         {
             return null;

@@ -348,6 +348,133 @@ namespace MusicApp.Models.CloudDrives
             return driveFiles;
         }
 
+        public async Task<List<CloudDriveDirInfo>> GetSubFolder(CloudDriveDirInfo folder)
+        {
+            List<CloudDriveDirInfo> folders = null;
+            try
+            {
+                if (await _Client.LoadFolderFromId(folder.DirId))
+                {
+                    folders = _Client.Items.Where(i => i.Folder != null).Select(i => new CloudDriveDirInfo()
+                    {
+                        DirName = i.Name,
+                        DirId = i.Id,
+                        DirSize = i.Size
+                    }).ToList();
+                }
+            }
+            catch (Exception e)
+            {
+                LogWriter.Log("ex GetSubFolder", e.Message);
+            }
+            return folders;
+        }
+
+        /// <summary>
+        /// Creates (or finds) the app folder at the drive root with its songs and data folders.
+        /// </summary>
+        public async Task<bool> CreateCloudDriveRootFolder()
+        {
+            string rootId = await _Client.CreateFolder(_MusicDirName, "root");
+            if (string.IsNullOrEmpty(rootId))
+            {
+                return false;
+            }
+            return !string.IsNullOrEmpty(await _Client.CreateFolder("songs", rootId))
+                && !string.IsNullOrEmpty(await _Client.CreateFolder("data", rootId));
+        }
+
+        public Task<bool> DeleteFile(string fileId)
+        {
+            return _Client.DeleteItem(fileId);
+        }
+
+        /// <summary>
+        /// Deletes the copy of a local song in the app's songs folder, found by file name.
+        /// </summary>
+        public async Task<bool> DeleteFilerequest(string filepathTodelete)
+        {
+            if (await _Client.LoadFolderFromPath(_MusicDirName + "/songs"))
+            {
+                var file = _Client.Items.FirstOrDefault(i => i.File != null && i.Name == Path.GetFileName(filepathTodelete));
+                if (file != null)
+                {
+                    return await _Client.DeleteItem(file.Id);
+                }
+            }
+            return false;
+        }
+
+        public Task<bool> DeleteFolderById(string folderId)
+        {
+            return _Client.DeleteItem(folderId);
+        }
+
+        public Task<bool> RenameCloudFile(string newName, string cloudFileId)
+        {
+            return _Client.RenameItem(cloudFileId, newName);
+        }
+
+        /// <summary>
+        /// Modified time of the newest backup in the data folder under the given root folder, as
+        /// text, or null.
+        /// </summary>
+        public async Task<string> GetLastBackupDate(CloudDriveDirInfo folder)
+        {
+            if (await _Client.LoadFolderFromPath(folder.DirName + "/data"))
+            {
+                var lastBackup = _Client.Items.Where(i => i.File != null).OrderByDescending(i => i.LastModifiedDateTime).FirstOrDefault();
+                return lastBackup?.LastModifiedDateTime?.LocalDateTime.ToString();
+            }
+            return null;
+        }
+
+        public Task<string> GetSongShareLink(string cloudFileId)
+        {
+            return _Client.CreateShareLink(cloudFileId);
+        }
+
+        public Task<bool> ChangeFilepermission(string toUser, string cloudFileId)
+        {
+            return _Client.Invite(cloudFileId, toUser);
+        }
+
+        public Task<bool> UnShareFile(string cloudFileId, string email)
+        {
+            return _Client.RemovePermission(cloudFileId, email);
+        }
+
+        public Task<bool> Logout()
+        {
+            return Task.Run(() =>
+            {
+                try
+                {
+                    _Client.Signout();
+                    return true;
+                }
+                catch (Exception e)
+                {
+                    LogWriter.Log("ex Logout", e.Message);
+                }
+                return false;
+            });
+        }
+
+        public bool CancelTask()
+        {
+            bool res = false;
+            try
+            {
+                _CancelTokenSource.Cancel();
+                res = true;
+            }
+            catch (Exception)
+            {
+            }
+            return res;
+        }
+
         /// <summary>
         /// The upload location is decided in OneDriveBase from its SelectedItem.
         /// </summary>

@@ -1,7 +1,6 @@
 using MaterialDesignThemes.Wpf;
 using MusicApp.Models;
 using MusicApp.Models.CloudDrives;
-using MusicApp.Views.HistoryViews;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -270,11 +270,11 @@ namespace MusicApp.Views.CloudViews
                             // Percentage rounded to 2 places, e.g. 3 GB used of 15 GB gives 20.
                             progressValue = Math.Round((((double)data.UsedSpace) / ((double)data.TotalSpace)) * 100, 2);
                             ProgressDriveStorage.Value = progressValue;
-                            TxtDriveStorage.Text = data.UsedSpace.Value.ToFileSizeString() + " of " + data.TotalSpace.Value.ToFileSizeString() + " used";
+                            TxtDriveStorage.Text = Utility.ToFileSizeString(data.UsedSpace.Value) + " of " + Utility.ToFileSizeString(data.TotalSpace.Value) + " used";
                         }else
                         {
                             ProgressDriveStorage.Value = progressValue;
-                            TxtDriveStorage.Text = data.UsedSpace.Value.ToFileSizeString() + " used";
+                            TxtDriveStorage.Text = Utility.ToFileSizeString(data.UsedSpace.Value) + " used";
                         }
                         
                         ImgCloudDrive.Source = new BitmapImage(new Uri(Utility.GetCloudDriveImg(config.ConnectedCloudDrive), UriKind.Relative));
@@ -292,7 +292,7 @@ namespace MusicApp.Views.CloudViews
                         // and sent to the login page before the dialog is shown.
                         PerformLogout();
                         string msg = "Unable to connect to " + _DriveName + "?" + Environment.NewLine + "Please sign-in again to use cloud drive features.";
-                        await DialogHost.Show(new YesNoMsgBox("Sign-in required", msg, show_no: false));
+                        await DialogHost.Show(new YesNoMsgBox("Sign-in required", msg, true, false));
                     }
                 }
                 else
@@ -321,7 +321,7 @@ namespace MusicApp.Views.CloudViews
             try
             {
                 string msg = "Are you sure you would like to Logout from " + _DriveName + "?" + Environment.NewLine + "NOTE: Sharing and Sync features will not work after it.";
-                if ((bool)await DialogHost.Show(new YesNoMsgBox("Logout?", msg)))
+                if ((bool)await DialogHost.Show(new YesNoMsgBox("Logout?", msg, true, true)))
                 {
                     await PerformLogout();
                 }
@@ -427,7 +427,7 @@ namespace MusicApp.Views.CloudViews
                     // failure dialog is shown.
                     CloudDriveSyncControlActionHandler(this, true);
                     string msg = "Unable to start sync process. Please try again after some time.";
-                    await DialogHost.Show(new YesNoMsgBox("Sync Failed", msg, show_no: false));
+                    await DialogHost.Show(new YesNoMsgBox("Sync Failed", msg, true, false));
                     GridShowProgress.Visibility = Visibility.Collapsed;
                     AppProgressInitialize.IsIndeterminate = false;
                 }
@@ -449,7 +449,7 @@ namespace MusicApp.Views.CloudViews
                 {
                     CloudDriveSyncControlActionHandler(this, true);
                     string msg = "Unable to start sync process. Please try again after some time.";
-                    await DialogHost.Show(new YesNoMsgBox("Sync Failed", msg, show_no: false));
+                    await DialogHost.Show(new YesNoMsgBox("Sync Failed", msg, true, false));
                     GridShowProgress.Visibility = Visibility.Collapsed;
                     AppProgressInitialize.IsIndeterminate = false;
                 }
@@ -550,7 +550,7 @@ namespace MusicApp.Views.CloudViews
                     string msg = "Are you sure you would like to disable Auto Sync?" + Environment.NewLine + Environment.NewLine + "Note: Disabling auto sync will prevent syncing songs automatically from other devices.";
                     
                     if ((bool)await DialogHost.Show(new YesNoMsgBox("Disable Auto Sync?",
-                        msg, show_no: true,toggle_mode:true)))
+                        msg, true, true, false, true)))
                     {
                         res = false;
                     }

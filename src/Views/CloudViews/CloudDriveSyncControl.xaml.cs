@@ -1,6 +1,4 @@
 using MaterialDesignThemes.Wpf;
-using MusicApp.Enums;
-using MusicApp.Managers;
 using MusicApp.Models;
 using MusicApp.Models.CloudDrives;
 using System;

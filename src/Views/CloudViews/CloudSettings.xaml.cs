@@ -12,7 +12,6 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using IxnoNor.Views.Controls;
 
 using System.Diagnostics;
 using System.Net.Http;
