@@ -29,6 +29,7 @@ namespace MusicApp.Views
         CancellationTokenSource _Cts;
         private int songUpdateCount = 0;
         private List<MusicFileData> _MusicFiles;
+        private string _SongsFolderId;
 
         #endregion
 
@@ -120,7 +121,7 @@ namespace MusicApp.Views
                 List<CloudDriveDirInfo> _RootFolders = await _DriveManager.GetDriveFolders(true);
                 if (_RootFolders != null)
                 {
-                    appRootFolder = _RootFolders.FirstOrDefault(x => x.DirName == "SongwritersdB");
+                    appRootFolder = _RootFolders.FirstOrDefault(x => x.DirName == _DriveManager.CloudDriveBackupDirName);
                 }
                 // Check if songs exist on server
                 if (appRootFolder != null)
@@ -240,7 +241,7 @@ namespace MusicApp.Views
                         if (backupFolder != null)
                         {
                             IsBackupFolder = true;
-                            _ExistingFiles = await _DriveManager.GetFiles(backupFolder, false);
+                            _ExistingFiles = await _DriveManager.GetFilesforid(backupFolder, false);
                         }
                     }
 
@@ -260,11 +261,17 @@ namespace MusicApp.Views
                         }
                     }
 
+                    // Songs go into the app folder's songs folder, where the sync looks for them.
+                    if (backupFolder != null)
+                    {
+                        _SongsFolderId = (await _DriveManager.GetSubFolder(backupFolder))?.FirstOrDefault(i => i.DirName == AppInfo.CloudDriveSongsDirectoryName)?.DirId;
+                    }
+
                     // Start processing songs
                     UploadProgressBar.IsIndeterminate = false;
 
                     // Add songs
-                    foreach (MusicFileData song in getdata)
+                    foreach (MusicFileData song in _SongList)
                     {
                         // Each song's name is shown before its existence check, so skipped songs
                         // also flash past.
@@ -566,7 +573,7 @@ namespace MusicApp.Views
             try
             {
                 // Upload file
-                res = await _DriveManager.UploadFile(filePath, null);
+                res = await _DriveManager.UploadFile(filePath, _SongsFolderId);
             }
             catch (Exception ex)
             {

@@ -566,6 +566,14 @@ namespace MusicApp.Views.CloudViews
                 config.SaveSettings();
                 // The duration list is enabled only while auto sync is on.
                 UpdateSyncDurationSection();
+                if (res)
+                {
+                    CmbSyncDuration_SelectionChanged(CmbSyncDuration, null);
+                }
+                else
+                {
+                    durationTimer?.Stop();
+                }
             }
             catch (Exception) { }
 

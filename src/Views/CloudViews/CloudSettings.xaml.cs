@@ -35,7 +35,12 @@ namespace MusicApp.Views.CloudViews
         private MainWindow _MainWin;
 
         private bool _LoadOnce = true;
-        private Timer durationTimer;
+        /// <summary>
+        /// The auto-sync timer and the auto-backup timer, one of each per process, so a page
+        /// built later can stop the ones an earlier page started.
+        /// </summary>
+        private static Timer durationTimer;
+        private static Timer backupTimer;
         private HttpCom _client;
         private CloudDriveDirInfo _RootCloudDir;
         private CloudDriveDirInfo _DataCloudDir;
@@ -231,7 +236,7 @@ namespace MusicApp.Views.CloudViews
         }
 
         /// <summary>
-        /// Returns the first folder that GetDriveFolders(true) reports, creating a "IxnoNor"
+        /// Returns the first folder that GetDriveFolders(true) reports, creating the drive's app
         /// folder when none exists. Returns null when the creation returns no id.
         /// </summary>
         private async Task<CloudDriveDirInfo> GetCloudRootDir()
@@ -260,7 +265,7 @@ namespace MusicApp.Views.CloudViews
                 if (saveFolder == null)
                 {
                     // Create folder
-                    string dirId = await _DriveManager.CreateFolder("IxnoNor", null);
+                    string dirId = await _DriveManager.CreateFolder(_DriveManager.CloudDriveBackupDirName, null);
                     
                     if (!string.IsNullOrEmpty(dirId))
                     {
@@ -279,9 +284,9 @@ namespace MusicApp.Views.CloudViews
                             // can target the new folder even before listings include it.
                             saveFolder = new CloudDriveDirInfo
                             {
-                                DirName = "IxnoNor",
+                                DirName = _DriveManager.CloudDriveBackupDirName,
                                 DirId = dirId,
-                                CloudDirPath = "/IxnoNor"
+                                CloudDirPath = "/" + _DriveManager.CloudDriveBackupDirName
                             };
                         }
                     }
@@ -962,6 +967,15 @@ namespace MusicApp.Views.CloudViews
                 config.IsAutoSyncEnabled = enable;
                 config.SaveSettings();
                 UpdateSyncDurationSection();
+
+                if (enable)
+                {
+                    CmbSyncDuration_SelectionChanged(CmbSyncDuration, null);
+                }
+                else
+                {
+                    durationTimer?.Stop();
+                }
             }
             catch (Exception)
             {
@@ -1442,14 +1456,13 @@ namespace MusicApp.Views.CloudViews
                     return;
                 }
 
-                // This field is also assigned by CmbSyncDuration_SelectionChanged and
-                // TglEnableBackup_Click, so it always holds whichever timer was created last.
-                durationTimer = new Timer();
+                // TglEnableBackup_Click replaces or stops this timer.
+                backupTimer = new Timer();
                 // The interval is one hour: 60 * 60 * 1000 = 3600000 ms.
-                durationTimer.Interval = 60 * 60 * 1000; // 1 hour
-                durationTimer.AutoReset = true;
-                durationTimer.Elapsed += OnDurationTimerElapsed;
-                durationTimer.Start();
+                backupTimer.Interval = 60 * 60 * 1000; // 1 hour
+                backupTimer.AutoReset = true;
+                backupTimer.Elapsed += OnDurationTimerElapsed;
+                backupTimer.Start();
                 isTimerStarted = true;
                 config.IsDbBackupOn = true;
                 config.SaveSettings();
@@ -1469,13 +1482,17 @@ namespace MusicApp.Views.CloudViews
                 {
                     enable = true;
 
-                    durationTimer = new Timer();
-                    // The interval is five minutes: 5 * 60 * 1000 = 300000 ms. This replaces the
-                    // field reference without stopping any timer that was already assigned to it.
-                    durationTimer.Interval = 5 * 60 * 1000; // Upload after every 5 minute
-                    durationTimer.AutoReset = true;
-                    durationTimer.Elapsed += OnDurationTimerElapsed;
-                    durationTimer.Start();
+                    if (backupTimer != null)
+                    {
+                        backupTimer.Stop();
+                        backupTimer.Dispose();
+                    }
+                    backupTimer = new Timer();
+                    // The interval is five minutes: 5 * 60 * 1000 = 300000 ms.
+                    backupTimer.Interval = 5 * 60 * 1000; // Upload after every 5 minute
+                    backupTimer.AutoReset = true;
+                    backupTimer.Elapsed += OnDurationTimerElapsed;
+                    backupTimer.Start();
                 }
                 else
                 {
@@ -1484,10 +1501,10 @@ namespace MusicApp.Views.CloudViews
                     if ((bool)await DialogHost.Show(new YesNoMsgBox("Disable Auto Backup?", message, true, true, false, true, false, false)))
                     {
                        
-                        if (durationTimer != null)
+                        if (backupTimer != null)
                         {
-                            durationTimer.Stop();
-                            durationTimer.Dispose();
+                            backupTimer.Stop();
+                            backupTimer.Dispose();
                         }
                         enable = false;
 
