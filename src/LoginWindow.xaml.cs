@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using MusicApp.Models;
-using MusicApp.ViewModels;
 using MusicApp.Views.LoginRegisterViews;
 
 namespace MusicApp

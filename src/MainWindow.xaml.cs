@@ -22,6 +22,11 @@ namespace MusicApp
         /// </summary>
         public bool CheckForAppUpdate { get; set; }
 
+        /// <summary>
+        /// The devices page, once shown; ActivationWin refreshes it after an activation.
+        /// </summary>
+        public Views.SettingsViews.ActiveUserList ActiveUserList { get; set; }
+
         public MainWindow()
         {
             InitializeComponent();
@@ -68,6 +73,18 @@ namespace MusicApp
                 switch (view)
                 {
                 }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public void BtnActivateLicense_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                ActivationWin activationWin = new ActivationWin();
+                activationWin.ShowDialog();
             }
             catch (Exception)
             {

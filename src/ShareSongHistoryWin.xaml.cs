@@ -365,7 +365,7 @@ namespace MusicApp
         {
             try
             {
-                return await DialogHost.Show(msgBox, "WinDialogHost111");
+                return await DialogHost.Show(msgBox, "WinDialogHost11");
             }
             catch (Exception) { }
 

@@ -9,8 +9,7 @@ using System.Windows.Controls;
 using MusicApp.Models.CloudDrives;
 using MusicApp.Models.APIModels;
 using MusicApp.Views.CloudViews;
-using static MusicApp.Models.VersionModel;
-using MusicApp.ReUsableCode.ReUsableWindows;
+using MusicApp.Models.VersionModel;
 using Newtonsoft.Json;
 using System.IO; 
 

@@ -13,7 +13,6 @@ using System.Windows.Media.Animation;
 using CSCore.CoreAudioAPI;
 using NAudio.Wave;
 using NAudio.CoreAudioApi;
-using MusicApp.Resources.Theme;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using System.Diagnostics.CodeAnalysis;

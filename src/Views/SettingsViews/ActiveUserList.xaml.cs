@@ -5,14 +5,12 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using MusicApp.Models;
-using MusicApp.UserControls;
 using System.Collections.ObjectModel;
 using MusicApp.Models.APIModels;
 using Microsoft.VisualBasic.Devices;
 using MaterialDesignThemes.Wpf;
 using Microsoft.VisualBasic.Logging;
 using static MusicApp.Models.Configuration;
-using MusicApp.Models.Services;
 using System.Timers;
 
 namespace MusicApp.Views.SettingsViews

@@ -1,6 +1,5 @@
 using MusicApp.Models;
 using MusicApp.Models.ContactDetails;
-using MusicApp.Models.SqliteManager;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -83,7 +82,7 @@ namespace MusicApp.Views.SettingsViews
             }
             else
             {
-                TxtFirstName.ClearValue(BorderBrushProperty);
+                TxtFirstName.ClearValue(Control.BorderBrushProperty);
                 ErrFirstName.Visibility = Visibility.Collapsed;
             }
 
@@ -96,7 +95,7 @@ namespace MusicApp.Views.SettingsViews
             }
             else
             {
-                TxtLastName.ClearValue(BorderBrushProperty);
+                TxtLastName.ClearValue(Control.BorderBrushProperty);
                 ErrLastName.Visibility = Visibility.Collapsed;
             }
 
@@ -119,7 +118,7 @@ namespace MusicApp.Views.SettingsViews
             }
             else
             {
-                TxtEmail.ClearValue(BorderBrushProperty);
+                TxtEmail.ClearValue(Control.BorderBrushProperty);
                 ErrEmail.Visibility = Visibility.Collapsed;
             }
 
@@ -176,9 +175,9 @@ namespace MusicApp.Views.SettingsViews
                 ErrEmail.Visibility = Visibility.Collapsed;
 
                 // Reset border colors
-                TxtFirstName.ClearValue(BorderBrushProperty);
-                TxtLastName.ClearValue(BorderBrushProperty);
-                TxtEmail.ClearValue(BorderBrushProperty);
+                TxtFirstName.ClearValue(Control.BorderBrushProperty);
+                TxtLastName.ClearValue(Control.BorderBrushProperty);
+                TxtEmail.ClearValue(Control.BorderBrushProperty);
             }
 
         }
@@ -202,12 +201,12 @@ namespace MusicApp.Views.SettingsViews
             {
                 // Prompt confirmation
                 string msg = $"Delete {contact.FirstName} {contact.LastName}?";
-                // The cast assumes the dialog returns a YesNoCancelResult. ShowDialogMessage2
+                // The cast assumes the dialog returns a MessageBoxResult. ShowDialogMessage2
                 // returns the boolean false on error, and that cast would throw here.
-                YesNoCancelResult result = (YesNoCancelResult)await ShowDialogMessage2
+                MessageBoxResult result = (MessageBoxResult)await ShowDialogMessage2
                     (new YesNoCancelMsgBox("Confirm Delete!!",
                     msg, true, true, false, false));
-                if (result == YesNoCancelResult.Yes)
+                if (result == MessageBoxResult.Yes)
                 {
                     bool deleted = config._SqliteManager.DeleteContact(contact.ContactId);
                     if (deleted)
@@ -282,7 +281,7 @@ namespace MusicApp.Views.SettingsViews
             }
             else
             {
-                TxtFirstName.ClearValue(BorderBrushProperty);
+                TxtFirstName.ClearValue(Control.BorderBrushProperty);
                 ErrFirstName.Visibility = Visibility.Collapsed;
             }
         }
@@ -296,7 +295,7 @@ namespace MusicApp.Views.SettingsViews
             }
             else
             {
-                TxtLastName.ClearValue(BorderBrushProperty);
+                TxtLastName.ClearValue(Control.BorderBrushProperty);
                 ErrLastName.Visibility = Visibility.Collapsed;
             }
         }
@@ -315,7 +314,7 @@ namespace MusicApp.Views.SettingsViews
             }
             else
             {
-                TxtEmail.ClearValue(BorderBrushProperty);
+                TxtEmail.ClearValue(Control.BorderBrushProperty);
                 ErrEmail.Visibility = Visibility.Collapsed;
             }
         }

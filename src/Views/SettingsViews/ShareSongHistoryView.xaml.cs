@@ -59,7 +59,7 @@ namespace MusicApp.Views.SettingsViews
             {
                 // Without a cloud drive, only the message changes. The list starts hidden in XAML,
                 // so the message stays visible.
-                if (config.ConnectedCloudDrive != Configuration.CloudDrive.None)
+                if (config.ConnectedCloudDrive != CloudDriveOptions.None)
                 {
                     await FetchShareSongHistory();
                     // Runs after every fetch, even one that returned false, so an empty collection
@@ -195,7 +195,7 @@ namespace MusicApp.Views.SettingsViews
                         {
                             string sMsg = $"Are you sure you wish to unshare this song details?";
                             var yesnoMsg = new YesNoMsgBox("Share song", sMsg,
-                                bShowCancel: true);
+                                isYesNoDialog: true);
                             // The dialog result is cast to bool. A null result throws into the
                             // catch below, so nothing is unshared.
                             if ((bool)await MaterialDesignThemes.Wpf.DialogHost.Show(yesnoMsg) == true)
@@ -204,8 +204,7 @@ namespace MusicApp.Views.SettingsViews
                                 await _client.SongUnshare(new ReqSongUnshare { Email = config.Email, SongSharingCode = currentSong.SharingCode });
                                 ShowHideProgress(true);
                                 sMsg = $"Song unshared successfully.";
-                                var yesnoMsg2 = new YesNoMsgBox("Share song", sMsg,
-                                    bShowOk: true);
+                                var yesnoMsg2 = new YesNoMsgBox("Share song", sMsg);
                                 await MaterialDesignThemes.Wpf.DialogHost.Show(yesnoMsg2);
                                 // The row is removed only after the request and the result dialog
                                 // have finished. UpdateStatus brings the message back when the

@@ -73,7 +73,7 @@ namespace MusicApp.Views.SwitchWarningView
                 // ShowDialog returns a nullable bool, and Value throws if it is null.
                 if (result.Value)
                 {
-                    this.config.SaveIsEnabledStatusInDB(isEnable: false);
+                    this.config.SaveIsEnabledStatusInDB(shouldEnableAllSongs: false);
                     this.config.RemoveLicenseData(this.config.LicenseKey);
                 }
             }
