@@ -1,12 +1,9 @@
 using CSCore;
 using CSCore.Codecs.WAV;
 using CSCore.CoreAudioAPI;
-using GoogleAuth;
 using MusicApp.Models;
 using MusicApp.Models.CloudDrives;
-using MusicApp.Models.Hashing;
 using MusicApp.Models.MediaPlayer;
-using MusicApp.Models.Music;
 using MusicApp.Models.Recording;
 using MusicApp.Models.VersionModel;
 using Newtonsoft.Json;
@@ -31,10 +28,10 @@ using ComboBox = System.Windows.Controls.ComboBox;
 using File = System.IO.File;
 using Image = System.Windows.Controls.Image;
 using MediaPlayer = System.Windows.Media.MediaPlayer;
-using Message = MusicApp.Models.Message;
 using Path = System.IO.Path;
 using RichTextBox = System.Windows.Controls.RichTextBox;
 using Timer = System.Timers.Timer;
+using VersionModel = MusicApp.Models.VersionModel;
 
 namespace MusicApp
 {

@@ -1,6 +1,5 @@
 using MusicApp.Models;
 using MusicApp.Models.VersionModel;
-using MusicApp.Models.VersionModel.Implementation;
 using NAudio.FileFormats.Mp3;
 using NAudio.Utils;
 using NAudio.Wave;
@@ -13,6 +12,7 @@ using System.Media;
 using System.Runtime.Remoting.Messaging;
 using System.Windows;
 using System.Windows.Controls;
+using VersionModel = MusicApp.Models.VersionModel;
 
 namespace MusicApp
 {

@@ -1,7 +1,5 @@
 using MaterialDesignThemes.Wpf;
 using MusicApp.Models;
-using MusicApp.PlaybackServices;
-using MusicApp.ViewModels;
 using NAudio.Wave;
 using System;
 using System.Collections.Generic;
@@ -15,6 +13,7 @@ using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using System.Xml;
+using VersionModel = MusicApp.Models.VersionModel;
 
 namespace MusicApp
 {

@@ -5,11 +5,8 @@ using MusicApp.Enums;
 using MusicApp.Models;
 using MusicApp.Models.CloudDrives;
 using MusicApp.Models.ContactDetails;
-using MusicApp.Models.ExtensionFileTypes;
 using MusicApp.Models.SessionModel;
 using MusicApp.Models.VersionModel;
-using MusicApp.Resources;
-using MusicApp.ThemesMode;
 using MusicApp.Views;
 using NAudio.Wave;
 using System;
@@ -32,20 +29,7 @@ namespace MusicApp
         /// </summary>
         public string ConvertHtmlToText(string htmlString)
         {
-            if (string.IsNullOrWhiteSpace(htmlString))
-            {
-                return string.Empty;
-            }
-            // InnerText drops the tags but leaves entities such as &amp; encoded, so decoding has
-            // to run after the text is taken out of the document.
-            var doc = new HtmlAgilityPack.HtmlDocument();
-            doc.LoadHtml(htmlString);
-
-            // Decode the HTML and convert it to plain text
-            string plainText = WebUtility.HtmlDecode(doc.DocumentNode.InnerText);
-
-            // Trim any excess whitespace
-            return plainText.Trim();
+            return XamlConverter.ConvertHtmlToText(htmlString);
         }
 
         //Cancel Button
