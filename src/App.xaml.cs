@@ -26,6 +26,13 @@ namespace MusicApp
         {
             try 
             {
+                // With no signed-in user the sign-in window opens instead; LoginView opens the
+                // main window after a sign-in.
+                if (string.IsNullOrEmpty(config.UserEmail) || string.IsNullOrEmpty(config.Token))
+                {
+                    new LoginWindow().Show();
+                    return;
+                }
                 MainWindow objMainWindow = new MainWindow();
                 App.Current.MainWindow = objMainWindow;
                 objMainWindow.Show();

@@ -1115,7 +1115,7 @@ namespace MusicApp.Views
             try
             {
                 string message = "Are you sure you wish to signout from IxnoNor.";
-                var result = await MaterialDesignThemes.Wpf.DialogHost.Show(new YesNoMsgBox("Signout!", message, hasMajorMessage: false, hasFormattedMessage: true));
+                var result = await MaterialDesignThemes.Wpf.DialogHost.Show(new YesNoMsgBox("Signout!", message, false, true));
 
                 // The dialog result is cast to bool. A null result throws and is caught, so
                 // nothing is cleared.

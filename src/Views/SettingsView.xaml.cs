@@ -88,6 +88,10 @@ namespace MusicApp.Views
                 {
                     FrameMain.Navigate(new SettingsViews.SettingsDbBackupView());
                 }
+                else if (MainWinTab.SelectedIndex == 7)
+                {
+                    FrameMain.Navigate(new SettingsViews.ShareSongHistoryView());
+                }
 
             }
             catch (Exception ex) { }

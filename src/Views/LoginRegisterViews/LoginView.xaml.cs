@@ -122,6 +122,9 @@ namespace MusicApp.Views.LoginRegisterViews
                             // The subscription is validated before the main window is built, so
                             // the main window opens with current licence state.
                             await myclient.ValidateSubscription();
+                            // The licence row carries the signed-in email, which the start reads
+                            // back into Email and UserEmail.
+                            config.SetLicenseData();
                             if (ChkRememberMe.IsChecked == true)
                             {
                                 config.RememberMe = true;

@@ -10,6 +10,7 @@ using System.Data.SQLite;
 using System.Windows.Interop;
 using Dropbox.Api;
 using Dropbox.Api.Files;
+using Dropbox.Api.Sharing;
 using MusicApp.Models.APIModels;
 using CSCore.CoreAudioAPI;
 using NAudio.Wave.SampleProviders;
