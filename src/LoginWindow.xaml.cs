@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using MusicApp.Models;
-using MusicApp.ViewModels;
 using MusicApp.Views.LoginRegisterViews;
 
 namespace MusicApp
@@ -88,7 +87,7 @@ namespace MusicApp
                 {
                     TxtVersion.Text = "v" + config.AppVersion.ToString();
                 }
-                SwitchScreen(true);
+                SwitchScreen(false);
             }
             catch (Exception)
             {
