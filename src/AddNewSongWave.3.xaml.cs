@@ -1,7 +1,6 @@
 using CSCore.CoreAudioAPI;
 using CSCore.SoundOut;
 using HtmlAgilityPack;
-using MaterialDesignColors.WpfExample.Domain;
 using MaterialDesignThemes.Wpf;
 using Microsoft.VisualBasic;
 using Microsoft.Win32;
@@ -955,7 +954,7 @@ namespace MusicApp
                             BtnListenPause_Click(sender, null);
                             BtnBackward_Click(sender, null);
                             _SongPlayTimer.Stop();
-                            Reset_Click(sender, null);
+                            ResetPlayback_Click(sender, null);
                         }
                     }
 

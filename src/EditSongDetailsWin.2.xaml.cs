@@ -1,12 +1,9 @@
 using CSCore;
 using CSCore.Codecs.WAV;
 using CSCore.CoreAudioAPI;
-using GoogleAuth;
 using MusicApp.Models;
 using MusicApp.Models.CloudDrives;
-using MusicApp.Models.Hashing;
 using MusicApp.Models.MediaPlayer;
-using MusicApp.Models.Music;
 using MusicApp.Models.Recording;
 using MusicApp.Models.VersionModel;
 using Newtonsoft.Json;
@@ -31,10 +28,10 @@ using ComboBox = System.Windows.Controls.ComboBox;
 using File = System.IO.File;
 using Image = System.Windows.Controls.Image;
 using MediaPlayer = System.Windows.Media.MediaPlayer;
-using Message = MusicApp.Models.Message;
 using Path = System.IO.Path;
 using RichTextBox = System.Windows.Controls.RichTextBox;
 using Timer = System.Timers.Timer;
+using VersionModel = MusicApp.Models.VersionModel;
 
 namespace MusicApp
 {
@@ -199,7 +196,7 @@ namespace MusicApp
 
                 // All playback buttons start disabled and are enabled only after the temp copies
                 // are written; if a conversion throws, the catch below leaves them disabled.
-                PlaybackBtnController(isPlayEnabled: false, isPauseEnabled: false, isStopEnabled: false);
+                PlaybackBtnController(false, false, false);
 
                 if (_Song != null)
                 {
@@ -217,7 +214,7 @@ namespace MusicApp
                     // The player opens the song's own path, not the temp WAV copies, on the
                     // current _MMDevice.
                     _musicPlayer.Open(_OriginalSongPath, _MMDevice);
-                    PlaybackBtnController(isPlayEnabled: true, isPauseEnabled: false, isStopEnabled: false);
+                    PlaybackBtnController(true, false, false);
                 }
                 else if (_SelectedVersionSong != null)
                 {
@@ -231,7 +228,7 @@ namespace MusicApp
                     await ConvertMp3AndCopyFile(_SelectedVersionSong.FilePath, duplicateFilePath);
 
 
-                    PlaybackBtnController(isPlayEnabled: true, isPauseEnabled: false, isStopEnabled: false);
+                    PlaybackBtnController(true, false, false);
                 }
             }
             catch (Exception ex)

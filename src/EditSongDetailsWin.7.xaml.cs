@@ -3,18 +3,12 @@ using CSCore.Codecs.WAV;
 using CSCore.CoreAudioAPI;
 using CSCore.SoundIn;
 using CSCore.Streams;
-using CSCore.Win32;
 using HtmlAgilityPack;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
 using MusicApp.Converters;
 using MusicApp.Models;
-using MusicApp.Models.Articulate;
-using MusicApp.Models.Database;
-using MusicApp.Models.Synonyms;
-using MusicApp.Models.YouTube;
 using MusicApp.Views;
-using MusicApp.Views.Lyrics;
 using MusicApp.Views.NagViews;
 using NAudio.Wave;
 using Newtonsoft.Json.Linq;
@@ -35,6 +29,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 
 using WinForms = System.Windows.Forms;
+using VersionModel = MusicApp.Models.VersionModel;
 
 namespace MusicApp
 {
@@ -574,7 +569,7 @@ namespace MusicApp
                     // file is set only when _Song or _SelectedVersionSong is set; with neither,
                     // this throws and the outer catch skips the rest of the stop sequence,
                     // including the merge.
-                    TxtRecFileSize.Text = file.Length.ToFileSizeString();
+                    TxtRecFileSize.Text = Utility.ToFileSizeString(file.Length);
                     TxtTotalLength.Text = time.Hours.ToString("00") + ":" +
                                         time.Minutes.ToString("00") + ":" +
                                         time.Seconds.ToString("00"); ;
@@ -583,7 +578,7 @@ namespace MusicApp
 
                     // Merging and reloading happen only if the loader reports true and the window
                     // is not closing, so a close during stop leaves the temp files as they are.
-                    if (await loadder(true) && !_IsClose)
+                    if (await ShowLoadingOverlay(true) && !_IsClose)
                     {
                         await ProcessAudioFilesAsync(sender, e);
 
@@ -604,7 +599,7 @@ namespace MusicApp
             {
                 _IsDontSplitAudio = false;
                 await Task.Delay(5000);
-                await loadder(false);
+                await ShowLoadingOverlay(false);
             }
         }
 
@@ -680,7 +675,7 @@ namespace MusicApp
 
                         string appPath = AppInfo.AppDataTempDirPath;
                         string sourceFilePath = System.IO.Path.Combine(appPath, "tmpRecording.wav");
-                        originalDUplicateFilePath = System.IO.Path.Combine(appPath, "tmpRecording.wav");
+                        originalDUplicateFilePath = System.IO.Path.Combine(appPath, "tmpRecordingDuplicate.wav");
                         if (File.Exists(sourceFilePath))
                         {
                             File.Delete(sourceFilePath);
@@ -731,7 +726,7 @@ namespace MusicApp
 
                             string appPath = AppInfo.AppDataTempDirPath;
                             string sourceFilePath = System.IO.Path.Combine(appPath, "tmpRecording.wav");
-                            originalDUplicateFilePath = System.IO.Path.Combine(appPath, "tmpRecording.wav");
+                            originalDUplicateFilePath = System.IO.Path.Combine(appPath, "tmpRecordingDuplicate.wav");
                             if (File.Exists(sourceFilePath))
                             {
                                 File.Delete(sourceFilePath);
@@ -926,7 +921,7 @@ namespace MusicApp
                 if (_Song != null)
                 {
                     GridShade.Visibility = Visibility.Visible;
-                    TagAlbumsWin tagSongWin = new TagAlbumsWin(_Song, isFromEditSongdetailWin : true)
+                    TagAlbumsWin tagSongWin = new TagAlbumsWin(_Song, true)
                     {
                         Owner = _MainWin,
                         WindowStartupLocation = WindowStartupLocation.CenterOwner

@@ -1,13 +1,9 @@
-using Dropbox.Api;
-using Dropbox.Api.Files;
 using HtmlAgilityPack;
 using Ionic.Zip;
 using MusicApp.Models;
 using MusicApp.Models.VersionModel;
-using MusicApp.Views.OwnerInvitation_View;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
-using RingingDesk.Models;
 using System;
 using System.IO.Compression;
 using System.IO;
@@ -31,16 +27,13 @@ using CSCore.SoundOut;
 using CSCore;
 using CSCore.CoreAudioAPI;
 using System.Windows.Interop;
-using CSCore.Streams.Effects;
 using CSCore.Streams;
-using CSCore.DSP;
 using CSCore.Codecs;
 using static MusicApp.Models.Utility;
 using System.Windows.Media.Media3D;
 using NAudio.Lame;
 using CSCore.SoundIn;
 using System.Reactive.Disposables;
-using MusicApp.Models.PreRecordingsModel;
 using System.Windows.Shapes;
 using Line = System.Windows.Shapes.Line;
 using Path = System.IO.Path;
@@ -712,9 +705,9 @@ namespace MusicApp
                             {
                                 // The loader is shown around the split because SplitAudio reads
                                 // and writes the whole file.
-                                await loadder(true);
+                                await ShowLoadingOverlay(true);
                                 await SplitAudio(filePath, splitTimeSeconds);
-                                await loadder(false);
+                                await ShowLoadingOverlay(false);
                             }
                         }
                         if (File.Exists(filePath))
@@ -744,8 +737,8 @@ namespace MusicApp
                             // Check if the current time is not equal to the total time
                             if (totalTime != currentTime || totalTime > currentTime)
                             {
-                                await loadder(true);
-                                await loadder(false);
+                                await ShowLoadingOverlay(true);
+                                await ShowLoadingOverlay(false);
 
                             }
                         }
@@ -1112,19 +1105,18 @@ namespace MusicApp
         }
 
         /// <summary>
-        /// Copies the float samples from AudioFileReader unchanged. The writer's format has to
-        /// match them, or the output will not play correctly.
+        /// Copies the float samples from AudioFileReader, converted to the writer's format.
         /// </summary>
         private async Task AppendFile(WaveFileWriter writer, string inputPath)
         {
             using (AudioFileReader reader = new AudioFileReader(inputPath))
             {
-                byte[] buffer = new byte[1024]; // Adjust buffer size as needed
-                int bytesRead;
+                float[] buffer = new float[1024]; // Adjust buffer size as needed
+                int samplesRead;
 
-                while ((bytesRead = reader.Read(buffer, 0, buffer.Length)) > 0)
+                while ((samplesRead = reader.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    writer.Write(buffer, 0, bytesRead);
+                    writer.WriteSamples(buffer, 0, samplesRead);
                 }
             }
         }

@@ -1,7 +1,5 @@
 using MaterialDesignThemes.Wpf;
 using MusicApp.Models;
-using MusicApp.PlaybackServices;
-using MusicApp.ViewModels;
 using NAudio.Wave;
 using System;
 using System.Collections.Generic;
@@ -15,6 +13,7 @@ using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using System.Xml;
+using VersionModel = MusicApp.Models.VersionModel;
 
 namespace MusicApp
 {
@@ -237,13 +236,13 @@ namespace MusicApp
         {
             try
             {
-                if (config.ConnectedCloudDrive == Enums.CloudDrive.NoDrive)
+                if (config.ConnectedCloudDrive == CloudDriveOptions.None)
                 {
                     this.Close();
                     var msg = "You are not connected to any Cloud Drive currently." + Environment.NewLine +
                         "Please go to Cloud Drive section and login to use share feature." + Environment.NewLine +
                         "After connecting to drive, please sync it manually to" + Environment.NewLine + "enable sharing.";
-                    await DialogHost.Show(new YesNoMsgBox("Share Song", msg, showCancelButton: true));
+                    await DialogHost.Show(new YesNoMsgBox("Share Song", msg, true, false));
                     return;
                 }
                 else if (cloudManager.cloudDrive == null)
@@ -254,7 +253,7 @@ namespace MusicApp
                     {
                         var msg = "Unable to connect with " + Utility.GetCloudDriveName(config.ConnectedCloudDrive) + "." + Environment.NewLine +
                        "Please go to Cloud Drive section and login to use share feature.";
-                        await DialogHost.Show(new YesNoMsgBox("Unable to connect", msg, showCancelButton: true));
+                        await DialogHost.Show(new YesNoMsgBox("Unable to connect", msg, true, false));
                         return;
                     }
 

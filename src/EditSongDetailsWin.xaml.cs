@@ -2,21 +2,11 @@ using CSCore;
 using CSCore.CoreAudioAPI;
 using CSCore.SoundIn;
 using CSCore.SoundOut;
-using CSCore.Utils;
 using Google.Apis.Drive.v3;
-using Google.Cloud.Firestore;
-using Google.Cloud.Firestore.V1;
 using MusicApp.Converters;
-using MusicApp.Custom_Controls;
 using MusicApp.Models;
-using MusicApp.Models.Extensions;
 using MusicApp.Models.MediaPlayer;
-using MusicApp.Models.Phoneme_Extractor;
 using MusicApp.Models.VersionModel;
-using MusicApp.PopupWindow;
-using MusicApp.ViewModel.CloudStorages;
-using MusicApp.ViewModel.DropNet.Models;
-using MusicApp.ViewModel.Helper;
 using NAudio.Wave;
 using Newtonsoft.Json;
 using System;
@@ -576,7 +566,7 @@ namespace MusicApp
                         BtnListenPause_Click(sender, null);
                         BtnBackward_Click(sender, null);
                         _SongPlayTimer.Stop();
-                        Reset_Click(sender, null);
+                        MouseMickeyDown(sender, null);
                     }
                     if (_Song != null)
                     {
@@ -1166,12 +1156,12 @@ namespace MusicApp
         {
             using (var reader = new AudioFileReader(inputPath))
             {
-                var buffer = new byte[1024];
-                int bytesRead;
+                float[] buffer = new float[1024];
+                int samplesRead;
 
-                while ((bytesRead = reader.Read(buffer, 0, buffer.Length)) > 0)
+                while ((samplesRead = reader.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    writer.Write(buffer, 0, bytesRead);
+                    writer.WriteSamples(buffer, 0, samplesRead);
                 }
             }
         }
