@@ -113,18 +113,11 @@ namespace MusicApp
             {
                 _IsClose = true;
 
-                // A fresh capture object is created only so Stop can be called without a null
-                // check. The live capture held in soundIn is replaced rather than stopped.
-                soundIn = new WasapiCapture();
-
                 _musicPlayer.Stop();
                 _SongPlayTimer.Stop();
-                soundIn.Stop();
+                soundIn?.Stop();
 
-                // The same applies here: a new timer replaces the running recording timer, so
-                // stopping it has no effect on the old one.
-                _RecordingTimer = new System.Timers.Timer();
-                _RecordingTimer.Stop();
+                _RecordingTimer?.Stop();
 
                 // The close is refused while recording is active; the user must stop recording
                 // first.
