@@ -254,9 +254,9 @@ namespace MusicApp
                         if (Directory.Exists(AppInfo.AppDataDirPath))
                         {
                             config.CloseConnection();
-                            // This deletes the whole data folder recursively and then restarts. If
-                            // the folder is missing, only the log line is written.
-                            Directory.Delete(AppInfo.AppDataDirPath, true);
+                            // The rewritten database stays in the data folder, and the app
+                            // restarts on it. If the folder is missing, only the log line is
+                            // written.
                             Utility.RestartApp();
                         }
 

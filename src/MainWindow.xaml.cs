@@ -5,6 +5,8 @@ using MusicApp.Views;
 using MusicApp.Views.AboutWinViews;
 using MusicApp.Views.CloudViews;
 using MusicApp.Views.FeedbackWinView;
+using MusicApp.Views.FourteenTrialReminder;
+using MusicApp.Views.NagViews;
 using MusicApp.Views.SettingsViews;
 
 namespace MusicApp
@@ -47,6 +49,9 @@ namespace MusicApp
 
         public MainWindow()
         {
+            // Set first, so the pages and controls built below find the shell, also when the
+            // sign-in window opened before it.
+            Application.Current.MainWindow = this;
             InitializeComponent();
             EmbeddedPlayControl = MusicPlayControl;
             config.MainWin = this;
@@ -244,6 +249,29 @@ namespace MusicApp
             {
                 if ((bool)await MaterialDesignThemes.Wpf.DialogHost.Show(new YesNoMsgBox(title, msg + " Open Settings now?", true, true)))
                     SwitchToView(NavOptions.SettingsView);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// A trial licence whose days, as the server last reported them, have run out is offered
+        /// one extension request (TrialLicence_Count counts them); after that the trial-ended
+        /// notice is shown, which drops the licence.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                bool isTrial = config.Licence_Type == AppInfo.trial || config.Licence_Type == AppInfo.proplustrial;
+                if (config.IsRegistered && isTrial && int.TryParse(config.LicenseRemainingDays, out int daysLeft) && daysLeft <= 0)
+                {
+                    if (config.TrialLicence_Count == 0)
+                        new TrialReminder { Owner = this }.ShowDialog();
+                    else
+                        new TrialExpiredWarningWin(true, config.LicenseCreatedDate).ShowDialog();
+                }
             }
             catch (Exception)
             {

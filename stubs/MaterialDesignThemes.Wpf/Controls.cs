@@ -8,9 +8,9 @@ namespace MaterialDesignThemes.Wpf
 {
     public enum PackIconKind
     {
-        Album, ArrowLeftRight, CheckCircle, CheckboxMultipleMarkedOutline, ChevronRightCircle, Close, Cloud,
+        Album, ArrowLeftRight, CheckCircle, CheckboxMultipleMarkedOutline, ChevronRightCircle, Close, Cloud, Cog,
         CloudAlert, CloudCheck, CloudSync, ContentCopy, Delete, FastForward, FileDocumentOutline, FolderOpen,
-        FolderPlus, History, InformationOutline, LinkOff, Magnify, Microphone, MusicNote, OpenInNew, Pause,
+        FolderPlus, History, InformationOutline, LinkOff, Magnify, Microphone, Music, MusicNote, OpenInNew, Pause,
         Pencil, Play, Plus, Power, Record, Redo, Refresh, Restart, Restore, Rewind, Send, ShareOff,
         ShareVariant, Stop, Table, Tag, Undo, ViewGrid, ViewList, WindowMinimize
     }
