@@ -96,9 +96,7 @@ namespace MusicApp
         {
             try
             {
-                this.Close();
-                // Called after Close; any exception from it is swallowed, and then Btnclear_Click
-                // does not run.
+                // Setting DialogResult closes the dialog; the selection is then cleared.
                 this.DialogResult = false;
                 Btnclear_Click(sender, e);
             }

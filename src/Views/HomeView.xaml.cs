@@ -231,6 +231,17 @@ namespace MusicApp.Views
 
                     Seed seedInstance = new Seed();
                     await seedInstance.SeedData(AppInfo.DefaultSongsPath);
+
+                    // The seeded songs make the library non-empty, so the scan below would only
+                    // load the database; the folders chosen in the wizard are scanned here.
+                    if (config.ScanFolderPath.Count > 0)
+                    {
+                        new ScanMusicWin(config.ScanFolderPath.Select(i => i.DirectoryName).ToList(), true, useFileNameAsTitle)
+                        {
+                            Owner = _MainWin,
+                            WindowStartupLocation = WindowStartupLocation.CenterOwner
+                        }.ShowDialog();
+                    }
                 }
 
                 // Page_Loaded runs each time the page is shown. While this flag stays true, the
