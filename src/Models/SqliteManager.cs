@@ -536,7 +536,7 @@ namespace MusicApp.Models
                                                   $"{Utility.ConvertToUnixTime(fileData.DateRecorded ?? DateTime.MinValue)}, {fileData.IsEnabled})";
 
 
-                            ExecuteNonQuery2(commandText);
+                            currentAppManager.ExecuteNonQuery2(commandText);
                         }
 
                         transaction.Commit();
@@ -586,7 +586,7 @@ namespace MusicApp.Models
                                               $"{fileData.RecordingStatus}, {fileData.CopyrightStatus}, {fileData.RegisteredWithPro}, " +
                                               $"{Utility.ConvertToUnixTime(fileData.DateRecorded ?? DateTime.MinValue)}, {fileData.IsEnabled}, {fileData.IsMobileSong})";
 
-                        ExecuteNonQuery2(commandText);
+                        currentAppManager.ExecuteNonQuery2(commandText);
 
                         transaction.Commit();
                     }
@@ -643,7 +643,7 @@ namespace MusicApp.Models
                                              $"IsEnabled = {fileData.IsEnabled} " +
                                              $"WHERE ID = '{fileData.SongId}'";
 
-                        ExecuteNonQuery2(commandText);
+                        currentAppManager.ExecuteNonQuery2(commandText);
                         transaction.Commit();
                     }
                     return;
@@ -690,7 +690,7 @@ namespace MusicApp.Models
                                               $"{fileData.RecordingStatus}, {fileData.CopyrightStatus}, {fileData.RegisteredWithPro}, " +
                                               $"{Utility.ConvertToUnixTime(fileData.DateRecorded ?? DateTime.MinValue)}, {fileData.IsEnabled})";
 
-                        ExecuteNonQuery2(commandText);
+                        currentAppManager.ExecuteNonQuery2(commandText);
 
                         transaction.Commit();
                     }

@@ -868,9 +868,7 @@ namespace MusicApp.Models.CloudDrives
                     });
 
                     // Update UI
-                    config.MainWin?.SongView?.UpdateDisplaySongList(false, null);
-                    config.MainWin?.NotifyUserForNewSongsAndRefreshSongsView();
-                    config.MainWin?.UpdateSyncState(AutoSyncStateOptions.Ideal);
+                    NotifyNewSongs();
                 }
             }
 
@@ -1148,11 +1146,47 @@ namespace MusicApp.Models.CloudDrives
             return false;
         }
 
+        /// <summary>
+        /// Shows newly downloaded songs in the main window, when there is one.
+        /// </summary>
+        private void NotifyNewSongs()
+        {
+            try
+            {
+                RefreshSongsOnMainWin();
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("NotifyNewSongs", ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The main-window calls sit in their own small methods, so the sync itself names no
+        /// window type and runs without one.
+        /// </summary>
+        private void RefreshSongsOnMainWin()
+        {
+            config.MainWin?.SongView?.UpdateDisplaySongList(false, null);
+            config.MainWin?.NotifyUserForNewSongsAndRefreshSongsView();
+            config.MainWin?.UpdateSyncState(AutoSyncStateOptions.Ideal);
+        }
+
+        private void ShowSyncStateOnMainWin(AutoSyncStateOptions syncState)
+        {
+            config.MainWin.UpdateSyncState(syncState);
+        }
+
+        private void ShowProgressOnMainWin(bool showAnimation)
+        {
+            config.MainWin.ShowCloudInProgress(showAnimation);
+        }
+
         private void UpdateSyncState(AutoSyncStateOptions syncState)
         {
             try
             {
-                config.MainWin.UpdateSyncState(syncState);
+                ShowSyncStateOnMainWin(syncState);
                 SyncStatusHandler?.Invoke(this, new CloudManagerSyncStatus(AutoSyncStateOptions.Ideal, false)
                 {
                     SyncStatus = syncState,
@@ -1167,7 +1201,7 @@ namespace MusicApp.Models.CloudDrives
         {
             try
             {
-                config.MainWin.ShowCloudInProgress(showAnimation);
+                ShowProgressOnMainWin(showAnimation);
             }
             catch (Exception ex)
             {
@@ -1249,7 +1283,7 @@ namespace MusicApp.Models.CloudDrives
                 {
                     if (!forceSync)
                     {
-                        config.MainWin?.AutoSyncControl.UpdateState(AutoSyncStateOptions.Ideal);
+                        UpdateSyncState(AutoSyncStateOptions.Ideal);
                         Logger.Log("InitializeCloudDriveForAutoSync", "Auto sync was performed few mins back.");
                         IsAlreadyRunning = false;
                         return true;
@@ -1257,7 +1291,7 @@ namespace MusicApp.Models.CloudDrives
                 }
 
                 ShowCloudInProgress(true);
-                config.MainWin.UpdateSyncState(AutoSyncStateOptions.Syncing);
+                UpdateSyncState(AutoSyncStateOptions.Syncing);
 
                 // Must come before any step that checks _cts. After a cancellation the old source
                 // stays cancelled, and every method here would throw at once.
@@ -1277,7 +1311,7 @@ namespace MusicApp.Models.CloudDrives
                         // the drive initialized.
                         SetLastSyncStatus();
 
-                        config.MainWin.UpdateSyncState(AutoSyncStateOptions.Ideal);
+                        UpdateSyncState(AutoSyncStateOptions.Ideal);
                         res = true;
                     }
                 }
