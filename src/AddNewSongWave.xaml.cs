@@ -113,18 +113,11 @@ namespace MusicApp
             {
                 _IsClose = true;
 
-                // A fresh capture object is created only so Stop can be called without a null
-                // check. The live capture held in soundIn is replaced rather than stopped.
-                soundIn = new WasapiCapture();
-
                 _musicPlayer.Stop();
                 _SongPlayTimer.Stop();
-                soundIn.Stop();
+                soundIn?.Stop();
 
-                // The same applies here: a new timer replaces the running recording timer, so
-                // stopping it has no effect on the old one.
-                _RecordingTimer = new System.Timers.Timer();
-                _RecordingTimer.Stop();
+                _RecordingTimer?.Stop();
 
                 // The close is refused while recording is active; the user must stop recording
                 // first.
@@ -145,14 +138,14 @@ namespace MusicApp
                         string msg = "Want to save your changes?";
 
                         var ret_ = await ShowDialogMessage2(new YesNoCancelMsgBox("Save Changes", msg, true, true));
-                        // The dialog result is unboxed as a short. 1 means save, 3 means discard,
-                        // and any other value returns with the window left open. A non-short
-                        // result, such as the false that ShowDialogMessage2 returns on failure,
-                        // throws here and the outer catch returns.
-                        short m = (short)ret_;
+                        // Yes means save, No means discard,
+                        // and any other value returns with the window left open. A result that is
+                        // no MessageBoxResult, such as the false that ShowDialogMessage2 returns on
+                        // failure, throws here and the outer catch returns.
+                        MessageBoxResult m = (MessageBoxResult)ret_;
 
                         // YES 
-                        if (m == 1)
+                        if (m == MessageBoxResult.Yes)
                         {
                             // Stopping before saving means the temp WAV is finalized before the
                             // save handler reads it.
@@ -162,7 +155,7 @@ namespace MusicApp
                         else
                         {
                             // CANCEL 
-                            if (m == 3)
+                            if (m == MessageBoxResult.No)
                             {
                                 BtnStop_Click(sender, e);
 

@@ -26,6 +26,13 @@ namespace MusicApp
         {
             try 
             {
+                // With no signed-in user the sign-in window opens instead; LoginView opens the
+                // main window after a sign-in.
+                if (string.IsNullOrEmpty(config.UserEmail) || string.IsNullOrEmpty(config.Token))
+                {
+                    new LoginWindow().Show();
+                    return;
+                }
                 MainWindow objMainWindow = new MainWindow();
                 App.Current.MainWindow = objMainWindow;
                 objMainWindow.Show();
@@ -98,6 +105,9 @@ namespace MusicApp
         {
             try
             {
+                // An older database is imported first; a successful import sets hasImportedData.
+                PerformImportIfRequired();
+
                 string logPath = Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                     "SongwritersdB", "installation_log.txt");

@@ -1224,7 +1224,7 @@ namespace MusicApp.Models
                                              $"AssociatedWithPitch = {fileData.AssociatedWithPitch} " +
                                              $"WHERE ID = '{fileData.SongId}'";
 
-                        var res = await ExecuteNonQuery2(commandText);
+                        var res = await currentAppManager.ExecuteNonQuery2(commandText);
 
                         transaction.Commit();
                         return res;
