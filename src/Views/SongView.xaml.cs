@@ -1060,10 +1060,10 @@ namespace MusicApp.Views
         }
         private async void BtnPreviewPaneHide_Click(object sender, RoutedEventArgs e)
         {
-            // The result is either a bool from the Yes/No buttons or a short code. false closes
-            // without saving, 1 saves and closes, and 3 closes; any other result leaves the pane
-            // open. This needs the "WinDialogHost28" host. ResetUI calls this with null arguments,
-            // so the prompt appears there too.
+            // The dialog closes with Yes (save and close), No (close) or Cancel (leave the pane
+            // open); false comes back when it cannot be shown, and closes. This needs the
+            // "WinDialogHost28" host. ResetUI calls this with null arguments, so the prompt appears
+            // there too.
             string message = "Want to save your changes?";
             object choice = await ShowDialogMessage2(new YesNoCancelMsgBox("Save Changes", message,true,true,false,false));
             if (choice is bool confirmed)
@@ -1073,13 +1073,13 @@ namespace MusicApp.Views
                     BtnClosePreviewPane_Click(sender, e);
                 }
             }
-            else if (choice is short choice1)
+            else if (choice is MessageBoxResult choice1)
             {
-                if(choice1 == 1)
+                if(choice1 == MessageBoxResult.Yes)
                 {
                     BtnPreviewPaneSaveHide_Click(sender, e);
                 }
-                else if (choice1 == 3) {
+                else if (choice1 == MessageBoxResult.No) {
                     
                     BtnClosePreviewPane_Click(sender, e);
                 }
