@@ -21,7 +21,7 @@ namespace MusicApp
         /// <summary>
         /// The bar in this window; MusicPlayControl points at PlayerWin's bar while it is out.
         /// </summary>
-        readonly MusicApp.Views.MusicPlayBarControl EmbeddedPlayControl;
+        readonly MusicPlayBarControl EmbeddedPlayControl;
 
         /// <summary>
         /// Set before SwitchToView(SettingsView) when an update is pending; SettingsUpdateView reads
@@ -71,15 +71,14 @@ namespace MusicApp
             }
         }
 
+        private bool IsTrialLicence => config.Licence_Type == AppInfo.trial || config.Licence_Type == AppInfo.proplustrial;
+
         public void UpdateLicenseDetails()
         {
             try
             {
-                TxtLicenseStatus.Text = config.IsRegistered
-                    ? (config.Licence_Type == AppInfo.trial || config.Licence_Type == AppInfo.proplustrial ? "Trial licence" : "Licensed")
-                    : "Free version";
-                BtnActivateLicense.Visibility = config.IsRegistered && config.Licence_Type != AppInfo.trial && config.Licence_Type != AppInfo.proplustrial
-                    ? Visibility.Collapsed : Visibility.Visible;
+                TxtLicenseStatus.Text = config.IsRegistered ? (IsTrialLicence ? "Trial licence" : "Licensed") : "Free version";
+                BtnActivateLicense.Visibility = config.IsRegistered && !IsTrialLicence ? Visibility.Collapsed : Visibility.Visible;
             }
             catch (Exception)
             {
@@ -171,11 +170,12 @@ namespace MusicApp
         }
 
         /// <summary>
-        /// Called after songs arrive from the cloud drive: refreshes the open page and says so.
+        /// Called after songs arrive from the cloud drive: says so and refreshes Home when it is
+        /// open. The caller has already refreshed the Songs page's list.
         /// </summary>
         public void NotifyUserForNewSongsAndRefreshSongsView()
         {
-            Dispatcher.BeginInvoke(new Action(async () =>
+            Dispatcher.BeginInvoke(new Action(() =>
             {
                 try
                 {
@@ -183,8 +183,6 @@ namespace MusicApp
                     TxtCloudNotice.Visibility = Visibility.Visible;
                     if (AppFrameMain.Content is HomeView)
                         SwitchToView(NavOptions.HomeView);
-                    else if (SongView != null)
-                        await SongView.RefreshContent();
                 }
                 catch (Exception)
                 {
@@ -264,8 +262,7 @@ namespace MusicApp
         {
             try
             {
-                bool isTrial = config.Licence_Type == AppInfo.trial || config.Licence_Type == AppInfo.proplustrial;
-                if (config.IsRegistered && isTrial && int.TryParse(config.LicenseRemainingDays, out int daysLeft) && daysLeft <= 0)
+                if (config.IsRegistered && IsTrialLicence && int.TryParse(config.LicenseRemainingDays, out int daysLeft) && daysLeft <= 0)
                 {
                     if (config.TrialLicence_Count == 0)
                         new TrialReminder { Owner = this }.ShowDialog();
