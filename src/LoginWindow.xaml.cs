@@ -87,7 +87,7 @@ namespace MusicApp
                 {
                     TxtVersion.Text = "v" + config.AppVersion.ToString();
                 }
-                SwitchScreen(false);
+                SwitchScreen(true);
             }
             catch (Exception)
             {

@@ -227,7 +227,7 @@ namespace MusicApp
 
         private void SliderVolume_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (MusicPlayControl != null && (int)MusicPlayControl.SliderVolume.Value != (int)e.NewValue)
+            if (MusicPlayControl != null)
                 MusicPlayControl.UpdateSliderVolume((int)e.NewValue, e.NewValue);
         }
 

@@ -929,14 +929,14 @@ namespace MusicApp.Views
                                 };
 
                                 // The label is "song" only for exactly one song. For example, 1
-                                // gives "Songs: 1 song", and an album with null Songs gives
+                                // gives "Songs: 1 song", and an album with no tagged songs gives
                                 // "Songs: 0 songs".
                                 string tmpSong = " songs";
                                 int totalCount = 0;
 
-                                if (record.Songs != null)
+                                if (record.TaggedSongs != null)
                                 {
-                                    totalCount = record.Songs.Count();
+                                    totalCount = record.TaggedSongs.Count();
                                     tmpSong = totalCount == 1 ? " song" : " songs";
                                 }
 

@@ -727,6 +727,27 @@ namespace MusicApp.Views
             }
         }
 
+        private void closeWin()
+        {
+            try
+            {
+                // Check if the pause button is visible, change to play button state
+                if (_editSongDetailsWin.BtnOriginalVersionPause.Visibility == Visibility.Visible)
+                {
+                    _editSongDetailsWin.BtnOriginalVersionPlay.Visibility = Visibility.Visible;
+                    _editSongDetailsWin.BtnOriginalVersionPause.Visibility = Visibility.Collapsed;
+                }
+
+                // Recursive call to close window
+                closeWin();
+            }
+            catch (Exception ex)
+            {
+                // Handle any unexpected exceptions
+                throw;
+            }
+        }
+
         private void SliderVolume_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             try

@@ -704,6 +704,27 @@ namespace MusicApp.Views
             }
         }
         /// <summary>
+        /// This method will stop the audio on Versionwin when song is on close.
+        /// </summary>
+        private void closeWin()
+        {
+            try
+            {
+                if (_editSongDetailsWin.BtnOriginalVersionPause.Visibility == Visibility.Visible)
+                {
+                    _editSongDetailsWin.BtnOriginalVersionPlay.Visibility = Visibility.Visible;
+                    _editSongDetailsWin.BtnOriginalVersionPause.Visibility = Visibility.Collapsed;
+                }
+
+                closeWin();
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        /// <summary>
         /// This method will change the volumn of media player control bar.
         /// </summary>
         /// <param name="sender"></param>

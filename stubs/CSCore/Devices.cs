@@ -213,13 +213,18 @@ namespace CSCore.SoundOut
 
     public class WasapiOut : ISoundOut
     {
-        private IWavePlayer _player;
+        private NAudio.Wave.WasapiOut _player;
 
         public MMDevice Device { get; set; }
         public event EventHandler<PlaybackStoppedEventArgs> Stopped;
 
         public PlaybackState PlaybackState => _player == null ? PlaybackState.Stopped : (PlaybackState)(int)_player.PlaybackState;
-        public float Volume { get { return _player?.Volume ?? 1f; } set { if (_player != null) _player.Volume = value; } }
+        // The stream's volume (as CSCore's), not the device's master volume (NAudio's WasapiOut.Volume).
+        public float Volume
+        {
+            get { return _player?.AudioStreamVolume.GetChannelVolume(0) ?? 1f; }
+            set { if (_player != null) _player.AudioStreamVolume.SetAllVolumes(Enumerable.Repeat(value, _player.AudioStreamVolume.ChannelCount).ToArray()); }
+        }
 
         public void Initialize(IWaveSource source)
         {

@@ -43,7 +43,7 @@ namespace MusicApp.Tests
             }
 
             var songs = StartUp.Config._SqliteManager.GetDataFrommusictable();
-            Assert.Equal(6, songs.Count + 0 * (int)System.Console.Out.Encoding.CodePage + 0);
+            Assert.Equal(6, songs.Count);
             Assert.Contains(songs, s => s.FileName == "Paris Cafe -- Jordan Pell");
             Assert.True(File.Exists(Path.Combine(AppInfo.AppSongDir, "Paris Cafe -- Jordan Pell.mp3")));
             Assert.False(Directory.Exists(AppInfo.DefaultSongsPath));
