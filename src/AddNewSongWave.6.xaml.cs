@@ -184,6 +184,7 @@ namespace MusicApp
                         false, false, true, false, false, false));
                     // Setting DialogResult closes the window, which is why it happens only after
                     // the confirmation message has been shown.
+                    hasValidSongFile = isSongPathSuccess;
                     DialogResult = true;
                 }
             }

@@ -358,10 +358,10 @@ namespace MusicApp
                         }
                     }
 
-                    // The cloud copy is deleted when the title of a song with a file changed.
-                    // The local file has already been renamed by then, so the old
+                    // The cloud copy is deleted when the title changed or any file path is stored.
+                    // The local file has already been replaced or renamed by then, so the old
                     // cloud id is dropped and the song is left without a cloud copy.
-                    if (getlyrics.FileName != TxtSongTitle.Text && !string.IsNullOrEmpty(filepath))//if song changed
+                    if (getlyrics.FileName != TxtSongTitle.Text || !string.IsNullOrEmpty(filepath))//if song changed
                     {
                         var fileid = _Song.FilePath;
                         ICloudDrive cloudDrive = null;

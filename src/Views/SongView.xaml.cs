@@ -3105,14 +3105,18 @@ namespace MusicApp.Views
         }
 
         /// <summary>
-        /// The id comes from a PitchesDetails row; any other DataContext throws
-        /// InvalidOperationException.
+        /// The song id comes from a MusicFileData row (table view) or a PitchesDetails row
+        /// (pitches view, its MusicId); any other DataContext throws InvalidOperationException.
         /// </summary>
         private int GetFileNameFromDataContext(object sender)
         {
+            if (sender is FrameworkElement row && row.DataContext is MusicFileData song)
+            {
+                return song.SongId;
+            }
             if (sender is FrameworkElement fe && fe.DataContext is PitchesDetails item)
             {
-                return item.PitcheId;
+                return item.MusicId;
             }
             throw new InvalidOperationException("Unable to retrieve SongId from DataContext");
         }
