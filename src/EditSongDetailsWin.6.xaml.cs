@@ -375,7 +375,7 @@ namespace MusicApp
 
                     // check for the song is modified / changed. ( Lyrics is not considering)
 
-                    if (getlyrics.FileName != songname || string.IsNullOrEmpty(filepath) == false)
+                    if (getlyrics.FileName != songname || string.IsNullOrEmpty(destinationFilePath) == false)
                     {
 
                         string songFilePath = _Song.FilePath;

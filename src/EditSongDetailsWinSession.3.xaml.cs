@@ -358,10 +358,10 @@ namespace MusicApp
                         }
                     }
 
-                    // The cloud copy is deleted when the title changed or any file path is stored.
-                    // The local file has already been replaced or renamed by then, so the old
-                    // cloud id is dropped and the song is left without a cloud copy.
-                    if (getlyrics.FileName != TxtSongTitle.Text || !string.IsNullOrEmpty(filepath))//if song changed
+                    // The cloud copy is deleted when the title or the audio changed, and kept
+                    // otherwise. The local file has already been replaced or renamed by then, so
+                    // the old cloud id is dropped and the next upload sends the song again.
+                    if (getlyrics.FileName != TxtSongTitle.Text || !string.IsNullOrEmpty(destinationFilePath))//if song changed
                     {
                         var fileid = _Song.FilePath;
                         ICloudDrive cloudDrive = null;
