@@ -254,14 +254,15 @@ namespace MusicApp
         }
 
         /// <summary>
-        /// A trial licence whose days, as the server last reported them, have run out is offered
+        /// A trial licence whose days, as the server reports them at load, have run out is offered
         /// one extension request (TrialLicence_Count counts them); after that the trial-ended
         /// notice is shown, which drops the licence.
         /// </summary>
-        private void Window_Loaded(object sender, RoutedEventArgs e)
+        private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
+                await new HttpCom().ValidateSubscription();
                 if (config.IsRegistered && IsTrialLicence && int.TryParse(config.LicenseRemainingDays, out int daysLeft) && daysLeft <= 0)
                 {
                     if (config.TrialLicence_Count == 0)

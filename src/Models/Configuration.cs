@@ -413,6 +413,7 @@ namespace MusicApp.Models
                             if (!string.IsNullOrEmpty(ue))
                             {
                                 this.UserEmail = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(ue));
+                                this.Email = this.UserEmail;
 
 
                             }

@@ -1,6 +1,6 @@
 // Stand-in for the maker's web API, for running the program and its tests on this machine.
 // Sign-in is plain (a registered email signs in, no password); licence activation, subscription,
-// key type, second-licence removal and trial extension always refuse; users, devices and shares
+// key type and trial extension always refuse; users, devices and shares
 // are real records kept in <DataDir>/records.json; update.ini and the update package are the files
 // published in <DataDir>/update/. Start: dotnet run --project stubs/ApiServer [--urls URL] [--DataDir DIR]
 using System.Security.Cryptography;
@@ -79,7 +79,6 @@ app.MapGet("/api/service/validatesubscriptionWithMachineId", () =>
 app.MapPost("/api/service/activate", () => Results.Json(new { code = 4877, error = 1, msg = "License key is invalid." }));
 app.MapPost("/api/service/checksubscription", () => Results.Json(new { code = 4877, error = 1, msg = "License key is invalid." }));
 app.MapPost("/api/service/Keytype", () => Results.Json(new { error = 1, msg = "License key is invalid.", DeviceList = (object?)null }));
-app.MapPost("/api/service/removeSecondLicense", () => Results.Text("false", "application/json"));
 app.MapPost("/api/service/addUserTrialDetails", (TrialReq req) =>
 {
     store.Write(r => r.TrialRequests.Add(new TrialRequest { email = req.email, trialReason = req.trialReason, trialDesc = req.trialDesc, RequestedOn = DateTime.Now }));

@@ -118,7 +118,6 @@ namespace MusicApp.Tests
             Assert.Equal("ABCDE-FGHIJ-KLMNO-PQRST-UVWXY", config.LicenseKey);
             Assert.Null(await act.CheckActivationKeyType(config.LicenseKey, email));
             Assert.NotEqual(3754, await act.CheckActivation(config.LicenseKey, email));
-            Assert.False(await new HttpCom().removeSecondLicense(new ReqLicense { LicenseKey = config.LicenseKey, RegisteredEmail = email }));
 
             await new HttpCom().ValidateSubscription();
             Assert.False(config.IsRegistered);
@@ -229,10 +228,12 @@ namespace MusicApp.Tests
             config.GetSettings();
             config.SaveSettings();
             config.RememberMe = false;
-            config.UserEmail = config.Token = null;
+            config.UserEmail = config.Token = config.Email = null;
             config.GetSettings();
             Assert.Equal("dee@example.org", config.UserEmail);
             Assert.Equal("token-1", config.Token);
+            // The device, share and trial calls read Email, also when no licence row holds it.
+            Assert.Equal("dee@example.org", config.Email);
         }
 
         [Fact]

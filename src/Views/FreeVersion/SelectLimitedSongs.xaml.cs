@@ -22,6 +22,9 @@ namespace MusicApp.Views.FreeVersion
             {
                 Owner = Application.Current.MainWindow;
                 BtnCancel.Visibility = forceRemoveLicenseData ? Visibility.Collapsed : Visibility.Visible;
+                // While forced, the close box and Alt+F4 don't end the choice either: only OK closes.
+                if (forceRemoveLicenseData)
+                    Closing += (s, e) => e.Cancel = DialogResult != true;
                 TxtTitle.Text = $"The Free version keeps {AppInfo.MaxFreeSongs} songs. Select the songs you want to keep.";
                 ListSongs.ItemsSource = config._Songs;
                 foreach (var song in config._Songs.Where(s => s.IsEnabled).Take(AppInfo.MaxFreeSongs))

@@ -70,7 +70,7 @@ namespace MusicApp.Views.SwitchWarningView
                 var winLimit = new SelectLimitedSongs(forceRemoveLicenseData);
                 var result = winLimit.ShowDialog();
 
-                // ShowDialog returns a nullable bool, and Value throws if it is null.
+                // ShowDialog returns a nullable bool; forced, the window closes only through OK, so it is true.
                 if (result.Value)
                 {
                     this.config.SaveIsEnabledStatusInDB(shouldEnableAllSongs: false);
