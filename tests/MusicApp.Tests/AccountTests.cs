@@ -237,6 +237,18 @@ namespace MusicApp.Tests
         }
 
         [Fact]
+        public void FeedbackLinkCarriesASignedToken()
+        {
+            string token = new MusicApp.Models.productroad.productroadJwtManager().CreateProductRoadJwtToken("dee@example.org", "Dee");
+            // The token goes into the feedback address as it is, so it holds only URL-safe characters.
+            Assert.Matches("^[A-Za-z0-9_-]+\\.[A-Za-z0-9_-]+\\.[A-Za-z0-9_-]+$", token);
+            string payload = token.Split('.')[1].Replace('-', '+').Replace('_', '/');
+            payload = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '=')));
+            Assert.Contains("\"email\":\"dee@example.org\"", payload);
+            Assert.Contains("\"name\":\"Dee\"", payload);
+        }
+
+        [Fact]
         public void ContactsAddEditDelete()
         {
             var db = config._SqliteManager;
