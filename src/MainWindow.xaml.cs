@@ -107,7 +107,7 @@ namespace MusicApp
                         AppFrameMain.Navigate(new AlbumView());
                         break;
                     case NavOptions.CloudView:
-                        if (config.ConnectedCloudDrive != CloudDriveOptions.None)
+                        if (config.ConnectedCloudDrive != CloudDriveOptions.None && config.IsRegistered)
                             AppFrameMain.Navigate(new CloudSettings());
                         else
                             AppFrameMain.Navigate(new CloudDriveLoginView());

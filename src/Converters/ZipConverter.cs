@@ -260,15 +260,38 @@ namespace MusicApp.Converters
 			}
 			return res;
 		}
+		/// <summary>
+		/// The folder inside a backup zip that holds the database: the name the backup had when it
+		/// was made, whatever the file is called now. Null when the zip holds no database or can't
+		/// be read.
+		/// </summary>
+		public string GetDbFolder(string zipFilePath)
+		{
+			try
+			{
+				using (ZipFile zip = ZipFile.Read(zipFilePath))
+				{
+					return zip.EntryFileNames.Where(n => Path.GetFileName(n) == AppInfo.AppDbFileName).Select(n => Path.GetDirectoryName(n)).FirstOrDefault();
+				}
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine("Error reading zip file: " + ex.Message);
+			}
+			return null;
+		}
 		public async Task<bool> CopyRestoreSinglezipFile(string CfolderName, string CfileName)
 		{
 			bool res = false;
 			try
 			{
 				config.CloseConnection();
-				if (await DecompressSingleFile(CfolderName, CfileName))
+				// Files are restored from the folder that holds the database; a zip without one
+				// fails before the song folder is emptied.
+				string dbFolder = GetDbFolder(AppInfo.AppDataTempDirPath + "/" + CfolderName + "/" + CfileName);
+				if (dbFolder != null && await DecompressSingleFile(CfolderName, CfileName))
 				{
-					string sourceDirectory = AppInfo.AppDataTempDirPath + "/" + CfolderName;
+					string sourceDirectory = AppInfo.AppDataTempDirPath + "/" + dbFolder;
 					string destinationDirectory = AppInfo.AppSongDir;
 					string destinationDatabase = AppInfo.AppDataDirPath;
 					if (Directory.Exists(destinationDirectory))

@@ -123,9 +123,34 @@ namespace MusicApp.Tests
             Assert.Equal(3, songs.Count);
             Assert.Contains("second & last", songs.Single(s => s.FileName == "phone").Lyrics);
 
+            // A line written on the desktop and one added on the phone: the next sync keeps the
+            // desktop's lyrics and adds only the phone's new line.
+            config._Songs.Single(s => s.FileName == "phone").Lyrics = "<p>first line</p><p>desktop line</p><p>second & last</p>";
+            File.WriteAllText(Path.Combine(CloudFolder("songs"), "phone.txt"), "first line\nsecond & last\nphone line");
             Assert.True(await cloud.InitializeCloudDriveForAutoSync(true));
             Assert.Equal(3, LocalSongs().Count);
             Assert.Equal(4, CloudFiles("songs").Count);
+            Assert.Equal("<p>first line</p><p>desktop line</p><p>second & last</p><p>phone line</p>", LocalSongs().Single(s => s.FileName == "phone").Lyrics);
+        }
+
+        [Fact]
+        public async Task ChangeOnAnotherDeviceDoesNotSyncWithAutoSyncOff()
+        {
+            AddLocalSong("My Ballad", "ballad.mp3");
+            Assert.True(await cloud.InitializeCloudDriveForAutoSync(true));
+            config.IsAutoSyncEnabled = false;
+            AddLocalSong("New Tune", "tune.mp3");
+
+            // The phone marks the account changed on Firebase, which this device watches since
+            // its first sync.
+            string clients = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Firebase stand-in", "app-default-rtdb.example", "clients");
+            Directory.CreateDirectory(clients);
+            File.WriteAllText(Path.Combine(clients, Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(config.CloudDriveEmail)) + ".json"), "{\"lastUpdated\":" + DateTime.Now.Ticks + "}");
+            await Task.Delay(TimeSpan.FromSeconds(2));
+            while (cloud.IsAlreadyRunning)
+                await Task.Delay(100);
+
+            Assert.Single(CloudFiles("songs"));
         }
 
         [Fact]
@@ -157,7 +182,9 @@ namespace MusicApp.Tests
             Assert.NotNull(await cloud.CheakBackupdate());
 
             AddLocalSong("New Tune", "tune.mp3");
-            var named = backups.Single(b => b.FileName == "before tune.zip");
+            // Renamed from the list: inside the zip its files keep the name it was made with.
+            Assert.True(await cloud.RenameDriveFileById(backups.Single(b => b.FileName == "before tune.zip").FileId, "one song.zip"));
+            var named = (await cloud.cloudDrive.GetFiles(await DataFolder())).Single(b => b.FileName == "one song.zip");
             Assert.False(await cloud.CheakBackupExsistornot() && cloud.cheakbackup);
             Assert.True(await cloud.RestoreOneDbBackup(named.FilePath, named.FileName, named.FileId));
 
@@ -179,6 +206,22 @@ namespace MusicApp.Tests
             // The download target is taken by a folder, so the backup cannot be written there.
             Directory.CreateDirectory(Path.Combine(AppInfo.AppDataTempDirPath, AppInfo.backupFolder, AppInfo.backupzipfilename));
             Assert.False(await cloud.RestoreDbBackup());
+
+            Assert.Single(CloudFiles("songs"));
+            Assert.Single(LocalSongs());
+        }
+
+        [Fact]
+        public async Task RestoreOfAZipWithoutADatabaseKeepsTheSongs()
+        {
+            AddLocalSong("My Ballad", "ballad.mp3");
+            Assert.True(await cloud.InitializeCloudDriveForAutoSync(true));
+            await cloud.CheakBackupExsistornot();
+            using (var zip = System.IO.Compression.ZipFile.Open(Path.Combine(CloudFolder("data"), "songs only.zip"), System.IO.Compression.ZipArchiveMode.Create))
+                zip.CreateEntry("Backup/ballad.mp3");
+
+            var backup = (await cloud.cloudDrive.GetFiles(await DataFolder())).Single();
+            Assert.False(await cloud.RestoreOneDbBackup(backup.FilePath, backup.FileName, backup.FileId));
 
             Assert.Single(CloudFiles("songs"));
             Assert.Single(LocalSongs());

@@ -26,8 +26,8 @@ namespace MusicApp.Models.CloudDrives
         }
 
         /// <summary>
-        /// The backup's folder inside its zip, and in the temp folder while it is restored: a named
-        /// backup keeps its files under its own file name.
+        /// The backup's folder in the temp folder while it is restored. Inside the zip its files
+        /// keep the name the backup had when it was made.
         /// </summary>
         public string FilePath => FileName;
 

@@ -1920,6 +1920,9 @@ namespace MusicApp.Models.CloudDrives
                                             var song = new CloudSongFileModel(backupFile);
 
                                             res = await cloudDrive.DownloadFile(song, tmpDbFile);
+                                            // A zip that holds no database fails here, before
+                                            // anything is deleted.
+                                            res = res && _zipConverter.GetDbFolder(tmpDbFile) != null;
                                             if (res)
                                             {
                                                 // The cloud song, version and mobile folders are

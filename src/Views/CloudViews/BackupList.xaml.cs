@@ -92,6 +92,7 @@ namespace MusicApp.Views.CloudViews
         {
             try
             {
+                await _DriveManager.AuthenticateDrive();
                 List<CloudDriveFileInfo> BackupFolder = await _DriveManager.GetFiles(_DataCloudDir, false);
 
                 if (BackupFolder?.Count > 0)

@@ -525,6 +525,10 @@ namespace MusicApp.Views.CloudViews
         {
             try
             {
+                if (!config.IsAutoSyncEnabled)
+                {
+                    return;
+                }
                 await AutoSync(sender, null);
                 await LastSyncStatus(); 
             }
