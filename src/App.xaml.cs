@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using CSCore.CoreAudioAPI;
 using MusicApp.Models;
@@ -11,8 +12,11 @@ namespace MusicApp
     {
         Configuration config = Configuration.GetInstance;
         private bool hasImportedData;
-        private void Application_Startup(object sender, StartupEventArgs e)
+        private async void Application_Startup(object sender, StartupEventArgs e)
         {
+            // An older database is imported first, and the start waits for it; a successful
+            // import sets hasImportedData.
+            await PerformImportIfRequired();
             // Runs first so stored settings are loaded before the device checks below read
             // DefaultSpeaker and DefaultMic; otherwise a saved device would look empty and be
             // replaced.
@@ -105,9 +109,6 @@ namespace MusicApp
         {
             try
             {
-                // An older database is imported first; a successful import sets hasImportedData.
-                PerformImportIfRequired();
-
                 string logPath = Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                     "SongwritersdB", "installation_log.txt");
@@ -202,7 +203,7 @@ namespace MusicApp
         /// <summary>
         /// A restore runs only when a database file exists and its version is not current.
         /// </summary>
-        private async void PerformImportIfRequired()
+        private async Task PerformImportIfRequired()
         {
             try
             {
@@ -229,7 +230,7 @@ namespace MusicApp
                                     File.Delete(AppInfo.AppDbFilePath);
 
                                 // The flag is set before the reopen, and it later triggers the
-                                // wipe and restart below.
+                                // restart below.
                                 hasImportedData = true;
                                 config.OpenConnection();
                                 config._SqliteManager.CreateTblAlbumDataIfNotAvailable();
@@ -237,10 +238,19 @@ namespace MusicApp
                                 config.SaveSettings();
                             }
                             if (config._Songs.Where(x => x.IsEnabled == true).ToList().Count > 0)
+                            {
+                                // The rows are inserted without their ids, so each album's tagged
+                                // ids are moved to the new ones; an id of no song is dropped.
+                                var oldIds = config._Songs.Select(x => x.SongId).ToList();
                                 config._SqliteManager.SaveDataToDB(config._Songs);
+                                config.UpdateSongId();
+                                foreach (var album in AlbumManager.GetInstance.Albums)
+                                    AlbumManager.GetInstance.ChangeSongOrder(album, album.TaggedSongs.Where(oldIds.Contains)
+                                        .Select(id => config._Songs[oldIds.IndexOf(id)].SongId).ToList());
+                            }
 
                             if (AlbumManager.GetInstance.Albums.Count > 0)
-                                AlbumManager.GetInstance.SaveAlbums();
+                                await AlbumManager.GetInstance.SaveAlbums();
 
                             if (config.Genre.Count > 0)
                                 config.SetGenre();

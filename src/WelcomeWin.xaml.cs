@@ -632,9 +632,10 @@ namespace MusicApp
                 }
 
 
-                // Setting DialogResult closes a window shown with ShowDialog; the chosen folders
-                // stay in config.ScanFolderPath for the first scan.
+                // Setting DialogResult closes a window shown with ShowDialog;
+                // config.ScanFolderPath is cleared only after the result is set.
                 this.DialogResult = true;
+                config.ScanFolderPath.Clear();
             }
             catch (Exception)
             { }

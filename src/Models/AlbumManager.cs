@@ -344,9 +344,9 @@ namespace MusicApp.Models
         }
 
         /// <summary>
-        /// Looks up the song's id by FileName in the music table before tagging. Returns false for
-        /// SongId 0 and true when the song is already tagged. Changes are in memory only until
-        /// SaveAlbums runs.
+        /// Looks the song up in the music table by its SongId, or by FileName when it has none,
+        /// before tagging. Returns false for SongId 0 and true when the song is already tagged.
+        /// Changes are in memory only until SaveAlbums runs.
         /// </summary>
         public bool TagSong(AlbumInfo album, MusicFileData songToTag)
         {
@@ -354,7 +354,7 @@ namespace MusicApp.Models
             try
             {
                 var songsList = config._SqliteManager.GetDataFrommusictable();
-                var songId = songsList.FirstOrDefault(x => x.FileName == songToTag.FileName).SongId;
+                var songId = songsList.FirstOrDefault(x => songToTag.SongId != 0 ? x.SongId == songToTag.SongId : x.FileName == songToTag.FileName).SongId;
                 songToTag.SongId = songId;
                 if (album != null && songToTag != null)
                 {

@@ -1714,8 +1714,10 @@ namespace MusicApp.Views
                                     // Convert image to Base64 asynchronously
                                     string base64Image = await ConvertImageToBase64(openFileDialog.FileName);
 
-                                    // Update the database asynchronously
-                                    bool success = await config._SqliteManager.InsertAlbumImage(albumId, base64Image);
+                                    // The cover is saved with the album: SaveAlbums gives the rows new ids, so
+                                    // the stored row can't be found by the shown album's id.
+                                    selectedAlbum.ImageUrl = base64Image;
+                                    bool success = await albumManager.SaveAlbums();
 
                                     // Throwing here routes a failed database update into the same
                                     // message box as a file error.

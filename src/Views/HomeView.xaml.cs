@@ -220,6 +220,9 @@ namespace MusicApp.Views
                 {
                     WelcomeWin aWin = new WelcomeWin();
                     aWin.ShowDialog();
+                    // The wizard uses config.ScanFolderPath as its working list; the favourite scan
+                    // folders are read back from the database before the save below.
+                    config.GetSettings();
 
                     // An unchecked or indeterminate box counts as false.
                     useFileNameAsTitle = aWin.ChkPreferFileName.IsChecked.GetValueOrDefault() ? true : false;
@@ -231,17 +234,6 @@ namespace MusicApp.Views
 
                     Seed seedInstance = new Seed();
                     await seedInstance.SeedData(AppInfo.DefaultSongsPath);
-
-                    // The seeded songs make the library non-empty, so the scan below would only
-                    // load the database; the folders chosen in the wizard are scanned here.
-                    if (config.ScanFolderPath.Count > 0)
-                    {
-                        new ScanMusicWin(config.ScanFolderPath.Select(i => i.DirectoryName).ToList(), true, useFileNameAsTitle)
-                        {
-                            Owner = _MainWin,
-                            WindowStartupLocation = WindowStartupLocation.CenterOwner
-                        }.ShowDialog();
-                    }
                 }
 
                 // Page_Loaded runs each time the page is shown. While this flag stays true, the

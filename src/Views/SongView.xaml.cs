@@ -2215,6 +2215,9 @@ namespace MusicApp.Views
                         win.ShowDialog();
                         BtnResetAdvSearch_Click(sender, e);
                     }
+                    // The wizard uses config.ScanFolderPath as its working list; the favourite scan
+                    // folders are read back from the database.
+                    config.GetSettings();
                 }
             }
             catch (Exception)

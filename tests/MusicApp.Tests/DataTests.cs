@@ -218,6 +218,23 @@ namespace MusicApp.Tests
         }
 
         [Fact]
+        public void TaggingTakesTheSongByItsIdBeforeItsTitle()
+        {
+            StartUp.FreshDatabase();
+            var albums = AlbumManager.GetInstance;
+            StartUp.AddSong("Same title", "first.mp3");
+            var second = StartUp.Song("Same title", "second.mp3");
+            Assert.True(config._SqliteManager.AddSongDetails(second).Result);
+            int secondId = config._SqliteManager.GetDataFrommusictable().Last().SongId;
+            second.SongId = secondId;
+
+            var album = new AlbumInfo { AlbumTitle = "A" };
+            Assert.True(albums.TagSong(album, second));
+            Assert.Equal(new[] { secondId }, album.TaggedSongs);
+            Assert.Equal(secondId, second.SongId);
+        }
+
+        [Fact]
         public async Task TheZipBackupRestoresSongsAndDatabase()
         {
             // DotNetZip names entries in code page 437, which .NET Framework has built in.
