@@ -359,8 +359,9 @@ namespace MusicApp
                     }
 
                     // The cloud copy is deleted when the title or the audio changed, and kept
-                    // otherwise. The local file has already been replaced or renamed by then, so
-                    // the old cloud id is dropped and the next upload sends the song again.
+                    // otherwise. New audio has replaced the local file above, and a new title
+                    // renames it below, so the old cloud id is dropped and the next upload sends
+                    // the song again.
                     if (getlyrics.FileName != TxtSongTitle.Text || !string.IsNullOrEmpty(destinationFilePath))//if song changed
                     {
                         var fileid = _Song.FilePath;

@@ -204,7 +204,11 @@ namespace MusicApp
                     PlayerWin playerWin = new PlayerWin();
                     config.playerWin = playerWin;
                     config.hasPlayerWindowPopedOut = true;
-                    playerWin.Closed += (s, args) => MusicPlayControl = EmbeddedPlayControl;
+                    playerWin.Closed += (s, args) =>
+                    {
+                        MusicPlayControl = EmbeddedPlayControl;
+                        MusicPlayControl.UpdateSliderVolume((int)SliderVolume.Value, SliderVolume.Value);
+                    };
                     playerWin.Show();
                 }
                 else
@@ -263,6 +267,7 @@ namespace MusicApp
             try
             {
                 await new HttpCom().ValidateSubscription();
+                UpdateLicenseDetails();
                 if (config.IsRegistered && IsTrialLicence && int.TryParse(config.LicenseRemainingDays, out int daysLeft) && daysLeft <= 0)
                 {
                     if (config.TrialLicence_Count == 0)

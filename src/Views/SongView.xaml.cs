@@ -1127,6 +1127,8 @@ namespace MusicApp.Views
                         {
                             // The upload runs only after the dialog is accepted with a usable
                             // audio file, and it is started without await.
+                            if (cloudManager.cloudDrive == null)
+                                await cloudManager.InitializeDrive();
                             cloudManager.ValidateAndUploadSongs(false);
                         }
                     }

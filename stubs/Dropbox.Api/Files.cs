@@ -156,6 +156,10 @@ namespace Dropbox.Api.Files
 
         public Task<DeleteResult> DeleteV2Async(string path)
         {
+            if (string.IsNullOrEmpty(path))
+            {
+                throw new DropboxException("path/malformed_path/");
+            }
             string local = LocalServer.Resolve(path);
             Metadata metadata = LocalServer.MetadataOf(local);
             if (Directory.Exists(local))

@@ -123,6 +123,15 @@ namespace MusicApp.Tests
             Assert.Equal(3, songs.Count);
             Assert.Contains("second & last", songs.Single(s => s.FileName == "phone").Lyrics);
 
+            // Lyrics that came from the cloud stay plain text: a line added on the phone is added
+            // once, and the same text synced again changes nothing.
+            File.WriteAllText(Path.Combine(CloudFolder("songs"), "phone.txt"), "first line\nsecond & last\nphone line");
+            for (int sync = 0; sync < 2; sync++)
+            {
+                Assert.True(await cloud.InitializeCloudDriveForAutoSync(true));
+                Assert.Equal("first line\nsecond & last<p>phone line</p>", LocalSongs().Single(s => s.FileName == "phone").Lyrics.Replace("\r", ""));
+            }
+
             // A line written on the desktop and one added on the phone: the next sync keeps the
             // desktop's lyrics and adds only the phone's new line.
             config._Songs.Single(s => s.FileName == "phone").Lyrics = "<p>first line</p><p>desktop line</p><p>second & last</p>";

@@ -22,7 +22,7 @@ namespace MusicApp.Models.CloudDrives
             }
             var lines = text.Replace("\r\n", "\n").TrimEnd('\n').Split('\n');
             // The existing lines as text, whether the lyrics are stored as HTML or as plain text.
-            string existingText = WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(existingHtml ?? "", @"</p>|<br\s*/?>", "\n"), "<[^>]*>", "")).Replace("\r", "").TrimEnd('\n');
+            string existingText = WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(existingHtml ?? "", @"</p>|<br\s*/?>|(?=<p[\s>])", "\n"), "<[^>]*>", "")).Replace("\r", "").TrimEnd('\n');
             var held = existingText.Length == 0 ? new string[0] : existingText.Split('\n').Select(line => line.Trim()).ToArray();
             return existingHtml + string.Concat(lines.Where(line => !held.Contains(line.Trim())).Select(line => "<p>" + WebUtility.HtmlEncode(line) + "</p>"));
         }
