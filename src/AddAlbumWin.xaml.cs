@@ -130,8 +130,8 @@ namespace MusicApp
                 //Disable save button
                 BtnSave.IsEnabled = false;
 
-                // The button stays disabled after a successful save and also when a save fails or
-                // throws, since it is re-enabled only on the invalid-title branch.
+                // The button stays disabled after a successful save; it is re-enabled when the
+                // title is invalid or a save fails or throws.
                 if (!await CheckForInvalidAlbumTitle())
                 {
                     //Save Album to the database
@@ -164,6 +164,11 @@ namespace MusicApp
                             // Window_Closing then hides the shade.
                             this.DialogResult = true;                            
                         }
+                        else
+                        {
+                            await ShowDialogMessage(new YesNoMsgBox("Save Failed", "Album details could not be saved."));
+                            BtnSave.IsEnabled = true;
+                        }
                     }
                     else
                     {
@@ -192,7 +197,7 @@ namespace MusicApp
                         });
 
 
-                        // On a failed insert or re-read the dialog stays open with no message.
+                        // On a failed insert or re-read the dialog stays open and shows a message.
                         if (isInserted && isRetrieved)
                         {
                             //Show alert for successful completion of action
@@ -200,6 +205,11 @@ namespace MusicApp
                             await ShowDialogMessage(new YesNoMsgBox("Album Details Saved", msg, false, false, true));
 
                             this.DialogResult = true;
+                        }
+                        else
+                        {
+                            await ShowDialogMessage(new YesNoMsgBox("Save Failed", "Album details could not be saved."));
+                            BtnSave.IsEnabled = true;
                         }
                     }
                 }
@@ -210,7 +220,10 @@ namespace MusicApp
                 }
             }
             catch (Exception ex)
-            { }
+            {
+                await ShowDialogMessage(new YesNoMsgBox("Save Failed", "Album details could not be saved."));
+                BtnSave.IsEnabled = true;
+            }
         }
 
         //Check for album title
