@@ -286,6 +286,14 @@ namespace MusicApp
             }
             catch (Exception ex)
             {
+                MessageBox.Show("Recording could not be started: " + ex.Message);
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    if (_IsRecording)
+                    {
+                        BtnStop_Click(null, null);
+                    }
+                }), null);
             }
         }
 
@@ -336,7 +344,7 @@ namespace MusicApp
                         }
                         
                         // Write buffer and track duration
-                        if (!IsBufferSilent(bufferCopy, read))
+                        if (waveWriter != null || !IsBufferSilent(bufferCopy, read))
                         {
                             // The writer is created only when the first audible buffer arrives, so
                             // the output file does not exist while the take is still silent.
