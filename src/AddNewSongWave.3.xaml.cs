@@ -35,6 +35,9 @@ namespace MusicApp
         {
             try
             {
+                bool wasRecording = _IsRecording;
+                bool wasListening = _IsLisning;
+
                 // Check if actually recording or paused
                 if (_IsRecording || _IsPaused)
                 {
@@ -68,9 +71,10 @@ namespace MusicApp
                     else
                     {
                         // when user cancel
-                        _IsRecording = true;
+                        _IsRecording = wasRecording;
+                        _IsLisning = wasListening;
                         _IsStartover = false;
-                        // Cancel restores _IsRecording to true even if the take was only paused.
+                        // Cancel restores the recording and listening flags to their earlier values.
                         // The early return skips the flag reset below, so insert and append state
                         // survive a cancelled start-over.
                         return;
@@ -113,7 +117,8 @@ namespace MusicApp
                         }
                         else
                         {
-                            _IsRecording = true;
+                            _IsRecording = wasRecording;
+                            _IsLisning = wasListening;
                             _IsStartover = false;
                             return;
                         }
