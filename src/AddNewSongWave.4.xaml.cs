@@ -142,8 +142,8 @@ namespace MusicApp
 
         /// <summary>
         /// Splits the take at the playhead into _Part1 (from 0 to the split) and _Part2 (from the
-        /// split to the end), next to the source file. Both lengths are whole seconds, because the
-        /// caller passes truncated seconds.
+        /// split to the end), next to the source file. The split point is a whole second, because
+        /// the caller passes truncated seconds.
         /// </summary>
         private async Task SplitAudio(string filePath, int splitTimeSeconds)
         {
@@ -171,7 +171,7 @@ namespace MusicApp
 
                 // Split into two parts with the precise method.
                 await WritePartToFilePrecise(reader, part1Path, 0, splitTimeSeconds);
-                await WritePartToFilePrecise(reader, part2Path, splitTimeSeconds, totalSeconds);
+                await WritePartToFilePrecise(reader, part2Path, splitTimeSeconds, reader.TotalTime.TotalSeconds);
 
             }
         }
