@@ -41,8 +41,12 @@ namespace MusicApp
                 App.Current.MainWindow = objMainWindow;
                 objMainWindow.Show();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogWriter.Log("LaunchApp", ex.ToString());
+                MessageBox.Show("The application failed to start: " + ex.Message,
+                    "Startup Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                Shutdown();
             }
         }
 
