@@ -135,7 +135,7 @@ namespace MusicApp
                                 // from that list afterwards.
                                 await this.PrepareCloudDriveTodeleteSong();
                                 res = DeleteSong(item);
-                                this.DeleteVersion(item);
+                                await this.DeleteVersion(item);
                                 // The database record is removed whether or not DeleteSong
                                 // succeeded.
                                 await config._SqliteManager.DeleteSongDetailsAsync(item.SongId);
@@ -147,7 +147,7 @@ namespace MusicApp
                             else
                             {
                                 res = DeleteSong(item);
-                                this.DeleteVersion(item);
+                                await this.DeleteVersion(item);
                                 await config._SqliteManager.DeleteSongDetailsAsync(item.SongId);
                                 if (res)
                                 {
