@@ -57,7 +57,8 @@ namespace MusicApp
                 metadatajquerry = JsonConvert.SerializeObject(objTocopy);
 
                 TxtSongTitle.Text = objTocopy.FileName;
-                TxtISRC.Text = objTocopy.ISRC;
+                if (HasProperty(objTocopy, "ISRC"))
+                    TxtISRC.Text = objTocopy.ISRC;
 
                 // Only one of the two objects may carry DateImported, so the property is checked
                 // before it is read to avoid a runtime binder error on the dynamic value.
@@ -116,6 +117,7 @@ namespace MusicApp
             }
             catch(Exception ex)
             {
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
     }
