@@ -147,14 +147,17 @@ namespace MusicApp
 			try
 			{
 				// Snapshots the list's current rows; a row count differing from
-				// originalVersionList is not checked for itself.
+				// originalVersionList counts as changed.
 				currentVersionList = versionList.Items.Cast<VersionModel.VersionData>().ToList();
+				if (currentVersionList.Count != originalVersionList.Count)
+				{
+					return true;
+				}
 
 				for (int i = 0; i < originalVersionList.Count; i++)
 				{
 					var originalItem = originalVersionList[i];
-					// Throws when the list now has fewer rows than the original; the catch then
-					// reports no change, returning false.
+					// Row counts match here, so the index is in range.
 					var currentItem = currentVersionList[i];
 
 					// Only recipients and change text are compared, ordinally and by position; a
