@@ -667,6 +667,12 @@ namespace MusicApp
                     {
 
                         StopSong(false);
+                        StopRecording();
+                        StopTimer();
+                        _IsPaused = false;
+                        BtnPause.Visibility = Visibility.Hidden;
+                        BtnRecord.Visibility = Visibility.Visible;
+                        BtnRecord.IsEnabled = true;
 
                         // The whole temp directory is deleted, taking part files and the recording
                         // with it.
@@ -704,7 +710,7 @@ namespace MusicApp
                     // displays.
                     bool check = config._Songs.Any(i => i.FileName.ToLower() == TxtSongTitle.Text.ToLower());
                     bool check2 = false;
-                    if (!String.IsNullOrEmpty(_Song.FilePath))
+                    if (_Song != null && !String.IsNullOrEmpty(_Song.FilePath))
                     {
                         if (File.Exists(_Song.FilePath))
                             check2 = true;
