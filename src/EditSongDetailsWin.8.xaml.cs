@@ -887,7 +887,8 @@ namespace MusicApp
             }
 
             // Create a WaveFileWriter for the output file
-            using (WaveFileWriter writer = new WaveFileWriter(outputPath, new WaveFileReader(inputFilePath2).WaveFormat))
+            using (WaveFileReader formatReader = new WaveFileReader(inputFilePath2))
+            using (WaveFileWriter writer = new WaveFileWriter(outputPath, formatReader.WaveFormat))
             {
                 // Append the contents of the first file
                 await AppendFile(writer,inputFilePath2);
