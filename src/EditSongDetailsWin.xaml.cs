@@ -681,8 +681,14 @@ namespace MusicApp
                         SliderSong.Value = 0.0;
                         SliderSong.Maximum = _musicPlayer.Length.TotalSeconds;
                         _musicPlayer.Play();
-                        // This branch starts the timer without creating it, so it relies on the
-                        // one made when _Song was played.
+                        // The timer is created here too if no earlier play has made it.
+                        if (_SongPlayTimer == null)
+                        {
+                            _SongPlayTimer = new System.Timers.Timer();
+                            _SongPlayTimer.Elapsed += new System.Timers.ElapsedEventHandler(_SongPlayTimer_Elapsed);
+                            _SongPlayTimer.Interval = TimeSpan.FromSeconds(1).TotalMilliseconds;
+                            _SongPlayTimer.AutoReset = true;
+                        }
                         _SongPlayTimer.Start();
                         return true;
                     }
@@ -950,7 +956,12 @@ namespace MusicApp
                 File.Copy(tmppath, path22, true);
             }
             // Create a new writer for the output file                
-            using (var writer = new WaveFileWriter(outputPath, new WaveFileReader(path11).WaveFormat))
+            WaveFormat part1Format;
+            using (var formatReader = new WaveFileReader(path11))
+            {
+                part1Format = formatReader.WaveFormat;
+            }
+            using (var writer = new WaveFileWriter(outputPath, part1Format))
             {
                 // Read the contents of the first file
                 await AppendFile(writer, path11);
