@@ -160,8 +160,8 @@ namespace MusicApp {
                     SessionDetailsCombine oldSessionDetails = config._SqliteManager.GetAllSessions(_Song.SongId);
                     string descrip = SessionDescriptionTextBox.Text;
 
-                    // With no stored sessions this always reports no change, even when a
-                    // description or contributors were added.
+                    // With no stored sessions, a filled-in contributor row or a changed
+                    // description counts as a change; the blank starter row does not.
                     if (oldSessionDetails.SessionDetails != null && oldSessionDetails.SessionDetails.Count > 0) {
                         // Each new contributor must match some stored one on every field. Together
                         // with the equal-count check, a reorder is not a change. Duplicates can
@@ -181,7 +181,8 @@ namespace MusicApp {
                                 oldItem.SignedOneStop == newItem.SignedOneStop))));
                     }
                     else {
-                        changes = false;
+                        changes = _sessionDetails.Any(s => !s.IsEmpty()) ||
+                            (descrip ?? string.Empty) != (oldSessionDetails.SessionDescriptions ?? string.Empty);
                     }
                 }
             }
