@@ -214,8 +214,8 @@ namespace MusicApp
                 else
                 {
                     // If none exist, set the file name with "_v1"
-                    string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(_Song.FileName);
-                    string extension = Path.GetExtension(_Song.FileName);
+                    string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(_Song != null ? _Song.FileName : _SelectedVersionSong.FileName);
+                    string extension = Path.GetExtension(_Song != null ? _Song.FileName : _SelectedVersionSong.FileName);
 
                     // Check if the existing file name ends with "_v" followed by a number
                     Regex regex = new Regex(@"_v(\d+)$");
@@ -773,6 +773,7 @@ namespace MusicApp
             }
             catch (Exception)
             {
+                res = false;
             }
 
             return res;
