@@ -276,6 +276,10 @@ namespace MusicApp
         /// </summary>
         private void txtCowriters_KeyUp(object sender, KeyEventArgs e)
         {
+            // Enter and Escape are handled by the suggestion list and must not reopen the popup.
+            if (e.Key == Key.Return || e.Key == Key.Escape)
+                return;
+
             // ✅ Proper arrow key handling
             if (popupSuggestions.IsOpen && lbSuggestions.Items.Count > 0)
             {
