@@ -13,14 +13,14 @@ namespace MusicApp.Models
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             _MainWin.GridShade.Visibility = Visibility.Visible;
 
-                _MainWin.Closing += _MainWin_Closing;
+                Closing += _MainWin_Closing;
         }
 
         private void _MainWin_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             try
             {
-                _MainWin.GridShade.Visibility = Visibility.Visible;
+                _MainWin.GridShade.Visibility = Visibility.Collapsed;
             }
             catch (Exception)
             {
