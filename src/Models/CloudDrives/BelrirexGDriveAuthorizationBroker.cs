@@ -13,8 +13,8 @@ using System.Collections.Generic;
 namespace MusicApp.Models.CloudDrives
 {
     /// <summary>
-    /// Google sign-in whose authorization request always carries the fixed RedirectUri page. The
-    /// local server receiver still waits for the returned code.
+    /// Google sign-in whose authorization request carries the local server receiver's redirect,
+    /// so the receiver gets the returned code and the token exchange uses the same redirect.
     /// </summary>
     public class BelrirexGDriveAuthorizationBroker : GoogleWebAuthorizationBroker
     {

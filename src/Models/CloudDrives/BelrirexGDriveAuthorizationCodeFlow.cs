@@ -11,12 +11,12 @@ namespace MusicApp.Models.CloudDrives
         }
 
         /// <summary>
-        /// The redirectUri passed in by the receiver is ignored, and the broker's fixed RedirectUri
-        /// is used every time.
+        /// The redirectUri passed in by the receiver is used, so the authorization request and the
+        /// token exchange share the same redirect.
         /// </summary>
         public override AuthorizationCodeRequestUrl CreateAuthorizationCodeRequest(string redirectUri)
         {
-             return base.CreateAuthorizationCodeRequest(BelrirexGDriveAuthorizationBroker.RedirectUri);
+             return base.CreateAuthorizationCodeRequest(redirectUri);
         }
     }
 }
