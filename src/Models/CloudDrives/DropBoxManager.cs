@@ -39,14 +39,14 @@ namespace MusicApp.Models.CloudDrives
         }
         private DropboxBase DBB;
         public string CloudDriveBackupDirName => "SongwritersdB";
+        private CancellationTokenSource _cancelSource = new CancellationTokenSource();
         /// <summary>
-        /// The expression body returns a new CancellationTokenSource on every access; nothing holds
-        /// on to one instance between reads.
+        /// Returns the current CancellationTokenSource; CancelTask cancels it and then starts a
+        /// new one for later tasks.
         /// </summary>
-        public CancellationTokenSource _CancelTokenSource => new CancellationTokenSource();
+        public CancellationTokenSource _CancelTokenSource => _cancelSource;
         /// <summary>
-        /// Each read of _CancelTokenSource builds a new CancellationTokenSource, so this token
-        /// comes from a different source than the one CancelTask cancels.
+        /// The token of the current _CancelTokenSource, the same source that CancelTask cancels.
         /// </summary>
         public CancellationToken _CancelToken => _CancelTokenSource.Token;
         public string CloudUserEmail { get; set; }
@@ -607,10 +607,10 @@ namespace MusicApp.Models.CloudDrives
             bool res = false;
             try
             {
-                // This cancels a source created just now by the property getter, so no token
-                // handed out earlier is tied to it; res still turns true whenever Cancel does not
-                // throw.
-                _CancelTokenSource.Cancel();
+                // This cancels the source whose token was handed out earlier, then starts a new
+                // source for later tasks; res turns true whenever Cancel does not throw.
+                _cancelSource.Cancel();
+                _cancelSource = new CancellationTokenSource();
                 res = true;
 
             }
