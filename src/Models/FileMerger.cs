@@ -64,7 +64,7 @@ namespace MusicApp.Models
                 try
                 {
                     source = CodecFactory.Instance.GetCodec(inputWaveFile);
-                    if (mp3SampleRates.All(x => x.SampleRate != source.WaveFormat.SampleRate && x.Channels == source.WaveFormat.Channels))
+                    if (mp3SampleRates.All(x => x.SampleRate != source.WaveFormat.SampleRate || x.Channels != source.WaveFormat.Channels))
                     {
                         // Picks the nearest rate among types with the same channel count; e.g. a
                         // 96000 Hz input with 44100 and 48000 on offer gets 48000. First throws if
