@@ -531,7 +531,8 @@ namespace MusicApp.Models
                 FileSearchEngine fileSearchObj = new FileSearchEngine(cts.Token, ManualSearchReset);
                 await fileSearchObj.ScanFolderAll(new List<string>() { dirPath }, progressIndicator);
                 // The outer loop walks the copied files. For each one, the first _SongsData entry
-                // whose CloudFileId appears in the file name supplies the metadata. The break
+                // whose CloudFileId (or, when that is empty, whose FileName) appears in the file
+                // name supplies the metadata. The break
                 // stops the search there, so a file takes data from at most one entry and later
                 // entries are not checked.
                 if (_FilesList.Count > 0)
@@ -540,7 +541,7 @@ namespace MusicApp.Models
                     {
                         foreach (var iitem in _SongsData)
                         {
-                            if (item.FileName.Contains(iitem.CloudFileId))
+                            if (item.FileName.Contains(string.IsNullOrEmpty(iitem.CloudFileId) ? iitem.FileName : iitem.CloudFileId))
                             {
                                 var fileinfo = new FileInfo(item.FilePath);
                                 item.FileName = iitem.FileName;
