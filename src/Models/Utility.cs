@@ -298,7 +298,7 @@ namespace MusicApp.Models
                 if (!String.IsNullOrEmpty(item))
                 {
                     int ind = Ratingsinnumber.IndexOf(item);
-                    if (ind != -1)
+                    if (ind > 0)
                     {
                         selIndex = 6 - ind;
                     }
@@ -1137,6 +1137,10 @@ namespace MusicApp.Models
                 return true;
             }
             catch (FormatException)
+            {
+                return false;
+            }
+            catch (ArgumentException)
             {
                 return false;
             }
