@@ -39,7 +39,7 @@ namespace MusicApp.Models
                         existingSong.Rating = data.Rating;
                         foreach (var i in appconfig.Genre)
                         {
-                            if (i.ToLower().Contains(data.Genre.ToLower()))
+                            if (data.Genre != null && i.ToLower().Contains(data.Genre.ToLower()))
                             {
                                 existingSong.Style = i;
                                 break;
