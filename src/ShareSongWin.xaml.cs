@@ -205,7 +205,10 @@ namespace MusicApp
                     await this.ShowDialogMessage(new YesNoMsgBox("Share Song", "Failed to share the song.", false, false, false, false, false, false));
                 }
             }
-            catch (Exception ) { }
+            catch (Exception )
+            {
+                await this.ShowDialogMessage(new YesNoMsgBox("Share Song", "Failed to share the song.", false, false, false, false, false, false));
+            }
             finally
             {
                 ShowProgress(false);
