@@ -39,6 +39,7 @@ namespace MusicApp.Views
 
         private int songUpdateCount = 0;
         private List<MusicFileData> _MusicFiles;
+        private HashSet<string> _DownloadedPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         #region Constructor
 
@@ -345,8 +346,8 @@ namespace MusicApp.Views
         #region Private Functions
 
         /// <summary>
-        /// Saves under the drive's download folder using only the file-name part, so two cloud
-        /// files with the same name overwrite each other.
+        /// Saves under the drive's download folder using only the file-name part; a name already
+        /// saved in this run gets the first numbered suffix not yet on disk.
         /// </summary>
         private async Task DownloadSong(CloudSongFileModel song)
         {
@@ -361,6 +362,12 @@ namespace MusicApp.Views
             }
 
             string _FilePath = System.IO.Path.Combine(this._DriveManager.CloudDriveMusicDownloadDir, _FileName);
+            int _CopyNo = 1;
+            while (this._DownloadedPaths.Contains(_FilePath) || (_CopyNo > 1 && File.Exists(_FilePath)))
+            {
+                _FilePath = System.IO.Path.Combine(this._DriveManager.CloudDriveMusicDownloadDir,
+                    System.IO.Path.GetFileNameWithoutExtension(_FileName) + " (" + _CopyNo++ + ")" + System.IO.Path.GetExtension(_FileName));
+            }
             try
             {
                 // Any earlier local copy is removed first, so the existence check after the
@@ -375,6 +382,7 @@ namespace MusicApp.Views
                     // Counts only successful downloads, so progress ignores skipped and failed
                     // songs.
                     this.songUpdateCount++;
+                    this._DownloadedPaths.Add(_FilePath);
                     song.ItemTypeStr = "Downloaded successfully";
                     song.Status = FileDownloadStatus.DOWNLOADED;
 
