@@ -588,11 +588,10 @@ namespace MusicApp.Views
                         TimeSpan time = TimeSpan.FromSeconds(StartTimeInSec);
                         TxtCurrentPosition.Text = time.Minutes.ToString("00") + ":" + time.Seconds.ToString("00");
                         SliderSong.Value = StartTimeInSec;
-                        // End of track is found by exact equality with the whole-second length,
+                        // End of track is found once the counter reaches the whole-second length,
                         // which is truncated. Example: a 183.7 s file gives 183, so the action
-                        // fires on the 183rd tick. If a tick is skipped or a seek lands past that
-                        // value, neither branch ever runs.
-                        if (StartTimeInSec == _Song.SongLengthInSec)
+                        // fires on the 183rd tick, or on the first tick past it.
+                        if (StartTimeInSec >= _Song.SongLengthInSec)
                         {
                             // With autoplay on, the track moves on to the next entry. Otherwise
                             // playback stops and the bar resets.
@@ -733,6 +732,8 @@ namespace MusicApp.Views
         {
             try
             {
+                // Remembered so PlaySong and PlaySong2 start the next song at this level.
+                volumeLavel = SliderVolume.Value;
                 if (_musicPlayer != null && _MainWin != null)
                 {
                     // The volume is mirrored into the main window's slider. If that slider's
@@ -1099,9 +1100,8 @@ namespace MusicApp.Views
 
                     _musicPlayer.Open(this._Song.FilePath, _MMDevice);
                     _musicPlayer.PlaybackStopped += _musicPlayer_PlaybackStopped;
-                    _musicPlayer.Volume = 100;
-                    // Unlike PlaySong, this path plays at full volume and does not apply
-                    // volumeLavel.
+                    _musicPlayer.Volume = (int)volumeLavel;
+                    // Like PlaySong, this path applies the remembered volumeLavel.
                     _musicPlayer.Play();
                     TxtCurrentPosition.Text = "00:00";
                     TimeSpan songLength = _musicPlayer.Length;
