@@ -50,8 +50,8 @@ namespace MusicApp.Views
                     {
                         bool add = true;
                         // Before a first sync the "IxnoNor" folder is shown pre-checked and
-                        // locked. It is never passed to CheckBox_Click, so it is not added to
-                        // _SelectedFolders unless the user also ticks it.
+                        // locked. It is never passed to CheckBox_Click, so it is added to
+                        // _SelectedFolders here.
                         if (config.LastSyncDt == null)
                         {
                             if (folder.DirName == "IxnoNor")
@@ -60,6 +60,7 @@ namespace MusicApp.Views
                                 folder.IsEnabled = false;
                                 folder.Status = true;
                                 folder.HasNoSubFolders = true;
+                                this._SelectedFolders.Add(folder);
                             }
                             else
                             {
@@ -191,8 +192,7 @@ namespace MusicApp.Views
                                         dir.NavItems.Add(sub);
                                     }
 
-                                    // Only this branch clears the spinner; an exception from
-                                    // GetSubFolder leaves it running.
+                                    // Clears the spinner once the children are listed.
                                     dir.IsProgressRunning = false;
                                 }
                                 else
@@ -215,6 +215,20 @@ namespace MusicApp.Views
             }
             catch (Exception ex)
             {
+                CloudDriveDirInfo failedDir = (sender as Button)?.DataContext as CloudDriveDirInfo;
+                if (failedDir != null)
+                {
+                    failedDir.IsProgressRunning = false;
+                }
+
+                try
+                {
+                    string message = "Unable to fetch sub folders. Please try again.";
+                    _ = await MaterialDesignThemes.Wpf.DialogHost.Show(new YesNoMsgBox("Sub Folders", message, false, false, false, false, false, false));
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
@@ -241,15 +255,26 @@ namespace MusicApp.Views
                 CheckBox chk = sender as CheckBox;
                 if (chk != null)
                 {
-                    // Only checking adds a folder. Unchecking does not remove it, and checking
-                    // again adds a duplicate, so that folder's files are listed twice.
+                    // Checking adds a folder once; unchecking removes it.
                     if ((bool)chk.IsChecked)
                     {
                         CloudDriveDirInfo dir = chk.DataContext as CloudDriveDirInfo;
                         if (dir != null)
                         {
                             dir.Status = true;
-                            this._SelectedFolders.Add(dir);
+                            if (!this._SelectedFolders.Contains(dir))
+                            {
+                                this._SelectedFolders.Add(dir);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        CloudDriveDirInfo dir = chk.DataContext as CloudDriveDirInfo;
+                        if (dir != null)
+                        {
+                            dir.Status = false;
+                            this._SelectedFolders.Remove(dir);
                         }
                     }
                 }
