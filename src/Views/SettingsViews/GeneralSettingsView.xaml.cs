@@ -192,7 +192,7 @@ namespace MusicApp.Views.SettingsViews
                     // Always true at this point, because the placeholder was added above.
                     if (_InputDevice.Count > 0)
                     {
-                        CmbMic.ItemsSource = _InputDevice;
+                        CmbMic.ItemsSource = _InputDevice.ToList();
                     }
                 }
             }
@@ -240,7 +240,7 @@ namespace MusicApp.Views.SettingsViews
                     }
                     if (_OutputDevice.Count > 0)
                     {
-                        CmbSpeaker.ItemsSource = _OutputDevice;
+                        CmbSpeaker.ItemsSource = _OutputDevice.ToList();
                     }
                 }
             }
