@@ -165,6 +165,7 @@ namespace MusicApp.Views.SettingsViews
                 }
                 catch (Exception ex)
                 {
+                    await DialogHost.Show(new YesNoMsgBox("SongwritersdB Update", "Unable to check for updates." + Environment.NewLine + Environment.NewLine + ex.Message, false, false, false));
                 }
 
                 // Restores the button and progress bar after the update window closes, after the
