@@ -270,7 +270,10 @@ namespace MusicApp.Views.ViewLyrics
                     this.LoadSongLyrics();
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("An error occurred: " + ex.Message);
+            }
             finally
             {
                 this._suppressTextChanged = false;
