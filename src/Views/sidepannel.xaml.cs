@@ -298,12 +298,12 @@ namespace MusicApp.Views
                     // file name without any change.
                     destinationFilePath = AppInfo.AppSongDir+"\\"+ PTxtSongTitle.Text + destinationextension;
 
-                    // Check if the destination file already exists and delete it
-                    if (File.Exists(destinationFilePath))
+                    // A file at the target name that a listed song points to (another song, or
+                    // this one on a case-only rename) is kept, and nothing is changed.
+                    if (config._SqliteManager.GetDataFrommusictable().Any(x => string.Equals(x.FilePath, destinationFilePath, StringComparison.OrdinalIgnoreCase)))
                     {
-                        // An existing file with the target name is deleted, so the rename
-                        // overwrites it.
-                        File.Delete(destinationFilePath);
+                        MessageBox.Show("This song is already listed in app. Please enter different Song Title.");
+                        return;
                     }
                     // Retry logic to handle file locks
                     for (int retryCount = 5; retryCount > 0 && IsFileLocked(getlyrics.FilePath); retryCount--)
@@ -313,6 +313,11 @@ namespace MusicApp.Views
 
                     if (!IsFileLocked(getlyrics.FilePath))
                     {
+                        // A file at the target name that no song points to is replaced.
+                        if (File.Exists(destinationFilePath))
+                        {
+                            File.Delete(destinationFilePath);
+                        }
                         File.Move(getlyrics.FilePath, destinationFilePath);
                     }
                     else
