@@ -259,10 +259,9 @@ namespace MusicApp
                 {
                     if (Directory.Exists(path))
                     {
-                        // All subfolders are walked. An unreadable subfolder or file makes
-                        // GetFiles or FileInfo throw, and the catch below then ends the whole call
-                        // without adding anything.
-                        string[] allFilesInFolder = Directory.GetFiles(path, "*.*", SearchOption.AllDirectories)
+                        // All subfolders are walked. Subfolders or files that cannot be read are
+                        // skipped, and the readable ones are still added.
+                        string[] allFilesInFolder = GetFilesSkippingUnreadable(path)
                             .ToArray();
 
                         // The library table is read once per folder. Matches against it use a
@@ -274,7 +273,8 @@ namespace MusicApp
                             var fileExtension = Path.GetExtension(file);
                             var fileName = Path.GetFileNameWithoutExtension(file); // Get file name without extension
                             var existingSongs = config._SqliteManager.GetDataFrommusictable();
-                            var fileSizeInBytes = new FileInfo(file).Length;
+                            long fileSizeInBytes = 0;
+                            try { fileSizeInBytes = new FileInfo(file).Length; } catch (Exception) { }
                             if (fileExtension != null && ValidExtensions.Contains(fileExtension.ToLower()))
                             {
                                 // Check for duplicates using FileName
@@ -410,6 +410,19 @@ namespace MusicApp
             }
             catch (Exception)
             { }
+        }
+
+        private static List<string> GetFilesSkippingUnreadable(string folder)
+        {
+            List<string> files = new List<string>();
+            try { files.AddRange(Directory.GetFiles(folder)); } catch (Exception) { }
+            try
+            {
+                foreach (var dir in Directory.GetDirectories(folder))
+                    files.AddRange(GetFilesSkippingUnreadable(dir));
+            }
+            catch (Exception) { }
+            return files;
         }
 
         /// <summary>
