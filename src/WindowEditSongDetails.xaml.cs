@@ -205,8 +205,9 @@ namespace MusicApp
                 }
 
                 // Tab 2 is the recording tab. A fresh temp recording takes priority over the
-                // chosen existing file. Either source is written beside the existing file as
-                // "<newname>.mp3", and non-MP3 input is re-encoded. The MP3 name is always used,
+                // chosen existing file. Either source is written beside the existing file, or in the
+                // song folder when none is chosen, as "<newname>.mp3", and non-MP3 input is
+                // re-encoded. The MP3 name is always used,
                 // whatever extension newSongName carries.
                 if (_SelectedTab == 2)
                 {
@@ -217,7 +218,7 @@ namespace MusicApp
                     string originalFileNameWithoutExt = Path.GetFileNameWithoutExtension(originalFilePath);
                     string originalExtension = Path.GetExtension(originalFilePath);
 
-                    string baseDir = Path.GetDirectoryName(originalFilePath);
+                    string baseDir = string.IsNullOrEmpty(originalFilePath) ? AppInfo.AppSongDir : Path.GetDirectoryName(originalFilePath);
 
 
                     string produceNewSongName = Path.GetFileNameWithoutExtension(newSongName);
@@ -389,8 +390,9 @@ namespace MusicApp
 
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await ShowDialogMessage(new YesNoMsgBox("Save Failed", ex.Message, false, false, false, false, false, false));
             }
         }
 
@@ -725,8 +727,9 @@ namespace MusicApp
 
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await ShowDialogMessage(new YesNoMsgBox("Save Failed", ex.Message, false, false, false, false, false, false));
             }
         }
 
@@ -734,7 +737,7 @@ namespace MusicApp
         /// Appends the new recording to the original song and overwrites the song file in place.
         /// When originalFilePath is empty, it replaces the song with the recording instead. Merging
         /// happens only for WAV songs, and any other type returns true without changes. Exceptions
-        /// are swallowed and return the current res.
+        /// are swallowed and return false.
         /// </summary>
         private async Task<bool> ApplySelectedMergeOptions()
         {
@@ -802,7 +805,7 @@ namespace MusicApp
             }
             catch (Exception)
             {
-
+                res = false;
             }
             return res;
         }
@@ -834,9 +837,9 @@ namespace MusicApp
                         string fileNameInAppSongDir = System.IO.Path.Combine(AppInfo.AppSongDir, _Song.FilePath);
                         Utility.RemoveFileIfExists(recordedFilePath);
                         Utility.RemoveFileIfExists(originalFilePath);
-                        // This copy has no overwrite, so it throws when the target file already
-                        // exists. Only the recording and originalFilePath are deleted before it.
-                        System.IO.File.Copy(convertedMp3, fileNameInAppSongDir);
+                        // This copy overwrites the target file when it already exists. Only the
+                        // recording and originalFilePath are deleted before it.
+                        System.IO.File.Copy(convertedMp3, fileNameInAppSongDir, overwrite: true);
                         Utility.ClearTmpFolder();
                         res = true;
                     }
@@ -849,6 +852,7 @@ namespace MusicApp
             }
             catch (Exception)
             {
+                res = false;
             }
 
             return res;
