@@ -22,8 +22,11 @@ namespace MusicApp
             InitializeSettings();
         }
 
-        public TagAlbumsWin(MusicFileData song, bool IsDialogWin = false) : this()
+        public TagAlbumsWin(MusicFileData song, bool IsDialogWin = false)
         {
+            InitializeComponent();
+            _IsDialogWin = IsDialogWin;
+            InitializeSettings();
             try
             {
                 _SelectedSong = song;
