@@ -88,10 +88,9 @@ namespace MusicApp
         {
             try
             {
-                Application.Current.Shutdown(0);
                 try
                 {
-                    if (e == null || e.Cancelled || e.Error != null)
+                    if (e == null || e.Cancelled || e.Error != null || _cancelToken.IsCancellationRequested)
                     {
                         Console.WriteLine("Update download did not complete.");
                         return;
@@ -103,6 +102,10 @@ namespace MusicApp
 
                     string extractDir = Path.Combine(AppInfo.AppDataDirPath);
                     string appExtractDir = Path.Combine(extractDir, "IxnoNor");
+                    if (Directory.Exists(appExtractDir))
+                    {
+                        Directory.Delete(appExtractDir, true);
+                    }
                     ZipFile.ExtractToDirectory(packagePath, extractDir);
 
                     string latestVersionDir = Directory.GetDirectories(appExtractDir)
@@ -119,6 +122,7 @@ namespace MusicApp
                     if (File.Exists(setupPath))
                     {
                         System.Diagnostics.Process.Start(setupPath);
+                        Application.Current.Shutdown(0);
                     }
                     else
                     {
