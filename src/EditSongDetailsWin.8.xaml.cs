@@ -777,7 +777,7 @@ namespace MusicApp
         }
         /// <summary>
         /// Cuts the file into _Part1 (0 to the split point) and _Part2 (the split point to the
-        /// end), in whole seconds.
+        /// end); the split point is a whole second.
         /// </summary>
         private async Task SplitAudio(string filePath, int splitTimeSeconds)
         {
@@ -785,8 +785,7 @@ namespace MusicApp
             {
                 var totalTimeMilliseconds = reader.TotalTime.TotalSeconds;
                 // Despite its name, totalTimeMilliseconds holds seconds. The cast to int drops the
-                // fraction, so a 90.7-second file gives 90 and its last 0.7 seconds are not in
-                // _Part2.
+                // fraction, so a 90.7-second file gives 90 for the end-of-file check below.
                 int totalSeconds = (int)totalTimeMilliseconds;
 
                 // A split at or past the end leaves nothing for _Part2. The take is appended
@@ -810,7 +809,7 @@ namespace MusicApp
                 await WritePartToFile(reader, part1Path, 0, splitTimeSeconds);
 
                 // Write the second part
-                await WritePartToFile(reader, part2Path, splitTimeSeconds, totalSeconds - splitTimeSeconds);
+                await WritePartToFile(reader, part2Path, splitTimeSeconds, (int)Math.Ceiling(totalTimeMilliseconds) - splitTimeSeconds);
             }
         }
         /// <summary>

@@ -857,9 +857,8 @@ namespace MusicApp
 
         /// <summary>
         /// Splits tmpRecording at splitTimeSeconds into _Part1 (start up to the split) and _Part2
-        /// (split to the end) beside the source file. Durations are whole seconds, so a 95.7 s take
-        /// gives totalSeconds 95, and a split at 30 writes 30 s and 65 s; the trailing fraction is
-        /// not copied.
+        /// (split to the end) beside the source file. The split point is a whole second; _Part2 runs
+        /// to the end of the file, so a 95.7 s take split at 30 writes 30 s and 65.7 s.
         /// </summary>
         private async Task SplitAudio(string filePath, int splitTimeSeconds)
         {
@@ -885,7 +884,7 @@ namespace MusicApp
                 // Both parts read from the same reader in turn; WritePartToFile seeks before each
                 // read, so the order of these two calls does not change their content.
                 await WritePartToFile(reader, part1Path, 0, splitTimeSeconds);
-                await WritePartToFile(reader, part2Path, splitTimeSeconds, totalSeconds - splitTimeSeconds);
+                await WritePartToFile(reader, part2Path, splitTimeSeconds, (int)Math.Ceiling(reader.TotalTime.TotalSeconds) - splitTimeSeconds);
 
             }
 
