@@ -372,6 +372,14 @@ namespace MusicApp
             }
             catch (Exception ex)
             {
+                MessageBox.Show("Recording could not be started: " + ex.Message);
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    if (_IsRecording)
+                    {
+                        BtnStop_Click(null, null);
+                    }
+                }), null);
             }
         }
 
@@ -653,6 +661,7 @@ namespace MusicApp
             try
             {
                 string originalDUplicateFilePath;
+                bool wasRecording = _IsRecording;
                 // Start-over during a live or paused take resets the temp folder and copies the
                 // original song back into the temp WAV.
                 if (_IsRecording || _IsPaused)
@@ -661,8 +670,8 @@ namespace MusicApp
                     _IsStartover = true;
                     string val = "Are you sure you would like to delete current recording and start over?";
                     object resYesNo = await ShowDialogMessage(new YesNoMsgBox("Start Over", val, true, true, false, false, false, false));
-                    // A "no" answer restores the recording state, since _IsRecording was cleared
-                    // before asking.
+                    // A "no" answer restores the earlier recording state, since _IsRecording was
+                    // cleared before asking.
                     if ((bool)resYesNo)
                     {
 
@@ -698,7 +707,7 @@ namespace MusicApp
                     }
                     else
                     {
-                        _IsRecording = true;
+                        _IsRecording = wasRecording;
                         _IsStartover = false;
                         return;
                     }
@@ -750,7 +759,7 @@ namespace MusicApp
                         }
                         else
                         {
-                            _IsRecording = true;
+                            _IsRecording = wasRecording;
                             _IsStartover = false;
                             return;
                         }
@@ -826,7 +835,7 @@ namespace MusicApp
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
             finally
