@@ -512,6 +512,14 @@ namespace MusicApp
             }
             catch (Exception ex)
             {
+                MessageBox.Show("Recording could not be started: " + ex.Message);
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    if (_IsRecording)
+                    {
+                        BtnStop_Click(null, null);
+                    }
+                }), null);
             }
         }
 
@@ -801,6 +809,7 @@ namespace MusicApp
                 var currentLocation = AppInfo.AppDataTempDirPath;
                 string tempLocation = System.IO.Path.Combine(currentLocation, "tmpRecording.wav");
                 string tempLocation2 = System.IO.Path.Combine(currentLocation, "tmpRecordingDuplicate.wav");
+                bool wasRecording = _IsRecording;
 
                 if (_IsRecording || _IsPaused)
                 {
@@ -810,6 +819,12 @@ namespace MusicApp
                     if ((bool)await ShowDialogMessage(new YesNoMsgBox("Start Over", msg, true, true, false, false, false, false)))
                     {
                         StopSong(false);
+                        StopRecording();
+                        StopTimer();
+                        _IsPaused = false;
+                        BtnPause.Visibility = Visibility.Collapsed;
+                        BtnRecord.Visibility = Visibility.Visible;
+                        BtnRecord.IsEnabled = true;
 
                         if (Directory.Exists(AppInfo.AppDataTempDirPath))
                         {
@@ -841,7 +856,7 @@ namespace MusicApp
                     {
                         // Declining puts back the recording flag that was cleared before the
                         // prompt.
-                        _IsRecording = true;
+                        _IsRecording = wasRecording;
                         _IsStartover = false;
                         return;
                     }
@@ -853,7 +868,7 @@ namespace MusicApp
                     var checkIFExist = config._Songs.Any(i => i.FileName.ToLower() == TxtSongTitle.Text.ToLower());
 
                     var isFile = false;
-                    if (_Song.FilePath != null && File.Exists(_Song.FilePath))
+                    if (_Song != null && _Song.FilePath != null && File.Exists(_Song.FilePath))
                     {
                         isFile = true;
                     }
@@ -892,7 +907,7 @@ namespace MusicApp
                         }
                         else
                         {
-                            _IsRecording = true;
+                            _IsRecording = wasRecording;
                             _IsStartover = false;
                             return;
                         }
@@ -956,7 +971,7 @@ namespace MusicApp
             }
             catch(Exception ex)
             {
-
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
