@@ -181,11 +181,10 @@ namespace MusicApp
                 }
                 else
                 {
-                    // This branch is reached when there is no stored version name. It dereferences
-                    // _Song, so it throws when the window was opened on a _SelectedVersionSong
-                    // with no stored version, and the catch ends the save without any message.
-                    string fileName = Path.GetFileNameWithoutExtension(_Song.FileName);
-                    string extension = Path.GetExtension(_Song.FileName);
+                    // This branch is reached when there is no stored version name. The name comes from
+                    // _Song, or from _SelectedVersionSong when the window was opened on a version.
+                    string fileName = Path.GetFileNameWithoutExtension(_Song != null ? _Song.FileName : _SelectedVersionSong.FileName);
+                    string extension = Path.GetExtension(_Song != null ? _Song.FileName : _SelectedVersionSong.FileName);
 
                     var regex = new Regex(@"_v(\d+)$");
                     var match = regex.Match(fileName);
