@@ -246,13 +246,13 @@ namespace MusicApp
                     string fileName = System.IO.Path.GetFileName(tmpSource);
 
                     string sourceFilePath = filePath;
-                    string sourceDirectory = Path.GetDirectoryName(sourceFilePath);
+                    string sourceDirectory = string.IsNullOrEmpty(sourceFilePath) ? AppInfo.AppSongDir : Path.GetDirectoryName(sourceFilePath);
 
                     string filenameWithoutExtension = Path.GetFileNameWithoutExtension(filename);
 
                     // A pending temporary recording takes precedence over the file chosen in the
                     // path box. Either source ends up as an MP3 named after the new version, in
-                    // the chosen file's folder.
+                    // the chosen file's folder, or in the song folder when none is chosen.
                     if (File.Exists(tmpSource))
                     {
                         string destinationFileName;
@@ -403,8 +403,9 @@ namespace MusicApp
                 }
             }
 
-            catch (Exception)
+            catch (Exception ex)
             {
+                await ShowDialogMessage(new YesNoMsgBox("Save Failed", ex.Message, false, false));
             }
         }
 
@@ -710,8 +711,9 @@ namespace MusicApp
                 }
             }
 
-            catch (Exception)
+            catch (Exception ex)
             {
+                await ShowDialogMessage(new YesNoMsgBox("Save Failed", ex.Message, false, false));
             }
         }
 
