@@ -26,10 +26,10 @@ namespace MusicApp.Models.CloudDrives
         static String ApplicationName = "IxnoNor";
         private OneDriveBase _Client;
 
-       
+        private CancellationTokenSource _cancelSource = new CancellationTokenSource();
         public CancellationTokenSource _CancelTokenSource { get
             {
-                return new CancellationTokenSource();
+                return _cancelSource;
             } }
 
         
@@ -466,7 +466,8 @@ namespace MusicApp.Models.CloudDrives
             bool res = false;
             try
             {
-                _CancelTokenSource.Cancel();
+                _cancelSource.Cancel();
+                _cancelSource = new CancellationTokenSource();
                 res = true;
             }
             catch (Exception)
