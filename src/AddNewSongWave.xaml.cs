@@ -298,10 +298,9 @@ namespace MusicApp
                     source = CodecFactory.Instance.GetCodec(inputWaveFile);
 
                     #region If Necessary
-                    // Resampling runs only when no encoder media type has the source's sample rate
-                    // and every one has the same channel count as the source. If any listed type
-                    // has a different channel count, the source is passed through unchanged.
-                    if (mediaTypes.All(x => x.SampleRate != source.WaveFormat.SampleRate && x.Channels == source.WaveFormat.Channels))
+                    // Resampling runs when no encoder media type has both the source's sample rate
+                    // and its channel count.
+                    if (mediaTypes.All(x => x.SampleRate != source.WaveFormat.SampleRate || x.Channels != source.WaveFormat.Channels))
                     {
                         // This picks the encoder rate closest to the source rate among types with
                         // matching channels. For example, a 48000 Hz source with 44100 and 32000
