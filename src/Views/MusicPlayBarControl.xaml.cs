@@ -592,8 +592,8 @@ namespace MusicApp.Views
                         SliderSong.Value = StartTimeInSec;
 
                         // Check if the song has reached the end
-                        if (_Song is MusicFileData musicFileData && StartTimeInSec == musicFileData.SongLengthInSec ||
-                            _Song is VersionData versionData && StartTimeInSec == versionData.SongLengthInSec)
+                        if (_Song is MusicFileData musicFileData && StartTimeInSec >= musicFileData.SongLengthInSec ||
+                            _Song is VersionData versionData && StartTimeInSec >= versionData.SongLengthInSec)
                         {
                             if (config.SongAutoPlay)
                             {
@@ -1140,7 +1140,7 @@ namespace MusicApp.Views
 
                     // Attach event handler
                     _musicPlayer.PlaybackStopped += _musicPlayer_PlaybackStopped;
-                    _musicPlayer.Volume = 100;
+                    _musicPlayer.Volume = (int)volumeLavel;
                     _musicPlayer.Play();
                     TxtCurrentPosition.Text = "00:00";
 
