@@ -113,6 +113,8 @@ namespace MusicApp.Tests
             config.Licence_ActiveDate = null;
             config.LicenseCreatedDate = null;
             var act = new ActManager();
+            // The activation window refuses an empty e-mail field before calling the server.
+            Assert.False(Utility.IsValid(""));
 
             Assert.Equal(4877, await act.ActivateLicense("ABCDE-FGHIJ-KLMNO-PQRST-UVWXY", email));
             Assert.Equal("ABCDE-FGHIJ-KLMNO-PQRST-UVWXY", config.LicenseKey);

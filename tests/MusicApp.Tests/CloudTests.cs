@@ -82,6 +82,13 @@ namespace MusicApp.Tests
             var others = await cloud.cloudDrive.GetDriveFolders(false);
             Assert.Equal("Demos", others.Single().DirName);
             Assert.Equal(Environment.UserName + "@localhost", cloud.cloudDrive.CloudUserEmail);
+
+            // Cancel reaches the token already handed out; later calls get a fresh one.
+            var dropbox = (DropBoxManager)cloud.cloudDrive;
+            var handedOut = dropbox._CancelToken;
+            Assert.True(dropbox.CancelTask());
+            Assert.True(handedOut.IsCancellationRequested);
+            Assert.False(dropbox._CancelToken.IsCancellationRequested);
         }
 
         [Fact]

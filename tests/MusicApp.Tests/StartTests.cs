@@ -47,6 +47,9 @@ namespace MusicApp.Tests
             Assert.Contains(songs, s => s.FileName == "Paris Cafe -- Jordan Pell");
             Assert.True(File.Exists(Path.Combine(AppInfo.AppSongDir, "Paris Cafe -- Jordan Pell.mp3")));
             Assert.False(Directory.Exists(AppInfo.DefaultSongsPath));
+            // Each demo file takes its own song's details in the library, not the first song's.
+            Assert.Equal(songs.Select(s => s.FileName).OrderBy(n => n),
+                StartUp.Config._Songs.Select(s => s.FileName).OrderBy(n => n));
 
             await AlbumManager.GetInstance.GetAlbums();
             var albums = AlbumManager.GetInstance.Albums;
