@@ -681,8 +681,14 @@ namespace MusicApp
                         SliderSong.Value = 0.0;
                         SliderSong.Maximum = _musicPlayer.Length.TotalSeconds;
                         _musicPlayer.Play();
-                        // This branch starts the timer without creating it, so it relies on the
-                        // one made when _Song was played.
+                        // The timer is created here too if no earlier play has made it.
+                        if (_SongPlayTimer == null)
+                        {
+                            _SongPlayTimer = new System.Timers.Timer();
+                            _SongPlayTimer.Elapsed += new System.Timers.ElapsedEventHandler(_SongPlayTimer_Elapsed);
+                            _SongPlayTimer.Interval = TimeSpan.FromSeconds(1).TotalMilliseconds;
+                            _SongPlayTimer.AutoReset = true;
+                        }
                         _SongPlayTimer.Start();
                         return true;
                     }
@@ -851,9 +857,8 @@ namespace MusicApp
 
         /// <summary>
         /// Splits tmpRecording at splitTimeSeconds into _Part1 (start up to the split) and _Part2
-        /// (split to the end) beside the source file. Durations are whole seconds, so a 95.7 s take
-        /// gives totalSeconds 95, and a split at 30 writes 30 s and 65 s; the trailing fraction is
-        /// not copied.
+        /// (split to the end) beside the source file. The split point is a whole second; _Part2 runs
+        /// to the end of the file, so a 95.7 s take split at 30 writes 30 s and 65.7 s.
         /// </summary>
         private async Task SplitAudio(string filePath, int splitTimeSeconds)
         {
@@ -879,7 +884,7 @@ namespace MusicApp
                 // Both parts read from the same reader in turn; WritePartToFile seeks before each
                 // read, so the order of these two calls does not change their content.
                 await WritePartToFile(reader, part1Path, 0, splitTimeSeconds);
-                await WritePartToFile(reader, part2Path, splitTimeSeconds, totalSeconds - splitTimeSeconds);
+                await WritePartToFile(reader, part2Path, splitTimeSeconds, (int)Math.Ceiling(reader.TotalTime.TotalSeconds) - splitTimeSeconds);
 
             }
 
@@ -950,7 +955,12 @@ namespace MusicApp
                 File.Copy(tmppath, path22, true);
             }
             // Create a new writer for the output file                
-            using (var writer = new WaveFileWriter(outputPath, new WaveFileReader(path11).WaveFormat))
+            WaveFormat part1Format;
+            using (var formatReader = new WaveFileReader(path11))
+            {
+                part1Format = formatReader.WaveFormat;
+            }
+            using (var writer = new WaveFileWriter(outputPath, part1Format))
             {
                 // Read the contents of the first file
                 await AppendFile(writer, path11);
