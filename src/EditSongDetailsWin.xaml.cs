@@ -1,1178 +1,1133 @@
-using CSCore;
-using CSCore.CoreAudioAPI;
-using CSCore.SoundIn;
-using CSCore.SoundOut;
-using Google.Apis.Drive.v3;
-using MusicApp.Converters;
-using MusicApp.Models;
-using MusicApp.Models.MediaPlayer;
-using MusicApp.Models.VersionModel;
-using NAudio.Wave;
-using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Runtime;
-using System.Runtime.CompilerServices;
-using System.Threading;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Input;
-using System.Windows.Threading;
-using System.Xml.Serialization;
-using WaveFormat = NAudio.Wave.WaveFormat;
-using PlaybackState = CSCore.SoundOut.PlaybackState;
+using CSCore.CoreAudioAPI;
+using MusicApp.Models;
+using MusicApp.Models.VersionModel;
+using NAudio.Lame;
+using NAudio.Wave;
+using Path = System.IO.Path;
 
 
 namespace MusicApp
 {
-    /// <summary>
-    /// Interaction logic for EditSongDetailsWinSession.xaml
-    /// </summary>
-    public partial class EditSongDetailsWinSession : Window
+    public partial class EditSongDetailsWin : Window
     {
-        /// <summary>
-        /// Each disposal is wrapped separately so one failure does not skip the rest. Playback is
-        /// cleaned up first, before the player and device it uses are disposed.
-        /// </summary>
-        private void DisposeResources()
-        {
-            SafeDispose(() => { _musicPlayer.CleanupPlayback(); }, "Error cleaning up playback");
-            SafeDispose(() => { soundIn.Dispose(); }, "Error disposing soundIn");
-            SafeDispose(() => { _RecordingTimer.Dispose(); }, "Error disposing _RecordingTimer");
-            SafeDispose(() => { waveWriter.Dispose(); }, "Error disposing waveWriter");
-            SafeDispose(() => { convertedSource.Dispose(); }, "Error disposing convertedSource");
-            SafeDispose(() => { _musicPlayer.Dispose(); }, "Error disposing _musicPlayer");
-            SafeDispose(() => { _MMDevice.Dispose(); }, "Error disposing _MMDevice");
-            SafeDispose(() => { _SongPlayTimer.Dispose(); }, "Error disposing _SongPlayTimer");
-        }
-
-        /// <summary>
-        /// Clears references after disposal so later null checks, such as the one in BtnPlay_Click,
-        /// can see that the resources are gone.
-        /// </summary>
-        private void NullifyResources()
-        {
-            _musicPlayer.CleanupPlayback();
-            soundIn = null;
-            _RecordingTimer = null;
-            waveWriter = null;
-            convertedSource = null;
-            _MMDevice = null;
-            _SongPlayTimer = null;
-        }
-
-        private void SafeDispose(Action disposeAction, string errorMessage)
+        private async void BtnVersionSave_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                disposeAction();
-            }
-            catch (Exception ex)
-            {
-            }
-        }
-        /// <summary>
-        /// Handles the DragStarted event of the SliderSong control.
-        /// Sets the IsDragging flag to true when the user starts dragging the slider.
-        /// </summary>
-        /// <param name="sender">The source of the event.</param>
-        /// <param name="e">The <see cref="DragStartedEventArgs"/> instance containing the event data.</param>
-        private void SliderSong_DragStarted(object sender, DragStartedEventArgs e)
-        {
-            // Playback is paused for the drag so the timer and the audio do not move the slider
-            // during it.
-            IsDragging = true;    // Set the flag to true when the user starts dragging
-            _musicPlayer.Pause();
-        }
-
-        /// <summary>
-        /// Handles the DragCompleted event of the SliderSong control.
-        /// Sets the IsDragging flag to false when the user stops dragging the slider.
-        /// </summary>
-        /// <param name="sender">The source of the event.</param>
-        /// <param name="e">The <see cref="DragCompletedEventArgs"/> instance containing the event data.</param>
-        private void SliderSong_DragCompleted(object sender, DragCompletedEventArgs e)
-        {
-            IsDragging = false;    // Set the flag to false when the user stops dragging
-            // The seek happens before playback resumes, so audio restarts from the dropped
-            // position.
-            UpdatePlaybackPosition();
-            // Playback resumes only if it was running: the record button is showing or the session
-            // was not paused.
-            if (Btnpushreocrding.IsVisible || !_IsPaused)
-            {
-                Btnpushreocrding.Visibility = Visibility.Visible;
-                _musicPlayer.Play();
-            }
-        }
-
-
-        /// <summary>
-        /// Handles the PreviewMouseLeftButtonUp event of the SliderSong control.
-        /// Resets the dragging flag and updates the playback position if the slider was not being dragged.
-        /// </summary>
-        /// <param name="sender">The source of the event.</param>
-        /// <param name="e">The <see cref="MouseButtonEventArgs"/> instance containing the event data.</param>
-        private void SliderSong_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
-        {
-            // Handles a plain click on the track, which does not raise DragCompleted, so the seek
-            // runs here.
-            if (!IsDragging)
-            {
-                IsDragging = false;     // Set the flag to false when the user stops dragging
-                UpdatePlaybackPosition();
-                if (Btnpushreocrding.IsVisible || !_IsPaused)
+                _MainWin.MusicPlayControl.Closesong(sender, e);
+                if (string.IsNullOrEmpty(TxtSongTitle.Text))
                 {
-                    Btnpushreocrding.Visibility = Visibility.Visible;
-                    _musicPlayer.Play();
+                    await ShowDialogMessage(new YesNoMsgBox("Title not found.", "Title is required.", false, false, false, false, false, false));
+                    return;
                 }
-            }
-        }
 
-
-        /// <summary>
-        /// Handles the ValueChanged event of the SliderSong control.
-        /// Updates the displayed current position text based on the slider's value if the user is dragging the slider.
-        /// </summary>
-        /// <param name="sender">The source of the event.</param>
-        /// <param name="e">The <see cref="RoutedPropertyChangedEventArgs{Double}"/> instance containing the event data.</param>
-        private void SliderSong_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
-        {
-            // Only user drags update the text; while dragging, each change also runs the pause
-            // handler, which cuts tmpRecording at the shown time if it exists.
-            if (IsDragging)
-            {
-                TimeSpan newPosition = TimeSpan.FromSeconds(SliderSong.Value);
-                TxtCurrentPosition.Text = string.Format("{0:D2}:{1:D2}:{2:D2}",
-                                                newPosition.Hours,
-                                                newPosition.Minutes,
-                                                newPosition.Seconds);
-                BtnListenPause_Click(sender, null);
-            }
-        }
-        /// <summary>
-        /// Updates the playback position of the song based on the slider's value.
-        /// </summary>
-        private void UpdatePlaybackPosition()
-        {
-            try
-            {
-                //get new position by percentage  
-                if (_musicPlayer != null && SliderSong != null && SliderSong.Maximum > 0)
+                if (_IsRecording)
                 {
-                    if (_musicPlayer.Length.TotalMilliseconds > 0.0d)
-                    {
-                        var Position = (SliderSong.Value / SliderSong.Maximum);
-                        // Out-of-range ratios are ignored, so a stale Maximum cannot seek past the
-                        // end.
-                        if (Position >= 0 && Position <= 1)
-                        {
-                            TimeSpan newSongPosition = TimeSpan.FromMilliseconds(_musicPlayer.Length.TotalMilliseconds * Position);
-                            if (newSongPosition >= TimeSpan.Zero && newSongPosition <= _musicPlayer.Length)
-                            {
-                                _musicPlayer.Position = newSongPosition;
-                                StartTimeInSec = (int)newSongPosition.TotalSeconds;
-                                TxtCurrentPosition.Text = string.Format("{0:D2}:{1:D2}:{2:D2}",
-                                                        newSongPosition.Hours,
-                                                        newSongPosition.Minutes,
-                                                        newSongPosition.Seconds);
-                            }
+                    bool result = (bool)await ShowDialogMessage(new YesNoMsgBox("Recording", "Song is being recorded, please stop recording to proceed.", true, true, false, false, false, false));
 
-                            // A seek that took effect marks the next take to be appended at this
-                            // point.
-                            if (newSongPosition == _musicPlayer.Position)
-                            {
-                                _IsAppendAudio = true;
-                            }
-                        }
+                    if (result)
+                    {
+                        BtnStop_Click(sender, e);
+                    }
+                    return;
+                }
+
+                bool IsFileValid = false;
+                string FilePathToCheck = null;
+
+                if (_Song != null)
+                {
+                    FilePathToCheck = _Song.FilePath;
+                }
+                else
+                {
+                    FilePathToCheck = _SelectedVersionSong.FilePath;
+                }
+
+                ShowHideProgress(false);
+
+                //Check file to store
+                if (!string.IsNullOrEmpty(FilePathToCheck))
+                {
+                    FileInfo IsFileInfo = new FileInfo(FilePathToCheck);
+                    if (File.Exists(IsFileInfo.FullName) && IsFileInfo.Length > 0)
+                    {
+                        IsFileValid = true;
                     }
                 }
-            }
-            catch (ArgumentOutOfRangeException ex)
-            {
-            }
-            catch (Exception ex)
-            {
-            }
-
-        }
-
-        /// <summary>
-        /// Plays the current session recording.
-        /// </summary>
-        private async void BtnPlay_Click(object sender, RoutedEventArgs e)
-        {
-
-            try
-            {
-                if (sender is Button button)
+                else
                 {
-                    _IsLisning = true;
-                    string wmaFolderPath = AppInfo.AppDataTempDirPath;
+                    IsFileValid = true;
+                }
 
-                    string tempPath = Path.Combine(wmaFolderPath, "tmpRecording.wav");
-                    string tempPath1 = Path.Combine(wmaFolderPath, "tmpRecordingDuplicate.wav");
-                    string pathnewtmpRecording = Path.Combine(wmaFolderPath, "newtmpRecording.wav");
-                    string pathtmpRecordingMarge = Path.Combine(wmaFolderPath, "tmpRecording_Marge.wav");
-                    // On closing, the files are left as they are and only playback setup runs.
-                    if (!_IsClose)
+
+
+                string newSongName;
+                string storeSongName;
+                string destinationFilePath = string.Empty;
+                if (_Song != null)
+                {
+                    //Check song lyrics with version associated with song.
+                    string NewSongLyrics = _Song.Lyrics;
+
+                    MusicFileData SongDataFromDb = config._SqliteManager.GetDataFrommusictable().FirstOrDefault(song => song.SongId == _Song.SongId);
+
+                    string OldSongLyricsFromDb = SongDataFromDb.Lyrics;
+
+
+                    // Changed lyrics, or empty lyrics, count as a valid save even when the file
+                    // check above failed. A version can therefore be saved with lyrics only.
+                    // SongDataFromDb is null when the song is no longer in the music table, and
+                    // the dereference then throws into the empty catch.
+                    if (NewSongLyrics != OldSongLyricsFromDb || string.IsNullOrEmpty(NewSongLyrics))
                     {
-                        // Replacing tmpRecording first keeps the newest merged result from being
-                        // lost when the working files are deleted below.
-                        if (File.Exists(pathnewtmpRecording))
-                        {
-                            if (File.Exists(tempPath))
-                            {
-                                File.Delete(tempPath);
-                            }
-                            File.Copy(pathnewtmpRecording, tempPath);
-                        }
-                        else if (File.Exists(pathtmpRecordingMarge))
-                        {
-                            if (File.Exists(tempPath))
-                            {
-                                File.Delete(tempPath);
-                            }
-                            File.Copy(pathtmpRecordingMarge, tempPath);
-                        }
-                        string Path1 = Path.Combine(wmaFolderPath, "tmpRecording_Marge.wav");
-                        string Path2 = Path.Combine(wmaFolderPath, "tmpRecording_Part1.wav");
-                        string Path3 = Path.Combine(wmaFolderPath, "tmpRecording_Part2.wav");
-                        string Path4 = Path.Combine(wmaFolderPath, "tmpRecordingDuplicate.wav");
-                        string Path5 = Path.Combine(wmaFolderPath, "newtmpRecording.wav");
-                        string[] filePaths = { Path1, Path2, Path3, Path4, Path5 };
-
-                        // Loop through the array and delete each file if it exists
-                        foreach (string currentPath in filePaths)
-                        {
-                            if (File.Exists(currentPath))
-                            {
-                                File.Delete(currentPath);
-                            }
-                        }
-
-                        // The duplicate was just deleted, so a copy without overwrite can succeed
-                        // here.
-                        if (File.Exists(tempPath))
-                        {
-                            File.Copy(tempPath, tempPath1);
-                        }
+                        IsFileValid = true;
                     }
 
-                    MusicFileData song = new MusicFileData()
+                    if (!IsFileValid)
                     {
-                        SongId = 0,
-                        IsPlaying = 0,
-                        FilePath = tempPath1,
-                        FileName = TxtSongTitle.Text
-                    };
-                    button.DataContext = song;
+                        await ShowDialogMessage(new YesNoMsgBox("Invalid Song File", $"Selected song file is not valid. Please select / record a valid song file to save song details.", false, false, false, false, false, false));
+                        return;
+                    }
 
-                    if (button.DataContext is MusicFileData song1 && !string.IsNullOrEmpty(song1.FilePath))
+
+
+                    // The title is made to end with the extension of the file stored for this
+                    // song. "Ballad" becomes "Ballad.mp3" when the stored path ends in ".mp3".
+                    // When the stored path has no extension, GetExtension returns "" and the title
+                    // is left unchanged.
+                    string SongFileExtention = Path.GetExtension(config._SqliteManager.GetDataForIdFromMusicTable(_Song.SongId).FilePath);
+
+                    if (!TxtSongTitle.Text.EndsWith(SongFileExtention, StringComparison.OrdinalIgnoreCase))
                     {
-                        _SelectedSong = song1;
-                        song1.IsPlaying = 1;
-                        config.Albumbplay = false;
+                        TxtSongTitle.Text += SongFileExtention;
+                    }
 
-                        // With no player or speaker, the user is asked to pick a device and
-                        // nothing plays on this click.
-                        if (_musicPlayer == null || _MMDevice == null)
-                        {
-                            SelectOutputDevice();
-                            LoadSoundOutDevice();
-                            return;
-                        }
-                        else
-                        {
-                            // A failed start resets the playing flag so the list does not show it
-                            // as playing.
-                            if (!PlayRecord(song1))
-                                song1.IsPlaying = 0;
-                        }
+                    storeSongName = await config._SqliteManager.getVersionDetailsById(_Song.SongId);
 
-                        IsPlaying = true;
-                        BtnPlay.Visibility = Visibility.Collapsed;
-                        Btnpushreocrding.Visibility = Visibility.Visible;
+
+                }
+                else
+                {
+
+                    //Check song lyrics with version associated with song.
+                    string NewSongLyrics = _SelectedVersionSong.Lyrics;
+
+                    MusicFileData SongDataFromDb = config._SqliteManager.GetDataFrommusictable().FirstOrDefault(song => song.SongId == _SelectedVersionSong.MusicID);
+
+                    string OldSongLyricsFromDb = SongDataFromDb.Lyrics;
+
+
+                    // Same lyrics rule as for _Song. The row is looked up by the version's MusicID
+                    // rather than by a song id.
+                    if (NewSongLyrics != OldSongLyricsFromDb || string.IsNullOrEmpty(NewSongLyrics))
+                    {
+                        IsFileValid = true;
+                    }
+
+                    if (!IsFileValid)
+                    {
+                        await ShowDialogMessage(new YesNoMsgBox("Invalid Song File", $"Selected song file is not valid. Please select / record a valid song file to save song details.", false, false, false, false, false, false));
+                        return;
+                    }
+
+
+                    string SongFileExtention = Path.GetExtension(config._SqliteManager.GetDataForIdFromMusicTable(_SelectedVersionSong.MusicID).FilePath);
+
+                    if (!TxtSongTitle.Text.EndsWith(SongFileExtention, StringComparison.OrdinalIgnoreCase))
+                    {
+                        TxtSongTitle.Text += SongFileExtention;
+                    }
+
+                    storeSongName = await config._SqliteManager.getVersionDetailsById(_SelectedVersionSong.MusicID);
+                }
+
+                if (!string.IsNullOrEmpty(storeSongName))
+                {
+                    string fileName = Path.GetFileNameWithoutExtension(storeSongName);
+                    string extension = Path.GetExtension(storeSongName);
+
+                    // Matches a trailing version suffix such as "_v3" at the end of the stored
+                    // name, which is read without its extension. "Chorus_v3.mp3" becomes
+                    // "Chorus_v4.mp3" and "Chorus.mp3" becomes "Chorus_v1.mp3". Only the final
+                    // suffix counts, so "A_v2_mix" gets "_v1" appended.
+                    var regex = new Regex(@"_v(\d+)$");
+                    var match = regex.Match(fileName);
+
+                    if (match.Success)
+                    {
+                        // The digits match \d+ and are non-negative, but a run too long for an int
+                        // makes int.Parse throw. The empty catch at the end of the method then
+                        // swallows that, and nothing is saved.
+                        int version = int.Parse(match.Groups[1].Value);
+                        version++;
+                        fileName = regex.Replace(fileName, $"_v{version}");
                     }
                     else
                     {
-                        string msg = "No audio file!";
-
-                        await ShowDialogMessage(new YesNoMsgBox("SongwritersdB", msg, false));
+                        fileName += "_v1";
                     }
-                }
-            }
-            catch (Exception ex)
-            {
 
-            }
-
-        }
-        private void BtnVersionPlay_Click(object sender, RoutedEventArgs e)
-        {
-            try
-            {
-                if (_mediaPlayerManager != null)
-                {
-                    _mediaPlayerManager.Stop();
-                }
-                if (sender is Button button)
-                {
-                    if (button.DataContext is VersionData song)
-                    {
-                        config.SelectedVersionSong = song;
-                        if (config.IsOriginalPlay)
-                        {
-                            config.IsOriginalPlay = false;
-                        }
-                        if (File.Exists(song.FilePath))
-                        {
-                            _MainWin.BtnPopOut_Click(sender, e);
-                            _MainWin.MusicPlayControl.BtnListPlay_Click(sender, e);
-                        }
-                    }
-                }
-            }
-            catch (Exception e1)
-            {
-
-            }
-        }
-
-        private void BtnVersionStop_Click(object sender, RoutedEventArgs e)
-        {
-            try
-            {
-                _MainWin.MusicPlayControl.BtnPause_Click(sender, e);
-            }
-            catch (Exception e1)
-            {
-
-            }
-        }
-
-        private void MediaPlayer_MediaEnded(object sender, EventArgs e)
-        {
-            if (_SelectedVersionSong != null)
-            {
-                _SelectedVersionSong.IsPlaying = 0;
-                _SelectedVersionSong = null;
-            }
-        }
-
-
-        /// <summary>
-        /// Restores the saved speaker by friendly name from active render devices. With no match or
-        /// no devices, _MMDevice keeps its current value.
-        /// </summary>
-        public void LoadSoundOutDevice()
-        {
-            try
-            {
-                var _MMDeviceList = MMDeviceEnumerator.EnumerateDevices(DataFlow.Render, DeviceState.Active);
-                if (!_MMDeviceList.Any())
-                {
-                    return;
-                }
-
-                if (!string.IsNullOrWhiteSpace(config.DefaultSpeaker))
-                {
-                    var _SelectedMMDevice = _MMDeviceList.FirstOrDefault(i => i.FriendlyName == config.DefaultSpeaker);
-                    if (_SelectedMMDevice != null)
-                    {
-                        LogWriter.Log("audio device", _SelectedMMDevice.FriendlyName);
-                        _MMDevice = _SelectedMMDevice;
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-            }
-        }
-        /// <summary>
-        /// Select Output Device if no device selected yet.
-        /// </summary>
-        private void SelectOutputDevice()
-        {
-            try
-            {
-                if (_MMDevice == null)
-                {
-                    _MainWin = getMainWin();
-                    _MainWin.ShowMsgToSelectAudioOutputDevice();
-                }
-            }
-            catch (Exception ex)
-            {
-            }
-        }
-        /// <summary>
-        /// Select Input Device if the default device is selected.
-        /// </summary>
-        private void SelectInputDevice()
-        {
-            try
-            {
-                if (CmbMic.SelectedIndex == 0) //default Device
-                {
-                    _MainWin = getMainWin();
-                    _MainWin.ShowMsgToSelectAudioInputDevice();
-                }
-            }
-            catch (Exception ex)
-            {
-            }
-        }
-
-        /// <summary>
-        /// Stops the currently playing song and updates the UI and relevant properties accordingly.
-        /// </summary>
-        public void StopSong(bool shouldDisposePlayer)
-        {
-            try
-            {
-
-                string totalTimeText = TxtTotalLength.Text;
-                SliderSong.Value = 0;
-                StartTimeInSec = 0;
-
-                BtnPlay.Visibility = Visibility.Visible;
-                Btnpushreocrding.Visibility = Visibility.Collapsed;
-                if (_musicPlayer.PlaybackState != PlaybackState.Stopped)
-                {
-                    _musicPlayer.Stop();
-                }
-                _SongPlayTimer.Stop();
-                IsPlaying = false;
-                if (_isBtnForward)
-                {
-                    SliderSong.Value = SliderSong.Maximum;
+                    newSongName = fileName + extension;
                 }
                 else
                 {
-                    SliderSong.Value = 0.0;
-                }
-            }
-            catch (Exception ex)
-            {
-            }
-            finally
-            {
-                // The forward flag is cleared in finally so it applies to one stop only, even if
-                // stopping throws.
-                _isBtnForward = false;
-            }
-        }
-        /// <summary>
-        /// Only a stop caused by an error resets the UI here; normal ends are handled by the timer
-        /// tick.
-        /// </summary>
-        private void _musicPlayer_PlaybackStopped(object sender, PlaybackStoppedEventArgs e)
-        {
-            try
-            {
-                if (e.Exception != null)
-                {
-                    StopSong(false);
-                }
-            }
-            catch (Exception ex)
-            {
+                    // This branch is reached when there is no stored version name. The name comes from
+                    // _Song, or from _SelectedVersionSong when the window was opened on a version.
+                    string fileName = Path.GetFileNameWithoutExtension(_Song != null ? _Song.FileName : _SelectedVersionSong.FileName);
+                    string extension = Path.GetExtension(_Song != null ? _Song.FileName : _SelectedVersionSong.FileName);
 
-            }
+                    var regex = new Regex(@"_v(\d+)$");
+                    var match = regex.Match(fileName);
 
-
-        }
-
-        /// <summary>
-        /// Saves the speaker by friendly name, the same key LoadSoundOutDevice matches on, and has
-        /// the main player reload it. A name no longer among active devices reverts the choice to
-        /// the first entry.
-        /// </summary>
-        private void CmbSpeaker_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            try
-            {
-                string selectedSpeakerName = CmbSpeaker.SelectedItem.ToString();
-
-                string newDeviceId = "0";
-
-                using (var enumerator = new MMDeviceEnumerator())
-                {
-                    var audioEndpoints = enumerator.EnumAudioEndpoints(DataFlow.Render, DeviceState.Active);
-                    MMDevice selectedDevice = audioEndpoints.FirstOrDefault(device => device.FriendlyName == selectedSpeakerName);
-                    if (selectedDevice == null)
+                    if (match.Success)
                     {
-                        CmbSpeaker.SelectedItem = _OutputDevice[0];
+                        int version = int.Parse(match.Groups[1].Value);
+                        version++;
+                        fileName = regex.Replace(fileName, $"_v{version}");
+                    }
+                    else
+                    {
+                        fileName += "_v1";
+                    }
+
+                    newSongName = fileName + extension;
+                }
+
+                // Tab 2 is the recording tab. A fresh temp recording takes priority over the
+                // chosen existing file. Either source is written beside the existing file, or in the
+                // song folder when none is chosen, as "<newname>.mp3", and non-MP3 input is
+                // re-encoded. The MP3 name is always used,
+                // whatever extension newSongName carries.
+                if (_SelectedTab == 2)
+                {
+                    string originalFilePath = TxtExistingSongFilePath.Text;
+                    string recordedFile = AppInfo.tmpRecordingFile;
+                    string tempRecordedFilePath = Path.GetFileName(recordedFile);
+
+                    string originalFileNameWithoutExt = Path.GetFileNameWithoutExtension(originalFilePath);
+                    string originalExtension = Path.GetExtension(originalFilePath);
+
+                    string baseDir = string.IsNullOrEmpty(originalFilePath) ? AppInfo.AppSongDir : Path.GetDirectoryName(originalFilePath);
+
+
+                    string produceNewSongName = Path.GetFileNameWithoutExtension(newSongName);
+                    string NewSongExtention = Path.GetExtension(newSongName);
+
+                    string newFileName = Path.Combine(baseDir, produceNewSongName + originalExtension);
+                    // When tab 2 is not the selected tab, destinationFilePath stays empty and the
+                    // version is stored with no file path.
+                    if (File.Exists(recordedFile))
+                    {
+                        string tempRecordedFileExtension = Path.GetExtension(recordedFile);
+                        if (Path.GetExtension(recordedFile).ToLowerInvariant() == ".mp3")
+                        {
+                            string newFileNameMp3 = Path.Combine(baseDir, produceNewSongName + ".mp3");
+                            // overwrite: true lets a second save of the same version number
+                            // replace the earlier output file instead of throwing.
+                            File.Copy(recordedFile, newFileNameMp3, overwrite: true);
+                            destinationFilePath = newFileNameMp3;
+                        }
+                        else
+                        {
+                            string newFileNameMp3 = Path.Combine(baseDir, produceNewSongName + ".mp3");
+                            ConvertToMp3(recordedFile, newFileNameMp3);
+                            destinationFilePath = newFileNameMp3;
+                        }
+                    }
+                    else if (File.Exists(originalFilePath))
+                    {
+                        string originalExtensionl = Path.GetExtension(originalFilePath);
+
+                        if (Path.GetExtension(originalFilePath).ToLowerInvariant() == ".mp3")
+                        {
+                            string newFileNameMp3 = Path.Combine(baseDir, produceNewSongName + ".mp3");
+                            File.Copy(originalFilePath, newFileNameMp3, overwrite: true);
+                            destinationFilePath = newFileNameMp3;
+                        }
+                        else
+                        {
+                            string newFileNameMp3 = Path.Combine(baseDir, produceNewSongName + ".mp3");
+                            ConvertToMp3(originalFilePath, newFileNameMp3);
+                            destinationFilePath = newFileNameMp3;
+                        }
+                    }
+                    else
+                    {
+                        // Neither the recording nor the existing file is present, so the save
+                        // stops here before anything is written to the database.
+                        await ShowDialogMessage(new YesNoMsgBox("File Not Found", $"{tempRecordedFilePath} does not exist.", false, false, false, false, false, false));
                         return;
                     }
-                    newDeviceId = selectedDevice.DeviceID;
-                    // Create a new playback device object using the new device ID
-                    _MMDevice = enumerator.GetDevice(newDeviceId);
                 }
-
-                config.DefaultSpeaker = _MMDevice.FriendlyName;
-                config.SaveSettings();
-
-                _MainWin.MusicPlayControl.LoadSoundOutDevice();
-            }
-            catch (Exception ex)
-            {
-            }
-        }
-
-        private void CmbMic_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            try
-            {
-                string selectedSpeaker = CmbMic.SelectedItem.ToString();
-                config.DefaultMic = selectedSpeaker;
-                config.SaveSettings();
-            }
-            catch (Exception ex)
-            {
-            }
-        }
-
-        /// <summary>
-        /// Runs on a thread-pool thread every second while playing. It advances the position
-        /// counter and sends all control updates to the UI thread through the Dispatcher.
-        /// </summary>
-        private void _SongPlayTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
-        {
-            try
-            {
-                if (_Song == null && _SelectedVersionSong == null)
+                if (_Song != null)
                 {
-                    return;
-                }
-                // No ticks are counted while dragging or paused, so the counter does not run ahead
-                // of the audio.
-                if (IsDragging || _musicPlayer.PlaybackState == PlaybackState.Paused)
-                {
-                    return;
-                }
-                StartTimeInSec++;
+                    MusicFileData updatedSong = _Song;
+                    updatedSong.FileName = newSongName;
+                    // The cloud id is cleared because the new version's file has not been
+                    // uploaded.
+                    updatedSong.CloudFileId = string.Empty;
+                    updatedSong.FilePath = destinationFilePath;
+                    updatedSong.Style = CmbStyle.Text;
+                    updatedSong.Tempo = CmbTempo.SelectedIndex;
+                    updatedSong.Mood1 = CmbMood1.SelectedIndex;
+                    updatedSong.Mood2 = CmbMood2.SelectedIndex;
+                    updatedSong.Rating = Utility.GetRatingValue(CmbRating.SelectedIndex);
+                    updatedSong.CompletedStatus = CmbCompleteStatus.SelectedIndex;
+                    updatedSong.RecordingStatus = CmbRecordStatus.SelectedIndex;
+                    updatedSong.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
+                    updatedSong.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
+                    updatedSong.Comments = TxtComments.Text;
+                    updatedSong.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
+                    updatedSong.LastEdited = DateTime.Now;
 
-                Dispatcher.BeginInvoke(new Action(async () =>
-                {
-                    // At the end the track is paused, rewound, the timer stopped and the session
-                    // reset, in that order.
-                    if (SliderSong.Value >= SliderSong.Maximum)
+                    updatedSong.UpdateLyricsTitle();
+                    // Marks the parent song as having at least one version. This is set only on
+                    // the _Song path and never on the _SelectedVersionSong path.
+                    updatedSong.AssociatedWithVersion = 1;
+
+                    // Ensures the version table exists before the insert, so the first version
+                    // save on a fresh database does not fail.
+                    config._SqliteManager.CreateTblMusicVersionDataIfNotAvailable();
+
+                    bool RESPONS = await config._SqliteManager.AddSongVersionDetails(updatedSong, updatedSong.SongId);
+
+                    if (RESPONS == true)
                     {
-                        BtnListenPause_Click(sender, null);
-                        BtnBackward_Click(sender, null);
-                        _SongPlayTimer.Stop();
-                        MouseMickeyDown(sender, null);
-                    }
-                    if (_Song != null)
-                    {
-                        if (SliderSong.Value <= SliderSong.Maximum)
+                        // The in-memory song list is rebuilt from the database so that the main
+                        // list shows the new last-edit time and the version flag.
+                        config._SqliteManager.UpdateMusicLastEdit(updatedSong, true);
+                        var dataFromDb = config._SqliteManager.GetDataFrommusictable();
+                        config._Songs.Clear();
+                        foreach (var songData in dataFromDb)
                         {
-                            TimeSpan currentTime = TimeSpan.FromSeconds(StartTimeInSec);
-                            TxtCurrentPosition.Text = string.Format("{0:D2}:{1:D2}:{2:D2}",
-                                                    currentTime.Hours,
-                                                    currentTime.Minutes,
-                                                    currentTime.Seconds);
-                            SliderSong.Value = StartTimeInSec;
+                            config._Songs.Add(songData);
                         }
-                    }
-                    else if (_SelectedVersionSong != null)
-                    {
-                        if (SliderSong.Value <= SliderSong.Maximum)
+                        PlaybackBtnController(false, true, true);
+                        _MainWin.SongView?.UpdateDisplaySongList(false);
+                        config.PlayfromLyrics = false;
+                        await ShowDialogMessage(new YesNoMsgBox("Song Version Details Updated", "Song Version details updated successfully.", false, false, true, false, false, false));
+                        _IsVersionSave = true;
+
+                        MusicFileData findNewData = config._SqliteManager.GetDataForIdFromMusicTable(_Song.SongId);
+                        if (findNewData != null)
                         {
-                            TimeSpan currentTime = TimeSpan.FromSeconds(StartTimeInSec);
-                            TxtCurrentPosition.Text = string.Format("{0:D2}:{1:D2}:{2:D2}",
-                                                            currentTime.Hours,
-                                                            currentTime.Minutes,
-                                                            currentTime.Seconds);
-                            SliderSong.Value = StartTimeInSec;
-                        }
-                    }
-
-                }));
-
-            }
-            catch (Exception ex)
-            {
-
-            }
-        }
-
-        /// <summary>
-        /// Resumes if a loaded track is already playing. Otherwise it opens _Song or, failing that,
-        /// _SelectedVersionSong, and resets the slider and time text to the track length. Returns
-        /// false when nothing was opened or an error occurred.
-        /// </summary>
-        public bool PlayRecord(MusicFileData song, bool IsVersionPlay = false)
-        {
-            try
-            {
-                if (IsPlaying && _musicPlayer.Length.TotalMilliseconds > 0.0d)
-                {
-                    _musicPlayer.Play();
-                }
-                else
-                {
-                    _IsVersionSave = false;
-                    if (_Song != null)
-                    {
-                        _musicPlayer.Open(_Song.FilePath, _MMDevice);
-                        // The stop handler is added on every open, so repeated opens on one player
-                        // add it more than once.
-                        _musicPlayer.PlaybackStopped += new EventHandler<PlaybackStoppedEventArgs>(_musicPlayer_PlaybackStopped);
-
-                        _musicPlayer.Volume = 100;
-                        if (!IsVersionPlay)
-                        {
-                            BtnPlay.Visibility = Visibility.Collapsed;
-                            Btnpushreocrding.Visibility = Visibility.Visible;
-                        }
-
-                        _Song.IsPlaying = 1;
-                        TxtCurrentPosition.Text = "00:00:00";
-                        var TrackTotalLength = _musicPlayer.Length;
-                        _Song.SongLengthInSec = (int)TrackTotalLength.TotalSeconds;
-                        TxtTotalLength.Text = string.Format("{0:D2}:{1:D2}:{2:D2}",
-                                            TrackTotalLength.Hours,
-                                            TrackTotalLength.Minutes,
-                                            TrackTotalLength.Seconds);
-                        SliderSong.Value = 0.0;
-                        // Slider units are seconds, matching StartTimeInSec, which the timer
-                        // advances by one per tick.
-                        SliderSong.Maximum = _musicPlayer.Length.TotalSeconds;
-                        _musicPlayer.Play();
-                        // The timer is created once with a 1 s auto-repeating interval and reused
-                        // on later plays.
-                        if (_SongPlayTimer == null)
-                        {
-                            _SongPlayTimer = new System.Timers.Timer();
-                            _SongPlayTimer.Elapsed += new System.Timers.ElapsedEventHandler(_SongPlayTimer_Elapsed);
-                            _SongPlayTimer.Interval = TimeSpan.FromSeconds(1).TotalMilliseconds;
-                            _SongPlayTimer.AutoReset = true;
-                        }
-
-                        _SongPlayTimer.Start();
-                        return true;
-                    }
-                    else if (_SelectedVersionSong != null)
-                    {
-                        _musicPlayer.Open(_SelectedVersionSong.FilePath, _MMDevice);
-                        _musicPlayer.PlaybackStopped += new EventHandler<PlaybackStoppedEventArgs>(_musicPlayer_PlaybackStopped);
-
-                        _musicPlayer.Volume = 100;
-                        if (!IsVersionPlay)
-                        {
-                            BtnPlay.Visibility = Visibility.Collapsed;
-                            Btnpushreocrding.Visibility = Visibility.Visible;
-                        }
-                        _SelectedVersionSong.IsPlaying = 1;
-
-                        TxtCurrentPosition.Text = "00:00:00";
-                        var TrackTotalLength = _musicPlayer.Length;
-                        _SelectedVersionSong.SongLengthInSec = (int)TrackTotalLength.TotalSeconds;
-                        TxtTotalLength.Text = string.Format("{0:D2}:{1:D2}:{2:D2}",
-                                            TrackTotalLength.Hours,
-                                            TrackTotalLength.Minutes,
-                                            TrackTotalLength.Seconds);
-                        SliderSong.Value = 0.0;
-                        SliderSong.Maximum = _musicPlayer.Length.TotalSeconds;
-                        _musicPlayer.Play();
-                        // The timer is created here too if no earlier play has made it.
-                        if (_SongPlayTimer == null)
-                        {
-                            _SongPlayTimer = new System.Timers.Timer();
-                            _SongPlayTimer.Elapsed += new System.Timers.ElapsedEventHandler(_SongPlayTimer_Elapsed);
-                            _SongPlayTimer.Interval = TimeSpan.FromSeconds(1).TotalMilliseconds;
-                            _SongPlayTimer.AutoReset = true;
-                        }
-                        _SongPlayTimer.Start();
-                        return true;
-                    }
-                }
-            }
-            catch (Exception e)
-            {
-
-            }
-
-            return false;
-
-        }
-
-        /// <summary>
-        /// Method to move forward in the current running music.
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        private void BtnForward_Click(object sender, RoutedEventArgs e)
-        {
-            _IsAppendAudio = true;
-            _isBtnForward = true;
-            var totalTixedText = TxtTotalLength.Text;
-            TxtCurrentPosition.Text = totalTixedText;
-
-            Btnpushreocrding.Visibility = Visibility.Collapsed;
-            BtnPlay.Visibility = Visibility.Visible;
-
-            StopSong(false);
-            PlaybackBtnController(true, false, false);
-            UpdatePlaybackPosition();
-            _IsLisning = false;
-
-        }
-        /// <summary>
-        /// Method to move backward in the current running music.
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        private void BtnBackward_Click(object sender, RoutedEventArgs e)
-        {
-            string zerotimeTxt = "00:00:00";
-            TxtCurrentPosition.Text = zerotimeTxt;
-
-            Btnpushreocrding.Visibility = Visibility.Collapsed;
-            BtnPlay.Visibility = Visibility.Visible;
-
-            // Playback is released before StopSong resets the slider to zero.
-            _musicPlayer.CleanupPlayback();
-
-            StopSong(false);
-            _IsLisning = false;
-        }
-
-        /// <summary>
-        /// Pauses playback at the shown time and readies capture. Unless _IsDontSplitAudio is set,
-        /// it cuts tmpRecording at that time and then deletes it, so the cut parts replace the raw
-        /// take.
-        /// </summary>
-        private async void BtnListenPause_Click(object sender, RoutedEventArgs e)
-        {
-            _IsLisning = false;
-            string wmaFolderPath = AppInfo.AppDataTempDirPath;
-
-            string filePath = Path.Combine(wmaFolderPath, "tmpRecording.wav");
-            string timeText = TxtCurrentPosition.Text;
-            int splitTimeSeconds;
-            // An unreadable time text leaves playback and files untouched.
-            if (!TryParseTime(timeText, out splitTimeSeconds))
-            {
-                return;
-            }
-            try
-            {
-                if (File.Exists(filePath))
-                {
-                    soundIn = new WasapiCapture();
-                    soundIn.Stop();
-                    // Initialize audio input
-                    soundIn.Initialize();
-                    _musicPlayer.Pause();
-                    CurrentPosition = TxtCurrentPosition.Text;
-                    Btnpushreocrding.Visibility = Visibility.Collapsed;
-                    BtnPlay.Visibility = Visibility.Visible;
-                    if (!_IsDontSplitAudio)
-                    {
-                        if (TimeSpan.TryParse(TxtTotalLength.Text, out TimeSpan timeSpan) && TimeSpan.TryParse(TxtCurrentPosition.Text, out TimeSpan timeSpan1))
-                        {
-                            // One second is taken off the current position so that a position
-                            // shown at the very end compares unequal to the total length.
-                            timeSpan1 = timeSpan1.Add(TimeSpan.FromSeconds(-1));
-                            if (timeSpan != timeSpan1 || timeSpan > timeSpan1)
+                            // The window closes before it is reopened on freshly read data. This
+                            // discards any form state that was not saved. The tab index set
+                            // afterwards applies to this window, which has already closed.
+                            this.Close();
+                            // This path opens EditSongDetailsWinSession. Every other save path
+                            // reopens EditSongDetailsWin.
+                            EditSongDetailsWinSession ow = new EditSongDetailsWinSession(findNewData, false, null, true, null)
                             {
-                                // The loader is shown around the split because it reads and writes
-                                // whole files.
-                                await loadder(true);
+                                Owner = _MainWin,
+                                WindowStartupLocation = WindowStartupLocation.CenterOwner
+                            };
+                            ow.Show();
 
-                                await SplitAudio(filePath, splitTimeSeconds);
-                                await loadder(false);
-                            }
                         }
 
-                        // tmpRecording is deleted after the split, leaving only _Part1 and _Part2
-                        // for later merging.
-                        if (File.Exists(filePath))
-                        {
-                            File.Delete(filePath);
-                        }
+                        MainWinTab.SelectedIndex = 4;
                     }
                 }
                 else
                 {
-                    soundIn = new WasapiCapture();
-                    soundIn.Stop();
-                    // Initialize audio input
-                    soundIn.Initialize();
-                    _musicPlayer.Pause();
-                    CurrentPosition = TxtCurrentPosition.Text;
-                    Btnpushreocrding.Visibility = Visibility.Collapsed;
-                    BtnPlay.Visibility = Visibility.Visible;
-                    if (!_IsDontSplitAudio)
-                    {
-                        if (TimeSpan.TryParse(TxtTotalLength.Text, out TimeSpan timeSpan) && TimeSpan.TryParse(TxtCurrentPosition.Text, out TimeSpan timeSpan1))
-                        {
-                            timeSpan1 = timeSpan1.Add(TimeSpan.FromSeconds(-1));
-                            if (timeSpan != timeSpan1 || timeSpan > timeSpan1)
-                            {
-                                await loadder(true);
+                    VersionData updatedSong = _SelectedVersionSong;
+                    updatedSong.FileName = newSongName;
+                    updatedSong.CloudFileId = string.Empty;
+                    updatedSong.FilePath = destinationFilePath;
+                    updatedSong.Style = CmbStyle.Text;
+                    updatedSong.Tempo = CmbTempo.SelectedIndex;
+                    updatedSong.Rating = Utility.GetRatingValue(CmbRating.SelectedIndex);
+                    updatedSong.CompletedStatus = CmbCompleteStatus.SelectedIndex;
+                    updatedSong.RecordingStatus = CmbRecordStatus.SelectedIndex;
+                    updatedSong.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
+                    updatedSong.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
+                    updatedSong.Comments = TxtComments.Text;
+                    updatedSong.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
+                    updatedSong.LastEdited = DateTime.Now;
 
-                                await loadder(false);
-                            }
-                        }
-                        if (File.Exists(filePath))
+                    updatedSong.UpdateLyricsTitle();
+
+                    config._SqliteManager.CreateTblMusicVersionDataIfNotAvailable();
+
+                    bool RESPONS = await config._SqliteManager.AddNewSongVersionDetails(updatedSong, updatedSong.MusicID);
+
+                    if (RESPONS == true)
+                    {
+                        PlaybackBtnController(false, true, true);
+                        _MainWin.SongView?.UpdateDisplaySongList(false);
+                        config.PlayfromLyrics = false;
+                        await ShowDialogMessage(new YesNoMsgBox("Song Version Details Updated", "Song Version details updated successfully.", false, false, true, false, false, false));
+
+                        MusicFileData findNewData = config._SqliteManager.GetDataForIdFromMusicTable(_SelectedVersionSong.MusicID);
+
+                        if (findNewData != null)
                         {
-                            File.Delete(filePath);
+                            this.Close();
+                            EditSongDetailsWin ow = new EditSongDetailsWin(findNewData, false, null, true, null)
+                            {
+                                Owner = _MainWin,
+                                WindowStartupLocation = WindowStartupLocation.CenterOwner
+                            };
+                            ow.Show();
+
                         }
+                        MainWinTab.SelectedIndex = 4;
+
                     }
                 }
+
+
             }
             catch (Exception ex)
             {
+                await ShowDialogMessage(new YesNoMsgBox("Save Failed", ex.Message, false, false, false, false, false, false));
             }
-
-
         }
+
         /// <summary>
-        /// Parses text such as "00:01:05" into whole seconds (65). Fractions are dropped, and a
-        /// FormatException gives false with totalSeconds 0.
+        /// Decodes any format that AudioFileReader accepts and writes a LAME V1 variable-bitrate
+        /// MP3. The destination is created or overwritten, and both files are released when the
+        /// using block ends.
         /// </summary>
-        private bool TryParseTime(string timeText, out int totalSeconds)
+        private void ConvertToMp3(string wavFilePath, string mp3FilePath)
         {
-            totalSeconds = 0;
+            using (var reader = new AudioFileReader(wavFilePath))
+            using (var writer = new LameMP3FileWriter(mp3FilePath, reader.WaveFormat, LAMEPreset.V1))
+            {
+                reader.CopyTo(writer);
+            }
+        }
+
+        /// <summary>
+        /// This repeats BtnVersionSave_Click's validation and naming steps. It differs only in the
+        /// tab it checks and in how the source file is copied, so keep the two in step when
+        /// changing either.
+        /// </summary>
+        private async void btnImportVersionSave_Click(object sender, RoutedEventArgs e)
+        {
             try
             {
-                TimeSpan time = TimeSpan.Parse(timeText);
-                totalSeconds = (int)time.TotalSeconds;
-
-                return true;
-            }
-            catch (FormatException ex)
-            {
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// Splits tmpRecording at splitTimeSeconds into _Part1 (start up to the split) and _Part2
-        /// (split to the end) beside the source file. The split point is a whole second; _Part2 runs
-        /// to the end of the file, so a 95.7 s take split at 30 writes 30 s and 65.7 s.
-        /// </summary>
-        private async Task SplitAudio(string filePath, int splitTimeSeconds)
-        {
-            using (var reader = new AudioFileReader(filePath))
-            {
-                var totalSeconds = (int)reader.TotalTime.TotalSeconds;
-                // A split at or past the end has nothing to cut, so the take is appended instead,
-                // with _IsSplitAudio set so AppendAudio takes its copy-only branch.
-                if (splitTimeSeconds >= totalSeconds)
+                _MainWin.MusicPlayControl.Closesong(sender, e);
+                if (string.IsNullOrEmpty(TxtSongTitle.Text))
                 {
-                    _IsSplitAudio = true;
-                    await AppendAudio();
+                    await ShowDialogMessage(new YesNoMsgBox("Title not found.", "Title is required.", false, false, false, false, false, false));
                     return;
                 }
-                // Determine the directory and filename of the original file
-                string directory = Path.GetDirectoryName(filePath);
-                string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(filePath);
-                string extension = Path.GetExtension(filePath);
 
-                // Construct the new file paths
-                string part1Path = Path.Combine(directory, $"{fileNameWithoutExtension}" + "_Part1" + extension);
-                string part2Path = Path.Combine(directory, $"{fileNameWithoutExtension}" + "_Part2" + extension);
-                // Both parts read from the same reader in turn; WritePartToFile seeks before each
-                // read, so the order of these two calls does not change their content.
-                await WritePartToFile(reader, part1Path, 0, splitTimeSeconds);
-                await WritePartToFile(reader, part2Path, splitTimeSeconds, (int)Math.Ceiling(reader.TotalTime.TotalSeconds) - splitTimeSeconds);
-
-            }
-
-        }
-
-        /// <summary>
-        /// Copies durationSeconds of audio starting at startTimeSeconds into a new WAV with the
-        /// reader's own format, one second of bytes per read.
-        /// </summary>
-        private async Task WritePartToFile(AudioFileReader reader, string outputPath, int startTimeSeconds, int durationSeconds)
-        {
-            // Seeking by time lets the reader align the byte position to its sample blocks.
-            reader.CurrentTime = TimeSpan.FromSeconds(startTimeSeconds);
-            // Use the wave format of the AudioFileReader
-            var waveFormat = reader.WaveFormat;
-            using (var writer = new WaveFileWriter(outputPath, waveFormat))
-            {
-                // AverageBytesPerSecond is bytes per second of audio. For example, 44100 Hz stereo
-                // 32-bit float gives 44100*2*4 = 352800 bytes/s, so 10 s means 3,528,000 bytes.
-                var numBytes = waveFormat.AverageBytesPerSecond;
-                var numBytesToWrite = durationSeconds * numBytes;
-                var buffer = new byte[numBytes];
-
-                while (numBytesToWrite > 0)
+                if (_IsRecording)
                 {
-                    // The last read is clipped to the bytes still owed; a zero read means end of
-                    // stream, so a file shorter than the request gives a shorter part instead of
-                    // looping.
-                    var bytesRead = reader.Read(buffer, 0, (int)Math.Min(numBytesToWrite, buffer.Length));
-                    if (bytesRead == 0)
-                        break;
+                    bool result = (bool)await ShowDialogMessage(new YesNoMsgBox("Recording", "Song is being recorded, please stop recording to proceed.", true, true, false, false, false, false));
 
-                    writer.Write(buffer, 0, bytesRead);
-                    numBytesToWrite -= bytesRead;
+                    if (result)
+                    {
+                        BtnStop_Click(sender, e);
+                    }
+                    return;
                 }
-            }
-        }
+
+                bool IsFileValid = false;
+                string FilePathToCheck = null;
+
+                if (_Song != null)
+                {
+                    FilePathToCheck = _Song.FilePath;
+                }
+                else
+                {
+                    FilePathToCheck = _SelectedVersionSong.FilePath;
+                }
+
+                ShowHideProgress(false);
+
+                //Check file to store
+                if (!string.IsNullOrEmpty(FilePathToCheck))
+                {
+                    FileInfo IsFileInfo = new FileInfo(FilePathToCheck);
+                    if (File.Exists(IsFileInfo.FullName) && IsFileInfo.Length > 0)
+                    {
+                        IsFileValid = true;
+                    }
+                }
+                else
+                {
+                    IsFileValid = true;
+                }
 
 
 
-        private async Task MergeButton_Click(object sender, RoutedEventArgs e)
-        {
-            var originalFile = Path.Combine(AppInfo.AppDataTempDirPath, "newtmpRecording.wav");
-            try
-            {
-                await MergeAudio(originalFile);
+                string newSongName;
+                string storeSongName;
+                string destinationFilePath = string.Empty;
+                if (_Song != null)
+                {
+                    //Check song lyrics with version associated with song.
+                    string NewSongLyrics = _Song.Lyrics;
+
+                    MusicFileData SongDataFromDb = config._SqliteManager.GetDataFrommusictable().FirstOrDefault(song => song.SongId == _Song.SongId);
+
+                    string OldSongLyricsFromDb = SongDataFromDb.Lyrics;
+
+
+                    if (NewSongLyrics != OldSongLyricsFromDb || string.IsNullOrEmpty(NewSongLyrics))
+                    {
+                        IsFileValid = true;
+                    }
+
+                    if (!IsFileValid)
+                    {
+                        await ShowDialogMessage(new YesNoMsgBox("Invalid Song File", $"Selected song file is not valid. Please select / record a valid song file to save song details.", false, false, false, false, false, false));
+                        return;
+                    }
+
+
+
+                    string SongFileExtention = Path.GetExtension(config._SqliteManager.GetDataForIdFromMusicTable(_Song.SongId).FilePath);
+
+                    if (!TxtSongTitle.Text.EndsWith(SongFileExtention, StringComparison.OrdinalIgnoreCase))
+                    {
+                        TxtSongTitle.Text += SongFileExtention;
+                    }
+
+                    storeSongName = await config._SqliteManager.getVersionDetailsById(_Song.SongId);
+
+
+                }
+                else
+                {
+
+                    //Check song lyrics with version associated with song.
+                    string NewSongLyrics = _SelectedVersionSong.Lyrics;
+
+                    MusicFileData SongDataFromDb = config._SqliteManager.GetDataFrommusictable().FirstOrDefault(song => song.SongId == _SelectedVersionSong.MusicID);
+
+                    string OldSongLyricsFromDb = SongDataFromDb.Lyrics;
+
+
+                    if (NewSongLyrics != OldSongLyricsFromDb || string.IsNullOrEmpty(NewSongLyrics))
+                    {
+                        IsFileValid = true;
+                    }
+
+                    if (!IsFileValid)
+                    {
+                        await ShowDialogMessage(new YesNoMsgBox("Invalid Song File", $"Selected song file is not valid. Please select / record a valid song file to save song details.", false, false, false, false, false, false));
+                        return;
+                    }
+
+
+                    string SongFileExtention = Path.GetExtension(config._SqliteManager.GetDataForIdFromMusicTable(_SelectedVersionSong.MusicID).FilePath);
+
+                    if (!TxtSongTitle.Text.EndsWith(SongFileExtention, StringComparison.OrdinalIgnoreCase))
+                    {
+                        TxtSongTitle.Text += SongFileExtention;
+                    }
+
+                    storeSongName = await config._SqliteManager.getVersionDetailsById(_SelectedVersionSong.MusicID);
+                }
+
+                if (!string.IsNullOrEmpty(storeSongName))
+                {
+                    string fileName = Path.GetFileNameWithoutExtension(storeSongName);
+                    string extension = Path.GetExtension(storeSongName);
+
+                    var regex = new Regex(@"_v(\d+)$");
+                    var match = regex.Match(fileName);
+
+                    if (match.Success)
+                    {
+                        int version = int.Parse(match.Groups[1].Value);
+                        version++;
+                        fileName = regex.Replace(fileName, $"_v{version}");
+                    }
+                    else
+                    {
+                        fileName += "_v1";
+                    }
+
+                    newSongName = fileName + extension;
+                }
+                else
+                {
+                    // Same fallback as the record-save path. It uses _Song.FileName and assumes
+                    // _Song is not null when no stored version name exists.
+                    string fileName = Path.GetFileNameWithoutExtension(_Song.FileName);
+                    string extension = Path.GetExtension(_Song.FileName);
+
+                    var regex = new Regex(@"_v(\d+)$");
+                    var match = regex.Match(fileName);
+
+                    if (match.Success)
+                    {
+                        int version = int.Parse(match.Groups[1].Value);
+                        version++;
+                        fileName = regex.Replace(fileName, $"_v{version}");
+                    }
+                    else
+                    {
+                        fileName += "_v1";
+                    }
+
+                    newSongName = fileName + extension;
+                }
+               
+                // Tab 4 is the import tab. The imported file is copied as-is with its own
+                // extension and is not converted to MP3. The output goes into the folder of
+                // _Song's current file, so this path needs _Song to be non-null.
+                if (_SelectedTab == 4)
+                {
+
+                    string originalFilePath = _Song.FilePath;
+                    string recordedFile = TxtExistingSongFilePath.Text;
+                    string tempRecordedFilePath = Path.GetFileName(recordedFile);
+
+                    string originalFileNameWithoutExt = Path.GetFileNameWithoutExtension(originalFilePath);
+                    string originalExtension = Path.GetExtension(originalFilePath);
+
+                    string baseDir = Path.GetDirectoryName(originalFilePath);
+                    string produceNewSongName = Path.GetFileNameWithoutExtension(newSongName);
+                    string NewSongExtention = Path.GetExtension(newSongName);
+
+                    string newFileName = Path.Combine(baseDir, produceNewSongName + originalExtension);
+                    if (File.Exists(recordedFile))
+                    {
+                        string tempRecordedFileExtension = Path.GetExtension(recordedFile);
+                        string newFileNameMp3 = Path.Combine(baseDir, produceNewSongName + tempRecordedFileExtension);
+                        File.Copy(recordedFile, newFileNameMp3, overwrite: true);
+                        destinationFilePath = newFileNameMp3;
+                    }
+                    else if (File.Exists(originalFilePath))
+                    {
+                        // When no import file exists, the current song file is duplicated under
+                        // the new version name, keeping its extension.
+                        File.Copy(originalFilePath, newFileName, overwrite: true);
+                        destinationFilePath = newFileName;
+                    }
+                    else
+                    {
+                        await ShowDialogMessage(new YesNoMsgBox("File Not Found", $"{tempRecordedFilePath} does not exist.", false, false, false, false, false, false));
+                        return;
+                    }
+                }
+
+                if (_Song != null)
+                {
+                    MusicFileData updatedSong = _Song;
+                    updatedSong.FileName = newSongName;
+                    updatedSong.CloudFileId = string.Empty;
+                    updatedSong.FilePath = destinationFilePath;
+                    updatedSong.Style = CmbStyle.Text;
+                    updatedSong.Tempo = CmbTempo.SelectedIndex;
+                    updatedSong.Mood1 = CmbMood1.SelectedIndex;
+                    updatedSong.Mood2 = CmbMood2.SelectedIndex;
+                    updatedSong.Rating = Utility.GetRatingValue(CmbRating.SelectedIndex);
+                    updatedSong.CompletedStatus = CmbCompleteStatus.SelectedIndex;
+                    updatedSong.RecordingStatus = CmbRecordStatus.SelectedIndex;
+                    updatedSong.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
+                    updatedSong.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
+                    updatedSong.Comments = TxtComments.Text;
+                    updatedSong.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
+                    updatedSong.LastEdited = DateTime.Now;
+
+                    updatedSong.UpdateLyricsTitle();
+                    updatedSong.AssociatedWithVersion = 1;
+
+                    config._SqliteManager.CreateTblMusicVersionDataIfNotAvailable();
+
+                    bool RESPONS = await config._SqliteManager.AddSongVersionDetails(updatedSong, updatedSong.SongId);
+
+                    if (RESPONS == true)
+                    {
+                        config._SqliteManager.UpdateMusicLastEdit(updatedSong, true);
+                        var dataFromDb = config._SqliteManager.GetDataFrommusictable();
+                        config._Songs.Clear();
+                        foreach (var songData in dataFromDb)
+                        {
+                            config._Songs.Add(songData);
+                        }
+                        PlaybackBtnController(false, true, true);
+                        _MainWin.SongView?.UpdateDisplaySongList(false);
+                        config.PlayfromLyrics = false;
+                        await ShowDialogMessage(new YesNoMsgBox("Song Version Details Updated", "Song Version details updated successfully.", false, false, true, false, false, false));
+                        _IsVersionSave = true;
+
+                        MusicFileData findNewData = config._SqliteManager.GetDataForIdFromMusicTable(_Song.SongId);
+                        if (findNewData != null)
+                        {
+                            this.Close();
+                            EditSongDetailsWin ow = new EditSongDetailsWin(findNewData, false, null, true, null)
+                            {
+                                Owner = _MainWin,
+                                WindowStartupLocation = WindowStartupLocation.CenterOwner
+                            };
+                            ow.Show();
+
+                        }
+
+                        MainWinTab.SelectedIndex = 4;
+                    }
+                }
+                else
+                {
+                    VersionData updatedSong = _SelectedVersionSong;
+                    updatedSong.FileName = newSongName;
+                    updatedSong.CloudFileId = string.Empty;
+                    updatedSong.FilePath = destinationFilePath;
+                    updatedSong.Style = CmbStyle.Text;
+                    updatedSong.Tempo = CmbTempo.SelectedIndex;
+                    updatedSong.Rating = Utility.GetRatingValue(CmbRating.SelectedIndex);
+                    updatedSong.CompletedStatus = CmbCompleteStatus.SelectedIndex;
+                    updatedSong.RecordingStatus = CmbRecordStatus.SelectedIndex;
+                    updatedSong.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
+                    updatedSong.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
+                    updatedSong.Comments = TxtComments.Text;
+                    updatedSong.Lyrics = Converters.XamlHtmlConverter.ConvertXamlToHtmlString(GetRichTextBoxContentAsXaml());
+                    updatedSong.LastEdited = DateTime.Now;
+
+                    updatedSong.UpdateLyricsTitle();
+
+                    config._SqliteManager.CreateTblMusicVersionDataIfNotAvailable();
+
+                    bool RESPONS = await config._SqliteManager.AddNewSongVersionDetails(updatedSong, updatedSong.MusicID);
+
+                    if (RESPONS == true)
+                    {
+                        PlaybackBtnController(false, true, true);
+                        _MainWin.SongView?.UpdateDisplaySongList(false);
+                        config.PlayfromLyrics = false;
+                        await ShowDialogMessage(new YesNoMsgBox("Song Version Details Updated", "Song Version details updated successfully.", false, false, true, false, false, false));
+
+                        MusicFileData findNewData = config._SqliteManager.GetDataForIdFromMusicTable(_SelectedVersionSong.MusicID);
+                        if (findNewData != null)
+                        {
+                            this.Close();
+                            EditSongDetailsWin ow = new EditSongDetailsWin(findNewData, false, null, true, null)
+                            {
+                                Owner = _MainWin,
+                                WindowStartupLocation = WindowStartupLocation.CenterOwner
+                            };
+                            ow.Show();
+
+                        }
+
+                        MainWinTab.SelectedIndex = 4;
+                    }
+                }
+
+
             }
             catch (Exception ex)
             {
-                MessageBox.Show("An error occurred: " + ex.Message);
+                await ShowDialogMessage(new YesNoMsgBox("Save Failed", ex.Message, false, false, false, false, false, false));
             }
         }
 
         /// <summary>
-        /// Merges two audio files 
-        /// </summary>        
-        public async Task MergeAudio(string outputPath)
+        /// Appends the new recording to the original song and overwrites the song file in place.
+        /// When originalFilePath is empty, it replaces the song with the recording instead. Merging
+        /// happens only for WAV songs, and any other type returns true without changes. Exceptions
+        /// are swallowed and return false.
+        /// </summary>
+        private async Task<bool> ApplySelectedMergeOptions()
         {
-            string wmaFilePath = AppInfo.AppDataTempDirPath;
-            string tmppath = Path.Combine(wmaFilePath, "tmpRecording.wav");
-            string path11 = Path.Combine(wmaFilePath, "tmpRecording_Part1.wav");
-            string path22 = Path.Combine(wmaFilePath, "tmpRecording_Marge.wav");
-            string path33 = Path.Combine(wmaFilePath, "tmpRecording_Part2.wav");
-            if (File.Exists(tmppath))
+            bool res = true;
+            try
             {
-                // The take is copied over tmpRecording_Marge with overwrite, so a leftover merge
-                // file is replaced.
-                File.Copy(tmppath, path22, true);
-            }
-            // Create a new writer for the output file                
-            WaveFormat part1Format;
-            using (var formatReader = new WaveFileReader(path11))
-            {
-                part1Format = formatReader.WaveFormat;
-            }
-            using (var writer = new WaveFileWriter(outputPath, part1Format))
-            {
-                // Read the contents of the first file
-                await AppendFile(writer, path11);
-                // Read the contents of the second file
-                await AppendFile(writer, path22);
-            }
 
+                if (originalFilePath != "")
+                {
+                    string tempDir = System.IO.Path.GetDirectoryName(originalFilePath);
+
+
+                    if (_Song.SongFileType == SongFileTypeOptions.WAV)
+                    {
+                        // The WAV recording is first converted to MP3 in the temp folder so that
+                        // both inputs to the concatenation are MP3.
+                        string convertedMp3 = System.IO.Path.Combine(AppInfo.AppDataTempDirPath, "tmpRecording.mp3");
+                        res = FileMerger.ConvertWaveToMp3(recordedFilePath, convertedMp3);
+                        if (res && System.IO.File.Exists(convertedMp3))
+                        {
+                            recordedFilePath = convertedMp3;
+
+                            string fileName = Path.GetFileNameWithoutExtension(originalFilePath.Trim());
+                            string mergedFile = Path.Combine(AppInfo.AppDataTempDirPath, fileName + ".mp3");
+                            res = FileMerger.ConcatenateMp3Files(new List<string> { originalFilePath, recordedFilePath }, mergedFile);
+                            // A fixed wait after merging before the merged file is copied.
+                            await Task.Delay(2000);
+
+                            if (res)
+                            {
+                                string fileNameInAppSongDir = System.IO.Path.Combine(_Song.FilePath.ToString());
+                                // The target is deleted first because File.Copy without overwrite
+                                // throws when the target exists.
+                                Utility.RemoveFileIfExists(fileNameInAppSongDir);
+                                Utility.RemoveFileIfExists(fileNameInAppSongDir);
+                                System.IO.File.Copy(mergedFile, fileNameInAppSongDir);
+                                // Clearing the temp folder also removes tmpRecording.mp3 and the
+                                // merged file, so this runs only after the copy.
+                                Utility.ClearTmpFolder();
+                                res = true;
+                            }
+                            else
+                            {
+                                res = false;
+                            }
+                        }
+
+
+                    }
+
+
+                }
+                else
+                {
+
+                    if (await ApplySelectedOverrideOption())
+                    {
+                        res = true;
+                    }
+                    else
+                    {
+                        res = false;
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                res = false;
+            }
+            return res;
         }
 
         /// <summary>
-        /// Appends the new recording to the existing recording.
-        /// </summary>        
-        public async Task AppendAudio()
+        /// Replaces the song with the new recording converted to MP3. Only WAV songs are handled,
+        /// and any other type returns true without changes.
+        /// </summary>
+        private async Task<bool> ApplySelectedOverrideOption()
+        {
+            bool res = true;
+            try
+            {
+                string actualFileName = _Song.FilePath;
+                string tempDir = System.IO.Path.GetDirectoryName(actualFileName);
+
+
+                if (_Song.SongFileType == SongFileTypeOptions.WAV)
+                {
+                    string convertedMp3 = System.IO.Path.Combine(AppInfo.AppDataTempDirPath, "tmpRecording.mp3");
+                    res = FileMerger.ConvertWaveToMp3(recordedFilePath, convertedMp3);
+                    // A fixed wait for the converted file to appear. The result is decided by
+                    // whether the file exists, not by the conversion's return value.
+                    await Task.Delay(3000);
+                    if (System.IO.File.Exists(convertedMp3))
+                    {
+                        // Path.Combine returns _Song.FilePath unchanged when that path is
+                        // absolute. Only a relative path is placed under AppSongDir.
+                        string fileNameInAppSongDir = System.IO.Path.Combine(AppInfo.AppSongDir, _Song.FilePath);
+                        Utility.RemoveFileIfExists(recordedFilePath);
+                        Utility.RemoveFileIfExists(originalFilePath);
+                        // This copy overwrites the target file when it already exists. Only the
+                        // recording and originalFilePath are deleted before it.
+                        System.IO.File.Copy(convertedMp3, fileNameInAppSongDir, overwrite: true);
+                        Utility.ClearTmpFolder();
+                        res = true;
+                    }
+                    else
+                    {
+                        res = false;
+                    }
+                }
+
+            }
+            catch (Exception)
+            {
+                res = false;
+            }
+
+            return res;
+
+        }
+
+        private async void BtnBrowseFile_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                string wmaFilePath = AppInfo.AppDataTempDirPath;
-                var outputPath = Path.Combine(wmaFilePath, "newtmpRecording.wav");
-                var originalFile = Path.Combine(wmaFilePath, "tmpRecording.wav");
-                var part1Path = Path.Combine(wmaFilePath, "tmpRecordingDuplicate.wav");
-                var newrecordPath = Path.Combine(wmaFilePath, "tmpRecording_Marge.wav");
-                // Nothing is moved or deleted unless the new take opens as a WAV.
-                if (!IsValidWaveFile(originalFile))
+
+                Microsoft.Win32.OpenFileDialog open = new Microsoft.Win32.OpenFileDialog()
                 {
-                    throw new Exception("InValid WAVE File");
-                }
-                // Earlier recording present: it comes first, then the new take.
-                if (File.Exists(part1Path) && !_IsSplitAudio)
+                    InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyMusic),
+                    Title = "Select Song File",
+                    CheckFileExists = true,
+                    CheckPathExists = true,
+                    Filter = "MP3 files (*.mp3)|*.mp3|WAV files (*.wav)|*.wav",
+                    FilterIndex = 0,
+                    RestoreDirectory = true,
+                    ReadOnlyChecked = true,
+                    ShowReadOnly = true,
+                };
+
+                bool? result = open.ShowDialog();
+
+                if (result == true)
                 {
-                    if (File.Exists(originalFile))
+                    // Rejects a file that is already in the catalogue. The comparison ignores
+                    // case, and a song with a null FilePath would throw here.
+                    MusicFileData songDetailModel = config._Songs.FirstOrDefault(i => i.FilePath.ToLower() == open.FileName.ToLower());
+
+                    if (songDetailModel != null)
                     {
-                        File.Copy(originalFile, newrecordPath, true);
+                        string errorMsg = $"This song file is already listed in app as '{songDetailModel.FileName}'. Please try selecting different file.";
+                        await ShowDialogMessage(new YesNoMsgBox("Existing Song", errorMsg, false, false, false, false, false, false));
+                        return;
                     }
 
-                    // tmpRecording is removed once copied, so the next play starts from the merged
-                    // output.
-                    Utility.RemoveFileIfExists(originalFile);
 
-                    if (!IsValidWaveFile(newrecordPath))
-                    {
-                        throw new Exception("InValid WAVE File");
-                    }
-                    // Target is 16-bit stereo PCM at 44100 Hz: AverageBytesPerSecond =
-                    // 44100*2*16/8 = 176400, BlockAlign = 2*16/8 = 4.
-                    int sampleRate = 44100;
-                    int numChannels = 2;
-                    int bitsPerSample = 16;
-                    var targetWaveFormat = WaveFormat.CreateCustomFormat(
-                        WaveFormatEncoding.Pcm, sampleRate, numChannels,
-                        sampleRate * numChannels * bitsPerSample / 8, // AverageBytesPerSecond
-                        numChannels * bitsPerSample / 8,    // BlockAlign
-                        bitsPerSample                       // BitsPerSample
-                    );
-                    using (var writer = new WaveFileWriter(outputPath, targetWaveFormat))
-                    {
-                        // Order fixes the timeline: earlier material first, new take after it.
-                        await ConvertAndAppend(part1Path, writer, targetWaveFormat); // First recording
-                        await ConvertAndAppend(newrecordPath, writer, targetWaveFormat);
-                    }
-                }
-                else if (File.Exists(originalFile) && !_IsSplitAudio)
-                {
-                    if (File.Exists(originalFile))
-                    {
-                        File.Copy(originalFile, newrecordPath, true);
-                    }
-                    if (File.Exists(originalFile))
-                    {
-
-                        await ConvertMp3AndCopyFile(_OriginalSongPath, part1Path);
-                    }
-
-                    Utility.RemoveFileIfExists(originalFile);
-
-                    if (!IsValidWaveFile(newrecordPath))
-                    {
-                        throw new Exception("InValid WAVE File");
-                    }
-
-                    int sampleRate = 44100;
-                    int numChannels = 2;
-                    int bitsPerSample = 16;
-                    var targetWaveFormat = WaveFormat.CreateCustomFormat(
-                        WaveFormatEncoding.Pcm, sampleRate, numChannels,
-                        sampleRate * numChannels * bitsPerSample / 8, // AverageBytesPerSecond
-                        numChannels * bitsPerSample / 8,    // BlockAlign
-                        bitsPerSample                       // BitsPerSample
-                    );
-                    using (var writer = new WaveFileWriter(outputPath, targetWaveFormat))
-                    {
-                        await ConvertAndAppend(part1Path, writer, targetWaveFormat); // First recording
-                        await ConvertAndAppend(newrecordPath, writer, targetWaveFormat);
-                    }
-                }
-                else if (File.Exists(originalFile))
-                {
-                    Utility.RemoveFileIfExists(part1Path);
-                    File.Copy(originalFile, part1Path, true);
-                    _IsSplitAudio = false;
+                    TxtExistingSongFilePath.Text = open.FileName;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-
-            }
-
-        }
-
-        /// <summary>
-        /// Decodes any readable input and resamples it to targetFormat before writing, so a take
-        /// and the converted song can be joined in one PCM file.
-        /// </summary>
-        private async Task ConvertAndAppend(string inputPath, WaveFileWriter writer, WaveFormat targetFormat)
-        {
-            using (var reader = new AudioFileReader(inputPath))
-            {
-                using (var resampler = new MediaFoundationResampler(reader, targetFormat))
-                {
-                    // Quality 60 is the top of the 1 to 60 range this resampler accepts.
-                    resampler.ResamplerQuality = 60; // (1 - 60) 
-                    var buffer = new byte[8192];
-                    int bytesRead;
-                    while ((bytesRead = resampler.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        writer.Write(buffer, 0, bytesRead);
-                        // Yielding after each 8 KB chunk returns control to the caller's context
-                        // between writes, so the window keeps responding during a long conversion.
-                        await Task.Yield();
-                    }
-                }
             }
         }
-
-        /// <summary>
-        /// A file counts as valid only if WaveFileReader can open it and parse its header; any
-        /// exception means invalid.
-        /// </summary>
-        private bool IsValidWaveFile(string filePath)
+        private void Window_Closing(object sender, CancelEventArgs e)
         {
             try
             {
-                using (var reader = new NAudio.Wave.WaveFileReader(filePath))
+                // Hides the main window's shading overlay, which shows while this window is open.
+                if (_MainWin.GridShade.Visibility == Visibility.Visible)
                 {
-                    return reader != null;
+                    _MainWin.GridShade.Visibility = Visibility.Collapsed;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return false;
             }
         }
 
-
-        /// <summary>
-        /// Makes the latest take the only recording: the earlier recording and both merge results
-        /// are cleared, then tmpRecording becomes the new Duplicate. Nothing changes when no take
-        /// exists.
-        /// </summary>
-        public async Task ReplaceAudio()
-        {
-            string wmaFilePath = AppInfo.AppDataTempDirPath;
-            var path = Path.Combine(wmaFilePath, "newtmpRecording.wav");
-            var originalFile = Path.Combine(wmaFilePath, "tmpRecording.wav");
-            var part1Path = Path.Combine(wmaFilePath, "tmpRecordingDuplicate.wav");
-            var newrecordPath = Path.Combine(wmaFilePath, "tmpRecording_Marge.wav");
-
-            if (File.Exists(originalFile))
-            {
-                Utility.RemoveFileIfExists(part1Path);
-                Utility.RemoveFileIfExists(path);
-                Utility.RemoveFileIfExists(newrecordPath);
-                File.Copy(originalFile, part1Path, true);
-                _IsSplitAudio = false;
-            }
-        }
-
-        // Method to append a file to the writer
-        private async Task AppendFile1(WaveFileWriter writer, string filePath)
+        private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
-                using (var reader = new WaveFileReader(filePath))
-                {
-                    var buffer = new byte[reader.WaveFormat.AverageBytesPerSecond];
-                    int bytesRead;
+                AddAndInitializeDialogHost();
+                AddAndInitializeDialogHost1();
+                TxtLyrics.TextChanged += TxtLyrics_TextChanged;
 
-                    while ((bytesRead = await reader.ReadAsync(buffer, 0, buffer.Length)) > 0)
+                // When both flags are set, the version tab opened below takes precedence over the
+                // lyrics tab.
+                if (_ShowLyrics)
+                {
+                    MainWinTab.SelectedIndex = 2;
+                }
+
+                if (_ShowVersion && _Song != null)
+                {
+                    MainWinTab.SelectedIndex = 4;
+                }
+                else if (_ShowVersion)
+                {
+                    MainWinTab.SelectedIndex = 4;
+                    if (_ShowVersion && _SelectedVersionSong != null)
                     {
-                        writer.Write(buffer, 0, bytesRead);
+                        VersionSongTitle.Visibility = Visibility.Visible;
+                        // Underscores are doubled because a WPF Label treats a single "_" as an
+                        // access-key marker and would hide it.
+                        VersionTitleLable.Content = _SelectedVersionSong.FileName.ToString().Replace("_", "__");
+
+                        // When viewing a stored version, only tab 1 stays enabled. Containers
+                        // exist only for tabs already generated, so tabs whose container is still
+                        // null are left enabled.
+                        for (int i = 0; i < MainWinTab.Items.Count; i++)
+                        {
+                            MainWinTab.SelectedIndex = 1;
+
+                            if (MainWinTab.ItemContainerGenerator.ContainerFromIndex(i) is TabItem tabItem)
+                            {
+                                tabItem.IsEnabled = (i == 1);
+                            }
+                        }
+
+                    }
+                }
+                LoadInputDevices();
+                LoadOutputDevices();
+                UpdateRecordControls();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void LoadInputDevices()
+        {
+            try
+            {
+
+                string DefaultInputDevice = config.DefaultMic;
+                using (MMDeviceCollection devices = MMDeviceEnumerator.EnumerateDevices(DataFlow.Capture, DeviceState.Active))
+                {
+                    // With no active microphones, the existing list and combo items are kept.
+                    // UpdateRecordControls then decides from whatever InputDevices still holds.
+                    if (!devices.Any())
+                    {
+                        return;
+                    }
+                    InputDevices.Clear();
+                    CmbMic.Items.Clear();
+                    // Index 0 is a placeholder, so the device at index i in InputDevices sits at
+                    // combo index i + 1.
+                    CmbMic.Items.Add("Select input device");
+                    bool isDefaultSelected = false;
+
+                    foreach (MMDevice device in devices)
+                    {
+                        InputDevices.Add(device);
+                        CmbMic.Items.Add(device);
+
+                        // The device whose friendly name matches the saved default is selected.
+                        // Until a match is found, the placeholder stays selected.
+                        if (device.FriendlyName == DefaultInputDevice)
+                        {
+                            CmbMic.SelectedItem = device;
+                            isDefaultSelected = true;
+                        }
+                        else if (!isDefaultSelected)
+                        {
+                            CmbMic.SelectedItem = CmbMic.Items[0];
+                        }
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-
             }
         }
-        /// <summary>
-        /// Copies every sample block of inputPath to the writer in 1 KB reads until the reader
-        /// returns zero.
-        /// </summary>
-        private async Task AppendFile(WaveFileWriter writer, string inputPath)
-        {
-            using (var reader = new AudioFileReader(inputPath))
-            {
-                float[] buffer = new float[1024];
-                int samplesRead;
 
-                while ((samplesRead = reader.Read(buffer, 0, buffer.Length)) > 0)
+
+        private void LoadOutputDevices()
+        {
+            try
+            {
+
+
+                if (_OutputDevice != null)
                 {
-                    writer.WriteSamples(buffer, 0, samplesRead);
+                    _OutputDevice.Clear();
                 }
+
+                string defaultSpeaker = config.DefaultSpeaker;
+
+                using (MMDeviceCollection outputDevices = MMDeviceEnumerator.EnumerateDevices(DataFlow.Render, DeviceState.Active))
+                {
+                    if (!outputDevices.Any())
+                    {
+                        UpdateSpeakerStatus();
+                        LogWriter.Log("LoadOutputDevices", "No devices found.");
+                        return;
+                    }
+
+                    // Slot 0 is a placeholder, so the first real speaker is at index 1.
+                    _OutputDevice.Add("Select output device");
+
+                    int FindDefaultSpeakerIndex = -1;
+
+                    foreach (MMDevice outputDevice in outputDevices)
+                    {
+                        _OutputDevice.Add(outputDevice.FriendlyName);
+
+                        if (outputDevice.FriendlyName == defaultSpeaker)
+                        {
+                            FindDefaultSpeakerIndex = _OutputDevice.IndexOf(outputDevice.FriendlyName);
+                        }
+                    }
+
+
+                    if (FindDefaultSpeakerIndex != -1)
+                    {
+                        CmbSpeaker.SelectedItem = _OutputDevice[FindDefaultSpeakerIndex];
+                    }
+                    else if (_OutputDevice.Count > 1)
+                    {
+                        CmbSpeaker.SelectedItem = _OutputDevice[1];
+                    }
+                    else
+                    {
+                        CmbSpeaker.SelectedItem = null;
+                    }
+
+                    if (_OutputDevice.Count > 0)
+                    {
+                        CmbSpeaker.ItemsSource = _OutputDevice;
+                        // This overrides the earlier selection. Count is greater than 1 here,
+                        // because the placeholder plus at least one device were added, so index 1
+                        // is always valid.
+                        CmbSpeaker.SelectedItem = _OutputDevice[FindDefaultSpeakerIndex != -1 ? FindDefaultSpeakerIndex : 1];
+                    }
+
+                }
+            }
+            catch (Exception)
+            {
+            }
+
+            UpdateSpeakerStatus();
+        }
+
+        /// <summary>
+        /// The record controls are enabled only when the speaker list is non-empty.
+        /// UpdateRecordControls later sets the same grid from the microphone list, and whichever
+        /// runs last wins.
+        /// </summary>
+        private void UpdateSpeakerStatus()
+        {
+            try
+            {
+                if (_OutputDevice.Count > 0)
+                {
+                    TxtNoCmbSpeakerStatus.Visibility = Visibility.Collapsed;
+                    GridRecordControls.IsEnabled = true;
+                    GridRecordControls.Opacity = 1.0;
+                }
+                else
+                {
+                    TxtNoCmbSpeakerStatus.Visibility = Visibility.Visible;
+                    GridRecordControls.IsEnabled = false;
+                    GridRecordControls.Opacity = 0.6;
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void UpdateRecordControls()
+        {
+            try
+            {
+                if (InputDevices.Count > 0)
+                {
+                    TxtNoMicStatus.Visibility = Visibility.Collapsed;
+                    GridRecordControls.IsEnabled = true;
+                    GridRecordControls.Opacity = 1.0;
+                }
+                else
+                {
+                    TxtNoMicStatus.Visibility = Visibility.Visible;
+                    GridRecordControls.IsEnabled = false;
+                    GridRecordControls.Opacity = 0.6;
+                }
+            }
+            catch (Exception)
+            {
             }
         }
     }
