@@ -274,7 +274,7 @@ namespace MusicApp.Views
                 // the flag stays false and the check runs again on the next load.
                 if (!config.programrunning)
                 {
-                    Versioncontrol sss = await _client.CheakVersion(new InputVersioncontrol
+                    Versioncontrol versionInfo = await _client.CheakVersion(new InputVersioncontrol
                     {
                         DeviceType = 0,
                         Version = config.AppVersion.ToString()
@@ -282,9 +282,9 @@ namespace MusicApp.Views
 
                     // A false versioncheak means this version is not current, so an update prompt
                     // is shown.
-                    if (sss.versioncheak == false)
+                    if (versionInfo.versioncheak == false)
                     {
-                        ShowMsgToUpdateProgram(sss.deviceList.message, sss.deviceList.winLink, sss.deviceList.versionDesc);
+                        ShowMsgToUpdateProgram(versionInfo.deviceList.message, versionInfo.deviceList.winLink, versionInfo.deviceList.versionDesc);
                     }
 
                     config.programrunning = true;

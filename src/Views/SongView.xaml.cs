@@ -2527,8 +2527,8 @@ namespace MusicApp.Views
                             Owner = _MainWin,
                             WindowStartupLocation = WindowStartupLocation.CenterOwner
                         };
-                        bool? saveowbsgnl = win.ShowDialog();
-                        if (saveowbsgnl.Value)
+                        bool? saved = win.ShowDialog();
+                        if (saved.Value)
                         {
                             if (songs != null)
                             {

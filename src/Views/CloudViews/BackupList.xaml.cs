@@ -248,8 +248,8 @@ namespace MusicApp.Views.CloudViews
                         WindowStartupLocation = WindowStartupLocation.CenterOwner,
                     };
 
-                    bool? Narup = DialogX.ShowDialog();
-                    if (Narup == true && !string.IsNullOrWhiteSpace(DialogX.BackupName))
+                    bool? renameConfirmed = DialogX.ShowDialog();
+                    if (renameConfirmed == true && !string.IsNullOrWhiteSpace(DialogX.BackupName))
                     {
                         string FileId = BackupFile.FileId;
                         string NewBackupName = DialogX.BackupName;
