@@ -712,8 +712,7 @@ namespace MusicApp
         {
             _IsAppendAudio = true;
             _isBtnForward = true;
-            var totalTixedText = TxtTotalLength.Text;
-            TxtCurrentPosition.Text = totalTixedText;
+            TxtCurrentPosition.Text = TxtTotalLength.Text;
 
             Btnpushreocrding.Visibility = Visibility.Collapsed;
             BtnPlay.Visibility = Visibility.Visible;
