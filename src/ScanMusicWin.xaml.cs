@@ -197,7 +197,7 @@ namespace MusicApp
                 FileSearchEngine engine = new FileSearchEngine(Cts.Token, _PauseResetEvent);
                 // Kept in a field because ProgressFindFiles checks each reported file against it
                 // as "*" + extension, so patterns are expected in "*.ext" form.
-                _SerachPatterns = LibUtility.GetAllSupportedImgExtensions(false).ToArray();
+                _SerachPatterns = LibUtility.GetAllSupportedAudioExtensions(false).ToArray();
                 // TotalFiles must be set before any progress report, because PctComplete divides
                 // by it.
                 TotalFiles = await engine.GetFileCount(_ScanPath, _SerachPatterns);

@@ -34,7 +34,7 @@ namespace MusicApp
         /// The Add Files dialog filter is built from this list, while AddPath accepts only its own
         /// three extensions.
         /// </summary>
-        List<string> supportedExtensions = LibUtility.GetAllSupportedImgExtensions(false);
+        List<string> supportedExtensions = LibUtility.GetAllSupportedAudioExtensions(false);
         public WelcomeWin()
         {
             InitializeComponent();

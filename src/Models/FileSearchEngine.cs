@@ -79,7 +79,7 @@ namespace MusicApp.Models
             {
                 try
                 {
-                    var extList = LibUtility.GetAllSupportedImgExtensions(false).ToArray();
+                    var extList = LibUtility.GetAllSupportedAudioExtensions(false).ToArray();
                     foreach (var Path in Paths)
                     {
                         // Blocks while paused. It throws if the token is cancelled during the

@@ -9,7 +9,7 @@ namespace MusicApp.Models
     public class LibUtility
     {
         //This function will return the list of all the supported audio extensions.
-        public static List<string> GetAllSupportedImgExtensions(bool shouldReturnOnlyFormatText = false)
+        public static List<string> GetAllSupportedAudioExtensions(bool shouldReturnOnlyFormatText = false)
         {
             try
             {

@@ -526,7 +526,7 @@ namespace MusicApp.Models
 
                 // Patterns come from LibUtility in "*.ext" form, and ProgressFindFiles keeps only
                 // files whose extension is in this list.
-                _SerachPatterns = LibUtility.GetAllSupportedImgExtensions(false).ToArray();
+                _SerachPatterns = LibUtility.GetAllSupportedAudioExtensions(false).ToArray();
                 var progressIndicator = new Progress<MusicFileData>(ProgressFindFiles);
                 FileSearchEngine fileSearchObj = new FileSearchEngine(cts.Token, ManualSearchReset);
                 await fileSearchObj.ScanFolderAll(new List<string>() { dirPath }, progressIndicator);

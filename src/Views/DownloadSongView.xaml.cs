@@ -150,14 +150,14 @@ namespace MusicApp.Views
                             // Only files whose lower-cased extension is in this list are queued; a
                             // name with no extension gives an empty string and is queued only if
                             // the list holds one.
-                            var imgExtensions = LibUtility.GetAllSupportedImgExtensions(true);
+                            var audioExtensions = LibUtility.GetAllSupportedAudioExtensions(true);
 
                             foreach (var file in drivefiles)
                             {
                                 if (!string.IsNullOrEmpty(file.FileName))
                                 {
                                     string fileExtension = System.IO.Path.GetExtension(file.FileName).ToLower();
-                                    if (imgExtensions.Contains(fileExtension))
+                                    if (audioExtensions.Contains(fileExtension))
                                     {
                                         this._SongList.Add(new CloudSongFileModel(file));
                                     }

@@ -48,7 +48,7 @@ namespace MusicApp.Tests
 
             var engine = new FileSearchEngine(CancellationToken.None, new ManualResetEventSlim(true));
             var scanPaths = new List<string> { Path.GetDirectoryName(folder) };
-            Assert.Equal(3, await engine.GetFileCount(scanPaths, LibUtility.GetAllSupportedImgExtensions().ToArray()));
+            Assert.Equal(3, await engine.GetFileCount(scanPaths, LibUtility.GetAllSupportedAudioExtensions().ToArray()));
             var found = new Reports();
             await engine.ScanFolderAll(scanPaths, found);
 
