@@ -3085,12 +3085,12 @@ namespace MusicApp.Views
 
                 string headerName = column.Header.ToString();
 
-                // Get the file name from the row's DataContext
-                int fileName = GetFileNameFromDataContext(sender);
+                // Get the song id from the row's DataContext
+                int songId = GetSongIdFromDataContext(sender);
 
                 if (selectedValue != null)
                 {
-                    SaveIntData(selectedValue.ToString(), fileName, headerName);
+                    SaveIntData(selectedValue.ToString(), songId, headerName);
                 }
 
                 isComboBoxClicked = false;
@@ -3113,7 +3113,7 @@ namespace MusicApp.Views
         /// The song id comes from a MusicFileData row (table view) or a PitchesDetails row
         /// (pitches view, its MusicId); any other DataContext throws InvalidOperationException.
         /// </summary>
-        private int GetFileNameFromDataContext(object sender)
+        private int GetSongIdFromDataContext(object sender)
         {
             if (sender is FrameworkElement row && row.DataContext is MusicFileData song)
             {
