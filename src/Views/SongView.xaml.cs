@@ -670,12 +670,12 @@ namespace MusicApp.Views
                     }
                 }
                 await UpdateCounter();
-                // The normal path returns here because fliteralbumb_Click refills the list from
+                // The normal path returns here because ShowAllSongs refills the list from
                 // config._Songs and PerformSortingWithLastFilter rebinds the views itself. Only
                 // the album path needs the explicit rebinding below.
                 if (!isAlbumSongLoad)
                 {
-                    await fliteralbumb_Click();
+                    await ShowAllSongs();
                     PerformSortingWithLastFilter();
                     return;
                 }
@@ -716,7 +716,7 @@ namespace MusicApp.Views
                     AddAndInitializeDialogHost();
                     AddAndInitializeDialogHost1();
                     UpdateCounter();
-                    fliteralbumb_Click();
+                    ShowAllSongs();
                     // Forces the name sort on first load, which also records "SongName" as the
                     // last filter.
                     MenuSongName_Click(sender, e);
@@ -2791,7 +2791,7 @@ namespace MusicApp.Views
         /// Copies config._Songs into the display list as it is, without sorting or the enabled
         /// filter.
         /// </summary>
-        private async Task fliteralbumb_Click()
+        private async Task ShowAllSongs()
         {
             try
             {
