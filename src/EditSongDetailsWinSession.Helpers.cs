@@ -81,7 +81,7 @@ namespace MusicApp
                 return false;
             }
         }
-        private async void MouseMickeyDown(object sender, RoutedEventArgs e)
+        private async void PlayThenPauseWithoutSplit(object sender, RoutedEventArgs e)
         {
             try
             {

@@ -566,7 +566,7 @@ namespace MusicApp
                         BtnListenPause_Click(sender, null);
                         BtnBackward_Click(sender, null);
                         _SongPlayTimer.Stop();
-                        MouseMickeyDown(sender, null);
+                        PlayThenPauseWithoutSplit(sender, null);
                     }
                     if (_Song != null)
                     {
