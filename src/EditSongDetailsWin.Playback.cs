@@ -783,10 +783,10 @@ namespace MusicApp
         {
             using (var reader = new AudioFileReader(filePath))
             {
-                var totalTimeMilliseconds = reader.TotalTime.TotalSeconds;
-                // Despite its name, totalTimeMilliseconds holds seconds. The cast to int drops the
-                // fraction, so a 90.7-second file gives 90 for the end-of-file check below.
-                int totalSeconds = (int)totalTimeMilliseconds;
+                var totalTimeSeconds = reader.TotalTime.TotalSeconds;
+                // The cast to int drops the fraction, so a 90.7-second file gives 90 for the
+                // end-of-file check below.
+                int totalSeconds = (int)totalTimeSeconds;
 
                 // A split at or past the end leaves nothing for _Part2. The take is appended
                 // instead, and _IsSplitAudio is set to true first, which sends AppendAudio down
@@ -809,7 +809,7 @@ namespace MusicApp
                 await WritePartToFile(reader, part1Path, 0, splitTimeSeconds);
 
                 // Write the second part
-                await WritePartToFile(reader, part2Path, splitTimeSeconds, (int)Math.Ceiling(totalTimeMilliseconds) - splitTimeSeconds);
+                await WritePartToFile(reader, part2Path, splitTimeSeconds, (int)Math.Ceiling(totalTimeSeconds) - splitTimeSeconds);
             }
         }
         /// <summary>
