@@ -448,13 +448,13 @@ namespace MusicApp.Views
         /// Runs the drive call on a pool thread; success means the file exists afterwards, and
         /// every exception becomes false.
         /// </summary>
-        private Task<bool> DownloadFile(CloudSongFileModel song, string localDirPathToSave)
+        private Task<bool> DownloadFile(CloudSongFileModel song, string targetFilePath)
         {
             return Task.Run(async () =>
             {
                 try
                 {
-                    string FilePath = localDirPathToSave;
+                    string FilePath = targetFilePath;
                     await this._DriveManager.DownloadFile(song, FilePath);
                     if (File.Exists(FilePath))
                     {

@@ -1124,14 +1124,14 @@ namespace MusicApp.Models.CloudDrives
         }
 
         /// <summary>
-        /// The name says directory, but the value is used as the full target file path. Success
-        /// requires both the drive call to report true and the file to exist afterwards.
+        /// The value is the full target file path. Success requires both the drive call to report
+        /// true and the file to exist afterwards.
         /// </summary>
-        private async Task<bool> DownloadFile(CloudSongFileModel song, string localDirPathToSave)
+        private async Task<bool> DownloadFile(CloudSongFileModel song, string targetFilePath)
         {
             try
             {
-                string FilePath = localDirPathToSave;
+                string FilePath = targetFilePath;
                 var res = await cloudDrive.DownloadFile(song, FilePath);
                 if (res)
                 {
