@@ -289,8 +289,8 @@ namespace MusicApp.Models
             {
                 this.Albums.Clear();
                 var objsql = config._SqliteManager;
-                string upd = "Delete from tbl_AlbumData";
-                objsql.ExecuteNonQuery(upd);
+                string deleteQuery = "Delete from tbl_AlbumData";
+                objsql.ExecuteNonQuery(deleteQuery);
                 
                 res = await SaveAlbums();
             }

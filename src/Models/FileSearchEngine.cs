@@ -104,8 +104,8 @@ namespace MusicApp.Models
                                 if (extList.Any((i) => i.ToLower() == ext.ToLower()))
                                 {
                                     // GetFileData can return null, and the null is reported as is.
-                                    var islaod = GetFileData(Path);
-                                    progress.Report(islaod);
+                                    var fileData = GetFileData(Path);
+                                    progress.Report(fileData);
                                 }
                             }
                         }
@@ -132,8 +132,8 @@ namespace MusicApp.Models
                                         string ext = "*" + System.IO.Path.GetExtension(finfo).ToLower();
                                         if (extList.Any((i) => i.ToLower() == ext.ToLower()))
                                         {
-                                            var islaod = GetFileData(item.Path);
-                                            progress.Report(islaod);
+                                            var fileData = GetFileData(item.Path);
+                                            progress.Report(fileData);
 
                                             Thread.Sleep(1);
                                         }
