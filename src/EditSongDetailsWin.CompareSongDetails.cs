@@ -29,7 +29,7 @@ namespace MusicApp
             string recordFile = Path.Combine(Models.AppInfo.tmpRecordingFile);
             // dataObject is dynamic, so each comparison below is resolved at run time; the JSON
             // token for a missing field makes its comparison differ rather than throw.
-            dynamic dataObject = JObject.Parse(metadatajquerry);
+            dynamic dataObject = JObject.Parse(metadataJson);
             bool hasChanges = false;
             StringBuilder output = new StringBuilder();
 

@@ -54,7 +54,7 @@ namespace MusicApp
                 }
 
                 // Keeps a JSON snapshot of whichever object filled the form.
-                metadatajquerry = JsonConvert.SerializeObject(objTocopy);
+                metadataJson = JsonConvert.SerializeObject(objTocopy);
 
                 TxtSongTitle.Text = objTocopy.FileName;
                 if (HasProperty(objTocopy, "ISRC"))

@@ -109,7 +109,7 @@ namespace MusicApp
 
         #region Constructor..
 
-        string metadatajquerry = "";
+        string metadataJson = "";
         private string originalFilePath = "";
         private string recordedFilePath = "";
         private AlbumManager albumManager = AlbumManager.GetInstance;
@@ -132,13 +132,13 @@ namespace MusicApp
                 _Song = selectedSong;
                 // The song as it was at opening is kept as JSON, whichever of the two objects was
                 // passed.
-                metadatajquerry = JsonConvert.SerializeObject(selectedSong);
+                metadataJson = JsonConvert.SerializeObject(selectedSong);
             }
             else
             {
                 _OriginalSongPath = versionSong.FilePath;
                 _SelectedVersionSong = versionSong;
-                metadatajquerry = JsonConvert.SerializeObject(versionSong);
+                metadataJson = JsonConvert.SerializeObject(versionSong);
             }
 
             // Controls exist only after InitializeComponent, so InitializeSettings, which touches

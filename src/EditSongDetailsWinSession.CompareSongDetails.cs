@@ -12,88 +12,88 @@ namespace MusicApp {
     public partial class EditSongDetailsWinSession : Window {
         /// <summary>
         /// Checks only the fields of the tab in _SelectedTab and returns true when nothing changed,
-        /// false when something did. Edits are made to a parsed copy of metadatajquerry, and that
+        /// false when something did. Edits are made to a parsed copy of metadataJson, and that
         /// copy is not returned or saved here.
         /// </summary>
         public async Task<bool> CompareSongDetails() {
             string recordedFile = Path.Combine(AppInfo.tmpRecordingFile);
-            dynamic jquery1 = JObject.Parse(metadatajquerry);
+            dynamic savedMetadata = JObject.Parse(metadataJson);
             bool changes = false;
             StringBuilder changesSb = new StringBuilder();
 
             if (_SelectedTab == (int)GetSongInformationTabs.SongInfo) {
-                if (jquery1.FileName != TxtSongTitle.Text) {
-                    changesSb.AppendLine(string.Format("FileName: {0} -> {1}", jquery1.FileName, TxtSongTitle.Text));
-                    jquery1.FileName = TxtSongTitle.Text;
+                if (savedMetadata.FileName != TxtSongTitle.Text) {
+                    changesSb.AppendLine(string.Format("FileName: {0} -> {1}", savedMetadata.FileName, TxtSongTitle.Text));
+                    savedMetadata.FileName = TxtSongTitle.Text;
 
                     changes = true;
                 }
 
                 // Read into a string first so the comparison with CmbStyle.Text is an ordinary
                 // string comparison instead of a dynamic comparison on the JSON token.
-                string style = jquery1.Style;
+                string style = savedMetadata.Style;
 
                 if (style != CmbStyle.Text) {
-                    changesSb.AppendLine(string.Format("Style: {0} -> {1}", jquery1.Style, CmbStyle.Text));
-                    jquery1.Style = CmbStyle.Text;
+                    changesSb.AppendLine(string.Format("Style: {0} -> {1}", savedMetadata.Style, CmbStyle.Text));
+                    savedMetadata.Style = CmbStyle.Text;
 
                     changes = true;
                 }
 
                 // These fields are compared against combo indexes, so the stored values are taken
                 // to be positions in each list, and a reordered list changes their meaning.
-                if (jquery1.Tempo != CmbTempo.SelectedIndex) {
-                    changesSb.AppendLine(string.Format("Tempo: {0} -> {1}", jquery1.Tempo, CmbTempo.SelectedIndex));
-                    jquery1.Tempo = CmbTempo.SelectedIndex;
+                if (savedMetadata.Tempo != CmbTempo.SelectedIndex) {
+                    changesSb.AppendLine(string.Format("Tempo: {0} -> {1}", savedMetadata.Tempo, CmbTempo.SelectedIndex));
+                    savedMetadata.Tempo = CmbTempo.SelectedIndex;
 
                     changes = true;
                 }
 
-                if (jquery1.Mood1 != CmbMood1.SelectedIndex) {
-                    changesSb.AppendLine(string.Format("Mood1: {0} -> {1}", jquery1.Mood1, CmbMood1.SelectedIndex));
-                    jquery1.Mood1 = CmbMood1.SelectedIndex;
+                if (savedMetadata.Mood1 != CmbMood1.SelectedIndex) {
+                    changesSb.AppendLine(string.Format("Mood1: {0} -> {1}", savedMetadata.Mood1, CmbMood1.SelectedIndex));
+                    savedMetadata.Mood1 = CmbMood1.SelectedIndex;
 
                     changes = true;
                 }
 
-                if (jquery1.Mood2 != CmbMood2.SelectedIndex) {
-                    changesSb.AppendLine(string.Format("Mood2: {0} -> {1}", jquery1.Mood2, CmbMood2.SelectedIndex));
-                    jquery1.Mood2 = CmbMood2.SelectedIndex;
+                if (savedMetadata.Mood2 != CmbMood2.SelectedIndex) {
+                    changesSb.AppendLine(string.Format("Mood2: {0} -> {1}", savedMetadata.Mood2, CmbMood2.SelectedIndex));
+                    savedMetadata.Mood2 = CmbMood2.SelectedIndex;
 
                     changes = true;
                 }
 
-                if (jquery1.CompletedStatus != CmbCompleteStatus.SelectedIndex) {
-                    changesSb.AppendLine(string.Format("CompletedStatus: {0} -> {1}", jquery1.CompletedStatus, CmbCompleteStatus.SelectedIndex));
-                    jquery1.CompletedStatus = CmbCompleteStatus.SelectedIndex;
+                if (savedMetadata.CompletedStatus != CmbCompleteStatus.SelectedIndex) {
+                    changesSb.AppendLine(string.Format("CompletedStatus: {0} -> {1}", savedMetadata.CompletedStatus, CmbCompleteStatus.SelectedIndex));
+                    savedMetadata.CompletedStatus = CmbCompleteStatus.SelectedIndex;
 
                     changes = true;
                 }
 
-                if (jquery1.RecordingStatus != CmbRecordStatus.SelectedIndex) {
-                    changesSb.AppendLine(string.Format("RecordingStatus: {0} -> {1}", jquery1.RecordingStatus, CmbRecordStatus.SelectedIndex));
-                    jquery1.RecordingStatus = CmbRecordStatus.SelectedIndex;
+                if (savedMetadata.RecordingStatus != CmbRecordStatus.SelectedIndex) {
+                    changesSb.AppendLine(string.Format("RecordingStatus: {0} -> {1}", savedMetadata.RecordingStatus, CmbRecordStatus.SelectedIndex));
+                    savedMetadata.RecordingStatus = CmbRecordStatus.SelectedIndex;
 
                     changes = true;
                 }
 
-                if (jquery1.CopyrightStatus != CmbCopyrightStatus.SelectedIndex) {
-                    changesSb.AppendLine(string.Format("CopyrightStatus: {0} -> {1}", jquery1.CopyrightStatus, CmbCopyrightStatus.SelectedIndex));
-                    jquery1.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
+                if (savedMetadata.CopyrightStatus != CmbCopyrightStatus.SelectedIndex) {
+                    changesSb.AppendLine(string.Format("CopyrightStatus: {0} -> {1}", savedMetadata.CopyrightStatus, CmbCopyrightStatus.SelectedIndex));
+                    savedMetadata.CopyrightStatus = CmbCopyrightStatus.SelectedIndex;
 
                     changes = true;
                 }
 
-                if (jquery1.RegisteredWithPro != CmbRegProStatus.SelectedIndex) {
-                    changesSb.AppendLine(string.Format("RegisteredWithPro: {0} -> {1}", jquery1.RegisteredWithPro, CmbRegProStatus.SelectedIndex));
-                    jquery1.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
+                if (savedMetadata.RegisteredWithPro != CmbRegProStatus.SelectedIndex) {
+                    changesSb.AppendLine(string.Format("RegisteredWithPro: {0} -> {1}", savedMetadata.RegisteredWithPro, CmbRegProStatus.SelectedIndex));
+                    savedMetadata.RegisteredWithPro = CmbRegProStatus.SelectedIndex;
 
                     changes = true;
                 }
 
-                if (jquery1.Comments != TxtComments.Text) {
-                    changesSb.AppendLine(string.Format("Comments: {0} -> {1}", jquery1.Comments, TxtComments.Text));
-                    jquery1.Comments = TxtComments.Text;
+                if (savedMetadata.Comments != TxtComments.Text) {
+                    changesSb.AppendLine(string.Format("Comments: {0} -> {1}", savedMetadata.Comments, TxtComments.Text));
+                    savedMetadata.Comments = TxtComments.Text;
 
                     changes = true;
                 }
@@ -110,7 +110,7 @@ namespace MusicApp {
             else if (_SelectedTab == (int)GetSongInformationTabs.Lyrics) {
                 // Lyrics may be stored as a JSON string or as another token type; ToString covers
                 // the second case so the comparisons below always work on text.
-                string lyrics = jquery1.Lyrics as string ?? jquery1.Lyrics.ToString();
+                string lyrics = savedMetadata.Lyrics as string ?? savedMetadata.Lyrics.ToString();
 
                 // The stored lyrics and the converted editor content get the same entity
                 // replacements so that an encoding difference alone, such as "&amp;" against "&",
@@ -133,7 +133,7 @@ namespace MusicApp {
                     if (lyrics != bestLyrics) {
                         changesSb.AppendLine("Lyrics: " + lyrics + " -> " + bestLyrics);
 
-                        jquery1.Lyrics = bestLyrics;
+                        savedMetadata.Lyrics = bestLyrics;
                         changes = true;
                     }
                 }
@@ -141,7 +141,7 @@ namespace MusicApp {
 
                     changesSb.AppendLine("Lyrics: " + lyricsCurrentContent1 + " -> " + lyricsnewcontent);
 
-                    jquery1.Lyrics = bestLyrics;
+                    savedMetadata.Lyrics = bestLyrics;
                     changes = true;
                 }
             }

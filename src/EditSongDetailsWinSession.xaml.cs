@@ -37,7 +37,7 @@ namespace MusicApp
     {
 
         private string CurrentPosition = string.Empty;
-        private string metadatajquerry = "";
+        private string metadataJson = "";
         private string originalFilePath = "";
         private string recordedFilePath = "";
         #region Declaration Properties
@@ -140,13 +140,13 @@ namespace MusicApp
                 _Song = selectedSong;
                 // The JSON snapshot is taken before any control is filled, so it records the song
                 // as it was passed in, before any edits.
-                metadatajquerry = JsonConvert.SerializeObject(selectedSong);
+                metadataJson = JsonConvert.SerializeObject(selectedSong);
             }         
             else
             {
                 _OriginalSongPath = versionSong.FilePath;
                 _SelectedVersionSong = versionSong;
-                metadatajquerry = JsonConvert.SerializeObject(versionSong);
+                metadataJson = JsonConvert.SerializeObject(versionSong);
             }
             
             // InitializeComponent must run before InitializeSettings, because the settings code

@@ -24,7 +24,7 @@ namespace MusicApp.Views
         public ObservableCollection<MusicFileData> _Songs;
         private MusicFileData _selectedSong;
         private MainWindow _MainWin;
-        private string metadatajquerry = "";
+        private string metadataJson = "";
         public sidepannel()
         {
             // Required to initialize variables
@@ -45,7 +45,7 @@ namespace MusicApp.Views
                 // Snapshot of the song as loaded from the database, taken after LoadSongData
                 // replaces _selectedSong. CompareSongDetails diffs the controls against this JSON,
                 // so it must be taken after the controls are filled.
-                metadatajquerry = JsonConvert.SerializeObject(_selectedSong);
+                metadataJson = JsonConvert.SerializeObject(_selectedSong);
             }
             catch (Exception)
             {
@@ -171,7 +171,7 @@ namespace MusicApp.Views
             // JObject.Parse gives a dynamic object, so each comparison below runs against JToken
             // values at runtime. The method returns true only when every field still equals the
             // snapshot.
-            dynamic object1 = JObject.Parse(metadatajquerry);
+            dynamic object1 = JObject.Parse(metadataJson);
 
             if (object1.FileName != this.PTxtSongTitle.Text || object1.Style != this.CmbStyle.Text ||
                 object1.Tempo != this.CmbTempo.SelectedIndex || object1.Mood1 != this.CmbMood1.SelectedIndex ||
