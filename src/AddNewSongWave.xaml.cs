@@ -219,7 +219,8 @@ namespace MusicApp
             }
             catch (Exception ex)
             {
-                // Returning false here (a bool, not a short) makes the caller's cast throw.
+                // Returning false here (a bool, not a MessageBoxResult) makes the caller's cast
+                // throw.
                 return false;
             }
         }

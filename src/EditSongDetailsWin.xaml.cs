@@ -87,7 +87,7 @@ namespace MusicApp
                     // Changed lyrics, or empty lyrics, count as a valid save even when the file
                     // check above failed. A version can therefore be saved with lyrics only.
                     // SongDataFromDb is null when the song is no longer in the music table, and
-                    // the dereference then throws into the empty catch.
+                    // the dereference then throws; the catch at the end shows "Save Failed".
                     if (NewSongLyrics != OldSongLyricsFromDb || string.IsNullOrEmpty(NewSongLyrics))
                     {
                         IsFileValid = true;
@@ -166,8 +166,8 @@ namespace MusicApp
                     if (match.Success)
                     {
                         // The digits match \d+ and are non-negative, but a run too long for an int
-                        // makes int.Parse throw. The empty catch at the end of the method then
-                        // swallows that, and nothing is saved.
+                        // makes int.Parse throw. The catch at the end of the method then shows
+                        // "Save Failed", and nothing is saved.
                         int version = int.Parse(match.Groups[1].Value);
                         version++;
                         fileName = regex.Replace(fileName, $"_v{version}");
