@@ -273,8 +273,6 @@ namespace MusicApp
                             var fileExtension = Path.GetExtension(file);
                             var fileName = Path.GetFileNameWithoutExtension(file); // Get file name without extension
                             var existingSongs = config._SqliteManager.GetDataFrommusictable();
-                            long fileSizeInBytes = 0;
-                            try { fileSizeInBytes = new FileInfo(file).Length; } catch (Exception) { }
                             if (fileExtension != null && ValidExtensions.Contains(fileExtension.ToLower()))
                             {
                                 // Check for duplicates using FileName
