@@ -283,7 +283,8 @@ namespace MusicApp.Views
                 // Closes the song in the player first, so the player's handle does not keep the
                 // file locked during the move below.
                 _MainWin.MusicPlayControl.Closesong(sender, e);
-                var getlyrics = config._SqliteManager.GetDataFrommusictable().FirstOrDefault(x => x.SongId == _selectedSong.SongId);
+                var musicTable = config._SqliteManager.GetDataFrommusictable();
+                var getlyrics = musicTable.FirstOrDefault(x => x.SongId == _selectedSong.SongId);
 
                 string ext = System.IO.Path.GetExtension(getlyrics.FilePath);
                 var _renamedFileVisblityData = PTxtSongTitle.Text;
@@ -300,7 +301,7 @@ namespace MusicApp.Views
 
                     // A file at the target name that a listed song points to (another song, or
                     // this one on a case-only rename) is kept, and nothing is changed.
-                    if (config._SqliteManager.GetDataFrommusictable().Any(x => string.Equals(x.FilePath, destinationFilePath, StringComparison.OrdinalIgnoreCase)))
+                    if (musicTable.Any(x => string.Equals(x.FilePath, destinationFilePath, StringComparison.OrdinalIgnoreCase)))
                     {
                         MessageBox.Show("This song is already listed in app. Please enter different Song Title.");
                         return;
