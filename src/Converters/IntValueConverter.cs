@@ -97,10 +97,8 @@ namespace MusicApp.Converters
 
 					switch (type)
 					{
-						// Style is looked up with GetRatingIndex, not a style-specific index
-						// method.
 						case ConverterEnum.Style:
-							items = Utility.GetRatingIndex(value.ToString());
+							items = Utility.GetStyleIndex(value.ToString());
 							break;
 						case ConverterEnum.Tempo:
 							items = Utility.GetTempoIndex(value.ToString());
