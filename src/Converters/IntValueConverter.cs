@@ -75,9 +75,8 @@ namespace MusicApp.Converters
 				return null;
 			}
 
-			// These are reference comparisons of object against string literals, matching only
-			// when the boxed string is the same interned instance.
-			if (value == "0" || value == "1" || value == "2" || value == "3" || value == "4" || value == "5" || value == "6" || value == "7" || value == "8" || value == "9")
+			// A single digit, such as a rating shown by Convert, goes back as that number.
+			if (value.ToString() == "0" || value.ToString() == "1" || value.ToString() == "2" || value.ToString() == "3" || value.ToString() == "4" || value.ToString() == "5" || value.ToString() == "6" || value.ToString() == "7" || value.ToString() == "8" || value.ToString() == "9")
 			{
 				int result;
 
