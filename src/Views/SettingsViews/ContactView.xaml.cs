@@ -201,12 +201,12 @@ namespace MusicApp.Views.SettingsViews
             {
                 // Prompt confirmation
                 string msg = $"Delete {contact.FirstName} {contact.LastName}?";
-                // The cast assumes the dialog returns a MessageBoxResult. ShowDialogMessage2
-                // returns the boolean false on error, and that cast would throw here.
-                MessageBoxResult result = (MessageBoxResult)await ShowDialogMessage2
+                // ShowDialogMessage2 returns the boolean false on error, and a dialog closed
+                // without a button returns null; only Yes deletes.
+                object result = await ShowDialogMessage2
                     (new YesNoCancelMsgBox("Confirm Delete!!",
                     msg, true, true, false, false));
-                if (result == MessageBoxResult.Yes)
+                if (result is MessageBoxResult.Yes)
                 {
                     bool deleted = config._SqliteManager.DeleteContact(contact.ContactId);
                     if (deleted)
