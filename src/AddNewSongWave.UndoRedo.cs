@@ -214,10 +214,9 @@ namespace MusicApp
                 System.Threading.Thread.Sleep(100);
 
                 // 3. Replace the original file
-                File.Delete(inFileName);
-                // Delete then Move leaves a window in which neither file holds the song under its
-                // own name. If Move fails, only tmpRecording_deleted.wav remains.
-                File.Move(outFileName, inFileName);
+                // Replace swaps the cut file in for the original in one step, so a failure here
+                // leaves the original song in place.
+                File.Replace(outFileName, inFileName, null);
 
                 // 4. Update the waveform
                 using (var reader = new AudioFileReader(inFileName))
@@ -238,8 +237,11 @@ namespace MusicApp
                     _musicPlayer.Volume = 100;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The player was released in step 1; a fresh one opens the song on the next Play.
+                if (_musicPlayer == null) _musicPlayer = new MusicPlayer();
+                MessageBox.Show("An error occurred: " + ex.Message);
             }
         }
 
