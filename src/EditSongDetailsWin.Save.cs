@@ -636,10 +636,11 @@ namespace MusicApp
 
                         if (File.Exists(sourcefilepath))
                         {
-                            // This deletes _Song's file, not the version's file.
-                            Utility.RemoveFileIfExists(_Song.FilePath);
+                            // The version's own file and its .wav are removed; the parent song's
+                            // audio is left alone.
+                            Utility.RemoveFileIfExists(_SelectedVersionSong.FilePath);
 
-                            string wavlFile = Path.GetFileNameWithoutExtension(_Song.FilePath) + ".wav";
+                            string wavlFile = Path.GetFileNameWithoutExtension(_SelectedVersionSong.FilePath) + ".wav";
                             Utility.RemoveFileIfExists(AppInfo.AppSongDir + "\\" + wavlFile);
 
                             string outputfolder = AppInfo.AppSongDir + "\\" + filename;
@@ -681,7 +682,7 @@ namespace MusicApp
 
                     if (getlyrics.FileName != songname && string.IsNullOrEmpty(filepath) == false)
                     {
-                        string songFilePath = _Song.FilePath;
+                        string songFilePath = _SelectedVersionSong.FilePath;
 
                         ICloudDrive DriveManager = null;
 
@@ -701,7 +702,7 @@ namespace MusicApp
                             await DriveManager.AuthenticateDrive();
                             await _UploadSongView.Deletesongincloud(songFilePath);
 
-                            _Song.CloudFileId = null;
+                            _SelectedVersionSong.CloudFileId = null;
                         }
                     }
 

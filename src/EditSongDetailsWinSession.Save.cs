@@ -605,7 +605,7 @@ namespace MusicApp
 
                     var destinationFilePath = string.Empty;
                     // Version replacement copies the chosen file under its own name without
-                    // overwriting. It is removed along with the primary song's file and .wav.
+                    // overwriting, after the version's own file and .wav are removed.
                     if (_SelectedTab == 4)
                     {
                         var filepathdata = TxtExistingSongFilePath.Text;
@@ -613,8 +613,8 @@ namespace MusicApp
 
                         if (System.IO.File.Exists(filepathdata))
                         {
-                            Utility.RemoveFileIfExists(_Song.FilePath);
-                            string wavFileName = Path.GetFileNameWithoutExtension(_Song.FilePath) + ".wav";
+                            Utility.RemoveFileIfExists(_SelectedVersionSong.FilePath);
+                            string wavFileName = Path.GetFileNameWithoutExtension(_SelectedVersionSong.FilePath) + ".wav";
                             Utility.RemoveFileIfExists(AppInfo.AppSongDir + "\\" + wavFileName);
                             string destinationFilePath1 = AppInfo.AppSongDir + "\\" + songFileName;
                             File.Copy(filepathdata, destinationFilePath1);
@@ -652,10 +652,10 @@ namespace MusicApp
                     }
 
                     // For versions, the cloud copy is deleted only when the title changed and a
-                    // file path is stored. The delete is given the primary song's file path.
+                    // file path is stored. The delete is given the version's file path.
                     if (getlyrics.FileName != TxtSongTitle.Text && !string.IsNullOrEmpty(str))
                     {
-                        var fileid = _Song.FilePath;
+                        var fileid = _SelectedVersionSong.FilePath;
                         ICloudDrive cloudDrive = null;
                         if (config.ConnectedCloudDrive == CloudDriveOptions.GoogleDrive)
                         {
@@ -672,7 +672,7 @@ namespace MusicApp
                             await cloudDrive.AuthenticateDrive();
                             await viewUploadSong.Deletesongincloud(fileid);
 
-                            _Song.CloudFileId = null;
+                            _SelectedVersionSong.CloudFileId = null;
                         }
                     }
 
