@@ -170,9 +170,9 @@ namespace MusicApp.Models
         }
 
         /// <summary>
-        /// Rewrites the whole table from Albums. All rows are deleted first, then every album is
-        /// inserted inside one transaction. Returns true when done, including when Albums is empty,
-        /// and false if any step throws.
+        /// Rewrites the whole table from Albums. All rows are deleted and every album is inserted
+        /// inside one transaction. Returns true when done, including when Albums is empty, and
+        /// false if any step throws.
         /// </summary>
         public Task<bool> SaveAlbums()
         {
@@ -182,10 +182,11 @@ namespace MusicApp.Models
                 try
                 {
                     var objsql = config._SqliteManager;
-                    // Runs before and outside the transaction below, so if an insert throws, the
-                    // rollback undoes only the inserts.
+                    // With no albums the table is only emptied. Otherwise the delete runs inside
+                    // the transaction below, so if an insert throws, the rollback keeps the old rows.
                     string strlquery = "DELETE FROM tbl_AlbumData";
-                    objsql.ExecuteNonQuery(strlquery);
+                    if (Albums.Count == 0)
+                        objsql.ExecuteNonQuery(strlquery);
 
                     if (Albums.Count > 0)
                     {
@@ -193,6 +194,7 @@ namespace MusicApp.Models
                         {
                             using (SQLiteTransaction localdbTransaction1 = objsql.con.BeginTransaction())
                             {
+                                objsql.ExecuteNonQuery(strlquery);
                                 foreach (var album in Albums)
                                 {
                                     // The title is converted here and URI-escaped when bound.

@@ -201,6 +201,11 @@ namespace MusicApp.Tests
             await albums.SaveAlbums();
             await albums.GetAlbums();
             Assert.Empty(albums.Albums.Single().TaggedSongs);
+            // A save whose insert throws (an album with no title) keeps the stored rows.
+            albums.Albums.Add(new AlbumInfo());
+            Assert.False(await albums.SaveAlbums());
+            await albums.GetAlbums();
+            Assert.Equal("Demos/2024 + more", Assert.Single(albums.Albums).AlbumTitle);
 
             Assert.True(await albums.DeleteAlbum(albums.Albums.Single()));
             Assert.Empty(config._SqliteManager.ExecuteQuery("SELECT * FROM tbl_AlbumData").Rows);
