@@ -335,6 +335,9 @@ namespace MusicApp
                             // null Style throws here and abandons the whole batch.
                             string enStyle = Encrypt(Uri.UnescapeDataString(_Obj.Style));
 
+                            // The command is reused for every song, so the previous song's
+                            // parameters are cleared before the new ones are added.
+                            cmd.Parameters.Clear();
                             cmd.CommandText = "INSERT INTO tbl_MusicFilesData (FileName, FilePath, CloudFileId, MetaYear, Lyrics, Comments, Style, Tempo, Mood1, Mood2, Rating, CompletedStatus, RecordingStatus, CopyrightStatus, RegisteredWithPro, DateImported, IsEnabled) VALUES(@FileName, @FilePath, @CloudFileId, @MetaYear, @Lyrics, @Comments, @Style, @Tempo, @Mood1, @Mood2, @Rating, @CompletedStatus, @RecordingStatus, @CopyrightStatus, @RegisteredWithPro, @DateImported, @IsEnabled);";
                             cmd.Parameters.AddWithValue("@FileName", enFilename);
                             cmd.Parameters.AddWithValue("@FilePath", enFilePath);
