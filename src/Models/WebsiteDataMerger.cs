@@ -8,7 +8,11 @@ namespace MusicApp.Models
     class WebsiteDataMerger
     {
         string dataFilePath = Path.Combine(AppInfo.AppMusicDirPath, "data.json");
-        public void PerformMerge()
+        /// <summary>
+        /// Returns false when the merge stops on a failure, such as a missing data file, bad JSON
+        /// or a record without a file name, so the caller can tell that later songs were not updated.
+        /// </summary>
+        public bool PerformMerge()
         {
             try
             {
@@ -52,10 +56,11 @@ namespace MusicApp.Models
                     }
 
                 }
+                return true;
             }
             catch (Exception)
             {
-
+                return false;
             }
         }
 
