@@ -228,6 +228,19 @@ namespace MusicApp.Tests
         }
 
         [Fact]
+        public async Task RestoreOfABrokenBackupZipFails()
+        {
+            AddLocalSong("My Ballad", "ballad.mp3");
+            Assert.True(await cloud.InitializeCloudDriveForAutoSync(true));
+            await cloud.CheakBackupExsistornot();
+            File.WriteAllText(Path.Combine(CloudFolder("data"), AppInfo.backupzipfilename), "not a zip");
+
+            Assert.False(await cloud.RestoreDbBackup());
+
+            Assert.Single(LocalSongs());
+        }
+
+        [Fact]
         public async Task RestoreOfAZipWithoutADatabaseKeepsTheSongs()
         {
             AddLocalSong("My Ballad", "ballad.mp3");

@@ -1853,9 +1853,10 @@ namespace MusicApp.Models.CloudDrives
                                                 }
                                                 // The database connection must be closed while the
                                                 // restored file replaces it, then reopened before
-                                                // settings are written back.
+                                                // settings are written back. A copy that fails
+                                                // makes the restore fail.
                                                 config.CloseConnection();
-                                                await _zipConverter.CopyRestorezipFile();
+                                                res = await _zipConverter.CopyRestorezipFile();
                                                 config.OpenConnection();
                                                 await config._SqliteManager.UpdatePreviousSetting(settings);
                                                 await Task.Delay(TimeSpan.FromSeconds(2));
@@ -1940,7 +1941,7 @@ namespace MusicApp.Models.CloudDrives
                                                     await cloudDrive.DeleteFolderById(_MobileSongsCloudDir.DirId);
                                                 }
                                                 config.CloseConnection();
-                                                await _zipConverter.CopyRestoreSinglezipFile(folderName, fileName);
+                                                res = await _zipConverter.CopyRestoreSinglezipFile(folderName, fileName);
                                                 config.OpenConnection();
                                                 await config._SqliteManager.UpdatePreviousSetting(settings);
                                                 await Task.Delay(TimeSpan.FromSeconds(2));
