@@ -171,8 +171,13 @@ namespace MusicApp.Views.CloudViews
                 {
                     return;
                 }
-                await AutoSync(sender, null);
-                await LastSyncStatus();
+                // Elapsed comes on a thread-pool thread; the sync touches the page, so it runs on
+                // the UI thread.
+                await Dispatcher.Invoke(async () =>
+                {
+                    await AutoSync(sender, null);
+                    await LastSyncStatus();
+                });
             }
             catch (Exception) { }
         }
