@@ -1098,7 +1098,13 @@ namespace MusicApp.Views.CloudViews
 
                             if (result is bool && (bool)result)
                             {
-                                await _DriveManager.DeleteFile(existingFile.FileId);
+                                // Each drive's upload replaces a file of the same name, so the
+                                // old backup is deleted first only when its name differs in case;
+                                // a failed backup then leaves the old one in place.
+                                if (Path.GetFileName(existingFile.FileName) != backupFileName)
+                                {
+                                    await _DriveManager.DeleteFile(existingFile.FileId);
+                                }
                             }
                             else
                             {
