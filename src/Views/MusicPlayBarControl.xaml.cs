@@ -528,6 +528,8 @@ namespace MusicApp.Views
             {
                 // Stop the song and clean up the playback resources
                 _musicPlayer.CleanupPlayback();
+                // The position stops with it, so it neither advances nor starts the next song.
+                _SongPlayTimer.Stop();
 
                 // Reset UI to default state
                 BtnPlay.Visibility = Visibility.Visible;

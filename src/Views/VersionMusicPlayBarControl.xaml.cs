@@ -534,8 +534,9 @@ namespace MusicApp.Views
         {
             try
             {
-                // The play bar is reset, but _Song stays set and the timer is not stopped.
+                // The play bar is reset and the timer stopped, but _Song stays set.
                 this._musicPlayer.CleanupPlayback();
+                _SongPlayTimer.Stop();
 
                 this.BtnPlay.Visibility = Visibility.Visible;
                 this.BtnPause.Visibility = Visibility.Collapsed;
