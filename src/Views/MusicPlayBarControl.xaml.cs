@@ -738,10 +738,10 @@ namespace MusicApp.Views
                 {
                     _editSongDetailsWin.BtnOriginalVersionPlay.Visibility = Visibility.Visible;
                     _editSongDetailsWin.BtnOriginalVersionPause.Visibility = Visibility.Collapsed;
-                }
 
-                // Recursive call to close window
-                closeWin();
+                    // Called again only once the buttons are switched, so it returns at once
+                    closeWin();
+                }
             }
             catch (Exception ex)
             {

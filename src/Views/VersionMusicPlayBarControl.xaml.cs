@@ -714,9 +714,9 @@ namespace MusicApp.Views
                 {
                     _editSongDetailsWin.BtnOriginalVersionPlay.Visibility = Visibility.Visible;
                     _editSongDetailsWin.BtnOriginalVersionPause.Visibility = Visibility.Collapsed;
-                }
 
-                closeWin();
+                    closeWin();
+                }
             }
             catch (Exception)
             {
