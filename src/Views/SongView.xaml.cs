@@ -2391,30 +2391,6 @@ namespace MusicApp.Views
                     isDescending = true;
                     if (MenuRecordedOn.IsChecked)
                         {
-                            songs2 = songs.Where(i => i.DateRecorded.HasValue).OrderBy(i => i.DateRecorded).ToList();
-                            lastSelectedFilter = "RecordedOn";
-                        }
-                        else if (MenuLastEdited.IsChecked)
-                        {
-                            songs2 = songs.Where(i => i.LastEdited.HasValue).OrderBy(i => i.LastEdited).ToList();
-                            lastSelectedFilter = "LastEdited";
-                        }
-                        else if (MenuSongName.IsChecked)
-                        {
-                            songs2 = songs.OrderByDescending(i => i.FileName).ToList();
-                            lastSelectedFilter = "SongName";
-                        }
-                        else if (MenuDateImported.IsChecked)
-                        {
-                            songs2 = songs.Where(i => i.DateImported.HasValue).OrderBy(i => i.DateImported).ToList();
-                            lastSelectedFilter = "DateImported";
-                        }
-                    }
-                    else
-                    {
-                        isDescending = false;
-                        if (MenuRecordedOn.IsChecked)
-                        {
                             songs2 = songs.Where(i => i.DateRecorded.HasValue).OrderByDescending(i => i.DateRecorded).ToList();
                             lastSelectedFilter = "RecordedOn";
                         }
@@ -2425,12 +2401,36 @@ namespace MusicApp.Views
                         }
                         else if (MenuSongName.IsChecked)
                         {
-                            songs2 = songs.OrderBy(i => i.FileName).ToList();
+                            songs2 = songs.OrderByDescending(i => i.FileName).ToList();
                             lastSelectedFilter = "SongName";
                         }
                         else if (MenuDateImported.IsChecked)
                         {
                             songs2 = songs.Where(i => i.DateImported.HasValue).OrderByDescending(i => i.DateImported).ToList();
+                            lastSelectedFilter = "DateImported";
+                        }
+                    }
+                    else
+                    {
+                        isDescending = false;
+                        if (MenuRecordedOn.IsChecked)
+                        {
+                            songs2 = songs.Where(i => i.DateRecorded.HasValue).OrderBy(i => i.DateRecorded).ToList();
+                            lastSelectedFilter = "RecordedOn";
+                        }
+                        else if (MenuLastEdited.IsChecked)
+                        {
+                            songs2 = songs.Where(i => i.LastEdited.HasValue).OrderBy(i => i.LastEdited).ToList();
+                            lastSelectedFilter = "LastEdited";
+                        }
+                        else if (MenuSongName.IsChecked)
+                        {
+                            songs2 = songs.OrderBy(i => i.FileName).ToList();
+                            lastSelectedFilter = "SongName";
+                        }
+                        else if (MenuDateImported.IsChecked)
+                        {
+                            songs2 = songs.Where(i => i.DateImported.HasValue).OrderBy(i => i.DateImported).ToList();
                             lastSelectedFilter = "DateImported";
                         }
                     }
