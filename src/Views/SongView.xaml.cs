@@ -2934,7 +2934,7 @@ namespace MusicApp.Views
         /// <summary>
         /// Saves the preview pane edits. If the title changed and the song has a local file, the
         /// file is moved to AppSongDir under the new name with ".mp3" added. Example: typed "Demo"
-        /// is compared with the stored name as "Demo.mp3" and moves the file to
+        /// is compared as typed with the stored name; if that is "Old", the file moves to
         /// AppSongDir\Demo.mp3, while FileName is saved as "Demo". If File.Move throws, for example
         /// because the target already exists, nothing is saved and the pane stays open.
         /// </summary>
@@ -2951,7 +2951,7 @@ namespace MusicApp.Views
                         songname += ".mp3";
                     }
                     string destinationFilePath = string.Empty;
-                    if (musicFileslist.FileName != songname && !String.IsNullOrEmpty(musicFileslist.FilePath))
+                    if (musicFileslist.FileName != PTxtSongTitle.Text && !String.IsNullOrEmpty(musicFileslist.FilePath))
                     {
                         destinationFilePath = AppInfo.AppSongDir + "\\" + songname;
                         string exsistfile = musicFileslist.FilePath;
