@@ -2263,15 +2263,16 @@ namespace MusicApp.Views
 
         /// <summary>
         /// Sort menu items are checkable, so clicking a ticked item would untick it; each handler
-        /// forces the tick back on before sorting. No code in this class clears a sort-key tick,
-        /// and PerformSorting tests the keys in a fixed order: Recorded On, Last Edited, Song Name,
-        /// Date Imported. Example: with Song Name and Recorded On both ticked, Recorded On wins.
+        /// forces the tick back on before sorting and clears the other sort-key ticks, since
+        /// PerformSorting tests the keys in a fixed order: Recorded On, Last Edited, Song Name,
+        /// Date Imported.
         /// </summary>
         private async void MenuDateImported_Click(object sender, RoutedEventArgs e)
         {
             try
             {
                 MenuDateImported.IsChecked = true;
+                MenuRecordedOn.IsChecked = MenuLastEdited.IsChecked = MenuSongName.IsChecked = false;
                 await PerformSorting();
             }
             catch (Exception)
@@ -2283,6 +2284,7 @@ namespace MusicApp.Views
             try
             {
                 MenuRecordedOn.IsChecked = true;
+                MenuLastEdited.IsChecked = MenuSongName.IsChecked = MenuDateImported.IsChecked = false;
                 await PerformSorting();
             }
             catch (Exception)
@@ -2294,6 +2296,7 @@ namespace MusicApp.Views
             try
             {
                 MenuLastEdited.IsChecked = true;
+                MenuRecordedOn.IsChecked = MenuSongName.IsChecked = MenuDateImported.IsChecked = false;
                 await PerformSorting();
             }
             catch (Exception)
@@ -2305,6 +2308,7 @@ namespace MusicApp.Views
             try
             {
                 MenuSongName.IsChecked = true;
+                MenuRecordedOn.IsChecked = MenuLastEdited.IsChecked = MenuDateImported.IsChecked = false;
                 await PerformSorting();
             }
             catch (Exception)
@@ -2312,14 +2316,15 @@ namespace MusicApp.Views
             }
         }
         /// <summary>
-        /// Direction depends only on MenuDescending; PerformSorting does not read the Ascending
-        /// tick itself.
+        /// Direction depends only on MenuDescending, so Ascending clears it; PerformSorting does
+        /// not read the Ascending tick itself.
         /// </summary>
         private async void MenuAscending_Click(object sender, RoutedEventArgs e)
         {
             try
             {
                 MenuAscending.IsChecked = true;
+                MenuDescending.IsChecked = false;
                 await PerformSorting();
             }
             catch (Exception)
@@ -2331,6 +2336,7 @@ namespace MusicApp.Views
             try
             {
                 MenuDescending.IsChecked = true;
+                MenuAscending.IsChecked = false;
                 await PerformSorting();
             }
             catch (Exception)
@@ -3238,6 +3244,7 @@ namespace MusicApp.Views
                 // Forced ticked for the same reason as the sort menu items; RatingShort is not
                 // awaited.
                 RatingAscending.IsChecked = true;
+                RatingDescending.IsChecked = false;
 
                 RatingShort();
             }
@@ -3251,6 +3258,7 @@ namespace MusicApp.Views
             try
             {
                 RatingDescending.IsChecked = true;
+                RatingAscending.IsChecked = false;
                 RatingShort();
             }
             catch (Exception)
