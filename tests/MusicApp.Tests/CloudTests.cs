@@ -228,19 +228,6 @@ namespace MusicApp.Tests
         }
 
         [Fact]
-        public async Task RestoreOfABrokenBackupZipFails()
-        {
-            AddLocalSong("My Ballad", "ballad.mp3");
-            Assert.True(await cloud.InitializeCloudDriveForAutoSync(true));
-            await cloud.CheakBackupExsistornot();
-            File.WriteAllText(Path.Combine(CloudFolder("data"), AppInfo.backupzipfilename), "not a zip");
-
-            Assert.False(await cloud.RestoreDbBackup());
-
-            Assert.Single(LocalSongs());
-        }
-
-        [Fact]
         public async Task RestoreOfAZipWithoutADatabaseKeepsTheSongs()
         {
             AddLocalSong("My Ballad", "ballad.mp3");
@@ -253,6 +240,11 @@ namespace MusicApp.Tests
             Assert.False(await cloud.RestoreOneDbBackup(backup.FilePath, backup.FileName, backup.FileId));
 
             Assert.Single(CloudFiles("songs"));
+            Assert.Single(LocalSongs());
+
+            // A backup.zip that is no zip can't be copied in, so the restore fails.
+            File.WriteAllText(Path.Combine(CloudFolder("data"), AppInfo.backupzipfilename), "not a zip");
+            Assert.False(await cloud.RestoreDbBackup());
             Assert.Single(LocalSongs());
         }
     }

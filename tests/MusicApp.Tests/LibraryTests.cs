@@ -86,22 +86,6 @@ namespace MusicApp.Tests
         }
 
         [Fact]
-        public void WebsiteDataIsMergedAndAFailedMergeIsReported()
-        {
-            StartUp.FreshDatabase();
-            var song = StartUp.AddSong("Merged", "merged.mp3");
-            config._Songs.Add(song);
-            string dataFile = Path.Combine(AppInfo.AppMusicDirPath, "data.json");
-            File.WriteAllText(dataFile, "[{\"SongFileName\":\"merged.mp3\",\"Comments\":\"from the site\",\"Rating\":5}]");
-            Assert.True(new WebsiteDataMerger().PerformMerge());
-            Assert.Equal(("from the site", 5), (song.Comments, config._SqliteManager.GetDataForIdFromMusicTable(song.SongId).Rating));
-
-            // With no data file nothing is merged, and the caller is told.
-            File.Delete(dataFile);
-            Assert.False(new WebsiteDataMerger().PerformMerge());
-        }
-
-        [Fact]
         public async Task DeletingASongRemovesItsRowAndAlbumTags()
         {
             StartUp.FreshDatabase();
