@@ -76,7 +76,8 @@ namespace MusicApp.Converters
 			}
 
 			// A single digit, such as a rating shown by Convert, goes back as that number.
-			if (value.ToString() == "0" || value.ToString() == "1" || value.ToString() == "2" || value.ToString() == "3" || value.ToString() == "4" || value.ToString() == "5" || value.ToString() == "6" || value.ToString() == "7" || value.ToString() == "8" || value.ToString() == "9")
+			string text = value.ToString();
+			if (text == "0" || text == "1" || text == "2" || text == "3" || text == "4" || text == "5" || text == "6" || text == "7" || text == "8" || text == "9")
 			{
 				int result;
 

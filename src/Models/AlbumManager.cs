@@ -187,8 +187,7 @@ namespace MusicApp.Models
                     string strlquery = "DELETE FROM tbl_AlbumData";
                     if (Albums.Count == 0)
                         objsql.ExecuteNonQuery(strlquery);
-
-                    if (Albums.Count > 0)
+                    else
                     {
                         using (SQLiteCommand localSQLiteCommand1 = new SQLiteCommand(objsql.con))
                         {
