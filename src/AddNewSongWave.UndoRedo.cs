@@ -103,7 +103,7 @@ namespace MusicApp
         /// Delete and Backspace both remove the selected range, and only while a selection
         /// rectangle is showing.
         /// </summary>
-        private void AddNewSoneWave_KeyDown(object sender, KeyEventArgs e)
+        private async void AddNewSoneWave_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Delete || e.Key == Key.Back)
             {
@@ -112,6 +112,9 @@ namespace MusicApp
                     // Get the start and end times for selection
                     double startTime = Math.Min(selectionStartTime, selectionEndTime);
                     double endTime = Math.Max(selectionStartTime, selectionEndTime);
+
+                    // The take is saved for Undo before the cut, as before a recording
+                    await SaveUndoStateAsync();
 
                     // Delete the selected audio section
                     DeleteAudioSection(startTime, endTime);
