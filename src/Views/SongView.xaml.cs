@@ -3425,8 +3425,8 @@ namespace MusicApp.Views
             }
         }
         /// <summary>
-        /// Sorts two pitch columns by hand, replacing pitchesDetails.ItemsSource with MusicFileData
-        /// rows for songs flagged AssociatedWithPitch. Other columns use the grid's default sort.
+        /// Sorts two pitch columns by hand, replacing pitchesDetails.ItemsSource with its own pitch
+        /// rows in the new order. Other columns use the grid's default sort.
         /// Each click flips the direction recorded on the column, and e.Handled stops the default
         /// sort from also running.
         /// </summary>
@@ -3436,8 +3436,7 @@ namespace MusicApp.Views
             {
                 if (e.Column.SortMemberPath == "songFollowupDetails")
                 {
-                    List<MusicFileData> songs = config._SqliteManager.GetDataFrommusictable();
-                    songs = songs.Where(i => i.AssociatedWithPitch == true).ToList();
+                    List<PitchesDetails> songs = (pitchesDetails.ItemsSource as IEnumerable<PitchesDetails>).ToList();
 
                     // Toggle sort direction
                     ListSortDirection direction = ListSortDirection.Ascending;
@@ -3447,7 +3446,7 @@ namespace MusicApp.Views
                     }
 
                     // Perform sorting based on the selected direction
-                    IEnumerable<MusicFileData> sortedData = null;
+                    IEnumerable<PitchesDetails> sortedData = null;
                     if (direction == ListSortDirection.Ascending)
                     {
                         sortedData = songs.OrderByDescending(x => x.songFollowupDetails);
@@ -3464,8 +3463,7 @@ namespace MusicApp.Views
                 }
                 else if (e.Column.SortMemberPath == "songTitle")
                 {
-                    List<MusicFileData> songs = config._SqliteManager.GetDataFrommusictable();
-                    songs = songs.Where(i => i.AssociatedWithPitch == true).ToList();
+                    List<PitchesDetails> songs = (pitchesDetails.ItemsSource as IEnumerable<PitchesDetails>).ToList();
 
                     // Toggle sort direction
                     ListSortDirection direction = ListSortDirection.Ascending;
@@ -3475,7 +3473,7 @@ namespace MusicApp.Views
                     }
 
                     // Perform sorting based on the selected direction
-                    IEnumerable<MusicFileData> sortedData = null;
+                    IEnumerable<PitchesDetails> sortedData = null;
                     if (direction == ListSortDirection.Ascending)
                     {
                         sortedData = songs.OrderByDescending(x => x.FileName);
