@@ -285,13 +285,16 @@ namespace MusicApp.Converters
 				}
 				else if (tag == "br" || match.Value == "<br/>" || match.Value == "<br />")
 				{
-					// Handle <br> as an empty paragraph
+					// A <br> inside a paragraph is a line break in it; between paragraphs it is an
+					// empty paragraph
 					if (isParagraphOpen)
 					{
-						xamlBuilder.Append("</Paragraph>");
-						isParagraphOpen = false;
+						xamlBuilder.Append("<LineBreak/>");
 					}
-					xamlBuilder.Append("<Paragraph></Paragraph>");
+					else
+					{
+						xamlBuilder.Append("<Paragraph></Paragraph>");
+					}
 				}
 				else if (formattingTags.ContainsKey(tag))
 				{

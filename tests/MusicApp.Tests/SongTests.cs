@@ -195,6 +195,7 @@ namespace MusicApp.Tests
             string xaml = XamlHtmlConverter.ConvertHtmlToXamlString("<p>&copy; 2010</p><br/><p>  </p>last <strong>line</strong>");
             Assert.Contains("<Paragraph LineHeight=\"14\"><Run >© 2010</Run></Paragraph><Paragraph></Paragraph><Paragraph LineHeight=\"14\"></Paragraph>", xaml);
             Assert.Contains("<Run >last </Run><Run FontWeight=\"Bold\" >line</Run>", xaml);
+            Assert.Equal("<p>a<br/>b</p>", XamlHtmlConverter.ConvertXamlToHtmlString(XamlHtmlConverter.ConvertHtmlToXamlString("<p>a<br/>b</p>")));
             Assert.Equal("", XamlHtmlConverter.ConvertHtmlToXamlString(" "));
             Assert.Equal("", XamlHtmlConverter.ConvertXamlToHtmlString(""));
         }
