@@ -243,7 +243,7 @@ namespace MusicApp
                     MusicFileData getlyrics = config._SqliteManager.GetDataFrommusictable()
                     .FirstOrDefault(x => x.SongId == _Song.SongId);
                     // getlyrics is assumed to exist for _Song.SongId; a null here throws into the
-                    // outer catch and the save silently does nothing.
+                    // outer catch, which shows the error and stops the save.
                     string xamllyrics = getlyrics.Lyrics;
 
                     // Changed or empty lyrics also mark the song as saveable, so a missing or
@@ -628,7 +628,7 @@ namespace MusicApp
 
                     // Unlike the song branch, this import has no duplicate check, and File.Copy
                     // without overwrite throws if the target name exists. The error reaches the
-                    // outer catch with no message to the user.
+                    // outer catch, which shows it to the user.
                     if (_SelectedTab == 4)
                     {
                         string sourcefilepath = TxtExistingSongFilePath.Text;
@@ -884,6 +884,7 @@ namespace MusicApp
             }
             catch (Exception ex)
             {
+                await ShowDialogMessage(new YesNoMsgBox("Save Failed", ex.Message, false, false, false, false, false, false));
             }
         }
         #endregion

@@ -247,7 +247,7 @@ namespace MusicApp
                     var playerlyrics = _Song.Lyrics;
                     // The stored row is the baseline for the lyrics, title, path and cloud id
                     // comparisons that follow. If no row matches the song id, the next line throws
-                    // and the exception is swallowed.
+                    // and the error is shown.
                     var getlyrics = config._SqliteManager.GetDataFrommusictable().FirstOrDefault(x => x.SongId == _Song.SongId);
                     var existingLyrics = getlyrics.Lyrics;
                     if (playerlyrics != existingLyrics || string.IsNullOrEmpty(playerlyrics))
@@ -585,7 +585,7 @@ namespace MusicApp
                     }
                     var playerlyrics = _SelectedVersionSong.Lyrics;
                     // The baseline is the stored version row. If no version id matches, the next
-                    // line throws and the exception is swallowed.
+                    // line throws and the error is shown.
                     var getlyrics = config._SqliteManager.GetAllVersionmusictable().FirstOrDefault(x => x.VersionSongId == _SelectedVersionSong.VersionSongId);
                     var existingLyrics = getlyrics.Lyrics;
                     if (playerlyrics != existingLyrics || string.IsNullOrEmpty(playerlyrics))
@@ -835,8 +835,9 @@ namespace MusicApp
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await ShowDialogMessage(new YesNoMsgBox("Save Failed", ex.Message, false, false, false, false, false, false));
             }
         }
 
