@@ -117,9 +117,10 @@ namespace MusicApp
                     var result = await ShowDialogMessage2(new YesNoCancelMsgBox("Save Changes", message, true, true, false, false));
                     if ((MessageBoxResult)result == MessageBoxResult.Yes)
                     {
-                        // BtnSave_Click is async void and is not awaited, so execution continues
-                        // to the version-window block below while the save is still running.
+                        // BtnSave_Click is async void and is not awaited, so the handler returns
+                        // here and leaves the window to the save, as the Save button does.
                         this.BtnSave_Click(sender, e);
+                        return;
                     }
                     else if ((MessageBoxResult)result == MessageBoxResult.No)
                     {
@@ -137,11 +138,14 @@ namespace MusicApp
                             }
                         }
                     }
+                    else
+                    {
+                        return;
+                    }
                 }
 
                 // When a version was being edited, a session window for the parent song is
-                // reopened. This also runs after the save or recording-stop paths, because nothing
-                // above returns before this point.
+                // reopened once this window has closed without a save.
                 if (_SelectedVersionSong != null)
                 {
                     EditSongDetailsWinSession Newwin = new EditSongDetailsWinSession(config._SqliteManager.GetDataForIdFromMusicTable(_SelectedVersionSong.MusicID), false, null, true, null);

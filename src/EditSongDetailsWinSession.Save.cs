@@ -122,10 +122,11 @@ namespace MusicApp
                         var result = await ShowDialogMessage2(new YesNoCancelMsgBox("Save Changes", msg1, true, true, false, false));
 
                         // Yes hands over to the save handler, which closes the window itself on
-                        // success. Cancel falls through without closing anything.
+                        // success. Cancel returns without closing anything.
                         if ((short)(MessageBoxResult)result == (short)ResultDialog.yes)
                         {
                             BtnSave_Click(sender, e);
+                            return;
                         }
                         else if ((short)(MessageBoxResult)result == (short)ResultDialog.no)
                         {
@@ -145,10 +146,14 @@ namespace MusicApp
                                 }
                             }
                         }
+                        else
+                        {
+                            return;
+                        }
                     
                 }
                 // When a version was being edited, a fresh editor for its parent song is opened
-                // after this one is dismissed. This also runs after Cancel in the save prompt.
+                // after this one is closed without a save.
                 if (_SelectedVersionSong != null)
                 {
                     var data = new EditSongDetailsWinSession(config._SqliteManager.GetDataForIdFromMusicTable(_SelectedVersionSong.MusicID))
