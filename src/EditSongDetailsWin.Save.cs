@@ -295,13 +295,6 @@ namespace MusicApp
                                 _mediaPlayer = null;
                             }
 
-                            Utility.RemoveFileIfExists(_Song.FilePath);
-
-                            // A .wav copy with the song's base name may exist next to the
-                            // original, so it is removed along with the old file.
-                            string wavlFile = Path.GetFileNameWithoutExtension(_Song.FilePath) + ".wav";
-                            Utility.RemoveFileIfExists(Path.Combine(AppInfo.AppSongDir, wavlFile));
-
                             // The imported file keeps the song's current base name but takes the
                             // source file's extension. For example, FileName "Demo" importing
                             // "take3.mp3" becomes "Demo.mp3".
@@ -309,21 +302,16 @@ namespace MusicApp
 
                             string outputfolder = Path.Combine(AppInfo.AppSongDir, songFileName);
 
-                            if (File.Exists(outputfolder))
-                            {
-                                Utility.RemoveFileIfExists(outputfolder);
-                            }
-
                             int? hasError = 0;
                             Exception copyError = null;
                             try
                             {
                                 // The copy is wrapped so that any I/O error is reported to the
-                                // user instead of ending the save. The old file has already been
-                                // deleted by this point.
+                                // user instead of ending the save. It goes to a .tmp file first,
+                                // so the old file is still in place when the copy fails.
                                 using (FileStream sourceStream = new FileStream(sourcefilepath, FileMode.Open, FileAccess.Read, FileShare.Read))
                                 {
-                                    using (FileStream destinationStream = new FileStream(outputfolder, FileMode.Create, FileAccess.Write, FileShare.None))
+                                    using (FileStream destinationStream = new FileStream(outputfolder + ".tmp", FileMode.Create, FileAccess.Write, FileShare.None))
                                     {
                                         await sourceStream.CopyToAsync(destinationStream);
                                     }
@@ -339,10 +327,24 @@ namespace MusicApp
 
                             if (hasError == 1)
                             {
+                                Utility.RemoveFileIfExists(outputfolder + ".tmp");
                                 await ShowDialogMessage(new YesNoMsgBox("Copy Error", "Failed to copy the file:\n" + copyError.Message, false, false, false, false, false, false));
                                 return;
 
                             }
+
+                            Utility.RemoveFileIfExists(_Song.FilePath);
+
+                            // A .wav copy with the song's base name may exist next to the
+                            // original, so it is removed along with the old file.
+                            string wavlFile = Path.GetFileNameWithoutExtension(_Song.FilePath) + ".wav";
+                            Utility.RemoveFileIfExists(Path.Combine(AppInfo.AppSongDir, wavlFile));
+
+                            if (File.Exists(outputfolder))
+                            {
+                                Utility.RemoveFileIfExists(outputfolder);
+                            }
+                            File.Move(outputfolder + ".tmp", outputfolder);
                         }
                         else
                         {
@@ -630,9 +632,9 @@ namespace MusicApp
                     string songname = TxtSongTitle.Text;
                     string destinationFilePath = string.Empty;
 
-                    // Unlike the song branch, this import has no duplicate check, and File.Copy
-                    // without overwrite throws if the target name exists. The error reaches the
-                    // outer catch, which shows it to the user.
+                    // Unlike the song branch, this import has no duplicate check, and File.Move
+                    // throws if the target name exists. The error reaches the outer catch, which
+                    // shows it to the user.
                     if (_SelectedTab == 4)
                     {
                         string sourcefilepath = TxtExistingSongFilePath.Text;
@@ -640,15 +642,18 @@ namespace MusicApp
 
                         if (File.Exists(sourcefilepath))
                         {
-                            // The version's own file and its .wav are removed; the parent song's
-                            // audio is left alone.
+                            // The file is copied to a .tmp name first, so a failed copy keeps the
+                            // version's own file. That file and its .wav are then removed; the
+                            // parent song's audio is left alone.
+                            string outputfolder = AppInfo.AppSongDir + "\\" + filename;
+                            File.Copy(sourcefilepath, outputfolder + ".tmp", true);
+
                             Utility.RemoveFileIfExists(_SelectedVersionSong.FilePath);
 
                             string wavlFile = Path.GetFileNameWithoutExtension(_SelectedVersionSong.FilePath) + ".wav";
                             Utility.RemoveFileIfExists(AppInfo.AppSongDir + "\\" + wavlFile);
 
-                            string outputfolder = AppInfo.AppSongDir + "\\" + filename;
-                            File.Copy(sourcefilepath, outputfolder);
+                            File.Move(outputfolder + ".tmp", outputfolder);
 
                             destinationFilePath = outputfolder;
                         }

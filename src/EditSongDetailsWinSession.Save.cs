@@ -296,27 +296,18 @@ namespace MusicApp
                                 _musicPlayer.CleanupPlayback();
                                 _mediaPlayer = null;
                             }
-                            // The old audio file and its .wav copy of the same base name are both
-                            // removed.
-                            Utility.RemoveFileIfExists(_Song.FilePath);
-                            string wavFileName = Path.GetFileNameWithoutExtension(_Song.FilePath) + ".wav";
-                            Utility.RemoveFileIfExists(Path.Combine(AppInfo.AppSongDir, wavFileName));
                             // The replacement keeps the song's own base name and takes the new
                             // file's extension. For example, song "Demo" replaced by "take2.flac"
                             // becomes "Demo.flac" in the song folder.
                             string replacementFileName = Path.GetFileNameWithoutExtension(_Song.FileName) + newSongExtension;
                             string outputFilePath = Path.Combine(AppInfo.AppSongDir, replacementFileName);
-                            if (File.Exists(outputFilePath))
-                            {
-                                Utility.RemoveFileIfExists(outputFilePath);
-                            }
                             try
                             {
-                                // Any leftover file at the target path was deleted just above, and
-                                // FileMode.Create truncates whatever remains. If the copy fails,
-                                // the old audio is already deleted when the message is shown.
+                                // The copy goes to a .tmp file first, and FileMode.Create truncates
+                                // any leftover one. If the copy fails, the old audio is still in
+                                // place when the message is shown.
                                 using (var sourceStream = new FileStream(filepathdata, FileMode.Open, FileAccess.Read, FileShare.Read))
-                                using (var destinationStream = new FileStream(outputFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
+                                using (var destinationStream = new FileStream(outputFilePath + ".tmp", FileMode.Create, FileAccess.Write, FileShare.None))
                                 {
                                     await sourceStream.CopyToAsync(destinationStream);
                                 }
@@ -324,9 +315,20 @@ namespace MusicApp
                             }
                             catch (Exception ex)
                             {
+                                Utility.RemoveFileIfExists(outputFilePath + ".tmp");
                                 await ShowDialogMessage(new YesNoMsgBox("Copy Error", "Failed to copy the file:\n" + ex.Message, false, false, false, false, false, false));
                                 return;
                             }
+                            // The old audio file and its .wav copy of the same base name are both
+                            // removed, then the copy takes the target name.
+                            Utility.RemoveFileIfExists(_Song.FilePath);
+                            string wavFileName = Path.GetFileNameWithoutExtension(_Song.FilePath) + ".wav";
+                            Utility.RemoveFileIfExists(Path.Combine(AppInfo.AppSongDir, wavFileName));
+                            if (File.Exists(outputFilePath))
+                            {
+                                Utility.RemoveFileIfExists(outputFilePath);
+                            }
+                            File.Move(outputFilePath + ".tmp", outputFilePath);
                         }
                         else
                         {
@@ -609,8 +611,9 @@ namespace MusicApp
                     string newSongTitle = TxtSongTitle.Text;
 
                     var destinationFilePath = string.Empty;
-                    // Version replacement copies the chosen file under its own name without
-                    // overwriting, after the version's own file and .wav are removed.
+                    // Version replacement copies the chosen file to a .tmp name, removes the
+                    // version's own file and .wav, then moves the copy to its own name without
+                    // overwriting, so a failed copy keeps the version's file.
                     if (_SelectedTab == 4)
                     {
                         var filepathdata = TxtExistingSongFilePath.Text;
@@ -618,11 +621,12 @@ namespace MusicApp
 
                         if (System.IO.File.Exists(filepathdata))
                         {
+                            string destinationFilePath1 = AppInfo.AppSongDir + "\\" + songFileName;
+                            File.Copy(filepathdata, destinationFilePath1 + ".tmp", true);
                             Utility.RemoveFileIfExists(_SelectedVersionSong.FilePath);
                             string wavFileName = Path.GetFileNameWithoutExtension(_SelectedVersionSong.FilePath) + ".wav";
                             Utility.RemoveFileIfExists(AppInfo.AppSongDir + "\\" + wavFileName);
-                            string destinationFilePath1 = AppInfo.AppSongDir + "\\" + songFileName;
-                            File.Copy(filepathdata, destinationFilePath1);
+                            File.Move(destinationFilePath1 + ".tmp", destinationFilePath1);
 
                             destinationFilePath = destinationFilePath1;
                         }
