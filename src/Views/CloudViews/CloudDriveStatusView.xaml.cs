@@ -333,10 +333,10 @@ namespace MusicApp.Views.CloudViews
                 if ((bool)await DialogHost.Show(new YesNoMsgBox("Logout?", msg, true, true)))
                 {
                     await PerformLogout();
+                    Utility.RemoveFileIfExists(AppInfo.DropboxHtmlRedirectFile);
+                    Utility.RemoveFileIfExists(AppInfo.DropBoxTokenFile);
+                    Utility.RemoveFileIfExists(AppInfo.GoogleDriveTokenFile);
                 }
-                Utility.RemoveFileIfExists(AppInfo.DropboxHtmlRedirectFile);
-                Utility.RemoveFileIfExists(AppInfo.DropBoxTokenFile);
-                Utility.RemoveFileIfExists(AppInfo.GoogleDriveTokenFile);
                 // Reload the songs from the database. Clearing and refilling keeps the same
                 // collection instance instead of assigning a new one.
                 List<MusicFileData> res = config._SqliteManager.GetDataFrommusictable();

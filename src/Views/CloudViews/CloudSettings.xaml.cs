@@ -782,11 +782,11 @@ namespace MusicApp.Views.CloudViews
                 if ((bool)await DialogHost.Show(new YesNoMsgBox("Logout?", message, true, true, false, false, false, false)))
                 {
                     await PerformLogout();
+                    // The token files are removed only when the user confirmed the logout.
+                    Utility.RemoveFileIfExists(AppInfo.DropboxHtmlRedirectFile);
+                    Utility.RemoveFileIfExists(AppInfo.DropBoxTokenFile);
+                    Utility.RemoveFileIfExists(AppInfo.GoogleDriveTokenFile);
                 }
-                // The token files are removed whether or not the user confirmed the logout.
-                Utility.RemoveFileIfExists(AppInfo.DropboxHtmlRedirectFile);
-                Utility.RemoveFileIfExists(AppInfo.DropBoxTokenFile);
-                Utility.RemoveFileIfExists(AppInfo.GoogleDriveTokenFile);
 
                 // The in-memory song list is rebuilt from the local table so that it matches the
                 // database after the logout.
