@@ -1549,7 +1549,8 @@ namespace MusicApp.Views.CloudViews
             try
             {
                 await Task.Delay(100);
-                ShowBackupProgress(true);
+                // Elapsed comes on a thread-pool thread; the buttons are set on the UI thread.
+                Dispatcher.Invoke(() => ShowBackupProgress(true));
                 try
                 {
                     // The cloud fields are cleared before each automatic backup.
@@ -1588,7 +1589,7 @@ namespace MusicApp.Views.CloudViews
             }
             finally
             {
-                ShowBackupProgress(false);
+                Dispatcher.Invoke(() => ShowBackupProgress(false));
             }
         }
         /// <summary>
