@@ -345,6 +345,7 @@ namespace MusicApp.Views.CloudViews
                 _History = new ObservableCollection<ReqSongShareHistory>();
                 _client = new HttpCom();
 
+                TglEnableBackup.IsChecked = config.IsDbBackupOn;
                 EnableAutoBackup();
                 UpdateBackupStatus();
 
@@ -1457,16 +1458,16 @@ namespace MusicApp.Views.CloudViews
             }
         }
         /// <summary>
-        /// Starts the process-wide hourly backup timer and saves the setting as on. This runs on
-        /// every first construction, whatever the toggle was before.
+        /// Starts the process-wide hourly backup timer when the saved setting is on; a backup the
+        /// user turned off stays off.
         /// </summary>
         public async void EnableAutoBackup()
         {
             try
             {
                 // Once any instance has started the hourly timer, later pages return here without
-                // creating another one.
-                if (isTimerStarted)
+                // creating another one; with backup saved as off none is created.
+                if (isTimerStarted || !config.IsDbBackupOn)
                 {
                     return;
                 }
