@@ -398,9 +398,8 @@ namespace MusicApp.Models
                     }
                     if (album.TaggedSongs.Contains(songToUntag.SongId))
                     { 
-                        // Must run before Remove: it clears AssociatedWithAlbum only while some
-                        // album still lists the id. If this is the only album holding the id,
-                        // running it after Remove would find nothing.
+                        // Runs before Remove: it clears AssociatedWithAlbum only when this album
+                        // is the last one still listing the id.
                         UpdateSongAssociationUponUntag(songToUntag);
                         album.TaggedSongs.Remove(songToUntag.SongId);
                         album.UpdateCounter();
@@ -455,15 +454,15 @@ namespace MusicApp.Models
         }
 
         /// <summary>
-        /// Clears AssociatedWithAlbum only while some album still lists the id, which is why
-        /// callers run it before removing.
+        /// Clears AssociatedWithAlbum only when a single album, the one about to drop the id, still
+        /// lists it, which is why callers run it before removing.
         /// </summary>
         private bool UpdateSongAssociationUponUntag(MusicFileData song)
         {
             bool res = false;
             try
             {
-                if (song.SongId > 0 && Albums.Count > 0 && Albums.Any(i => i.TaggedSongs.Contains(song.SongId)))
+                if (song.SongId > 0 && Albums.Count > 0 && Albums.Count(i => i.TaggedSongs.Contains(song.SongId)) == 1)
                 {
                     song.AssociatedWithAlbum = false;
                     res = true;

@@ -197,7 +197,17 @@ namespace MusicApp.Tests
             Assert.Equal(new[] { song.SongId }, album.TaggedSongs);
             Assert.Equal("1 Song", album.TotalSongCountStr);
 
+            // Untagged from one of two albums, the song still belongs to an album.
+            var other = new AlbumInfo { AlbumTitle = "Other" };
+            albums.Albums.Add(other);
+            albums.TagSong(other, song);
+            song.AssociatedWithAlbum = true;
+            Assert.True(albums.UntagSong(other, song));
+            Assert.True(song.AssociatedWithAlbum);
+            albums.Albums.Remove(other);
+
             Assert.True(albums.UntagSong(album, song));
+            Assert.False(song.AssociatedWithAlbum);
             await albums.SaveAlbums();
             await albums.GetAlbums();
             Assert.Empty(albums.Albums.Single().TaggedSongs);
