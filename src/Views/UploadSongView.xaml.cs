@@ -304,7 +304,7 @@ namespace MusicApp.Views
 
                             // Both operands are plain bools, so this gives the same result as &&.
                             // If no backup folder could be found or created, every song falls to
-                            // the skipped branch.
+                            // the else branch and is marked failed, not skipped.
                             if (IsBackupFolder & bUploadFile)
                             {
                                 // Wait for user to either cancel or pause process
@@ -332,7 +332,7 @@ namespace MusicApp.Views
                             else
                             {
                                 LogWriter.Log("Page_Loaded", "Song already exists, Skip upload.");
-                                song.UploadStatus = (int)UploadStatus.SkippedAlreadyUploaded;
+                                song.UploadStatus = IsBackupFolder ? (int)UploadStatus.SkippedAlreadyUploaded : (int)UploadStatus.UploadFailed;
                             }
 
                             // Finally scroll item into view
