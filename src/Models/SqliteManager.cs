@@ -1134,7 +1134,7 @@ namespace MusicApp.Models
                 var style = Encrypt(fileData.Style);
                 string query = "UPDATE tbl_MusicFilesData SET Style = @Style, Tempo = @Tempo, Rating = @Rating, Response = @Response, Followup = @Followup, OtherDetails = @OtherDetails, DateSent = @DateSent, CompletedStatus = @CompletedStatus, RecordingStatus = @RecordingStatus, CopyrightStatus = @CopyrightStatus, RegisteredWithPro = @RegisteredWithPro, LastEditedDate = @LastEditedDate, IsEnabled = @IsEnabled WHERE Id = @SongId;";
 
-                using (var cmd = new SQLiteCommand(query, con))
+                using (var cmd = new SQLiteCommand(query, currentAppManager.con))
                 {
                     cmd.Parameters.AddWithValue("@Style", style);
                     cmd.Parameters.AddWithValue("@Tempo", fileData.Tempo);
@@ -1184,7 +1184,7 @@ namespace MusicApp.Models
                                "DateSent = @DateSent " +
                                "WHERE Id = @SongId;";
 
-                using (SQLiteCommand cmd = new SQLiteCommand(query, con))
+                using (SQLiteCommand cmd = new SQLiteCommand(query, currentAppManager.con))
                 {
                     cmd.Parameters.AddWithValue("@SentTo", sentTo);
                     cmd.Parameters.AddWithValue("@ReferredBy", referredBy);

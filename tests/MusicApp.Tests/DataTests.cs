@@ -153,9 +153,16 @@ namespace MusicApp.Tests
             Assert.True(sql.UpdateOnlySongLyrics(read));
             read.IsEnabled = false;
             Assert.True(sql.UpdateOnlyIsEnabledStatus(read));
+            // The grid and pitch updates write through the connection they open themselves.
+            read.Style = "Jazz";
+            read.SentTo = "Label";
+            var own = new SqliteManager(AppInfo.AppDbFilePath);
+            own.UpdateDataInDB(read);
+            own.UpdatePitchesDataInDB(read);
 
             var updated = sql.GetDataForIdFromMusicTable(song.SongId);
             Assert.Equal(("Renamed", "Ann, Bob", 7, "new words", false), (updated.FileName, updated.Cowriters, updated.Mood2, updated.Lyrics, updated.IsEnabled));
+            Assert.Equal(("Jazz", "Label"), (updated.Style, updated.SentTo));
             Assert.Empty(sql.GetDataFrommusictable());
 
             Assert.True(await sql.DeleteSongDetailsAsync(song.SongId));
