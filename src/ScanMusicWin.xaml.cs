@@ -307,7 +307,7 @@ namespace MusicApp
         /// <summary>
         /// Inserts every song in _FilesList on its own connection inside one transaction. On any
         /// exception the catch skips Commit, and disposing the uncommitted transaction rolls it
-        /// back, so the batch leaves no rows.
+        /// back, so the batch leaves no rows and the user is told.
         /// </summary>
         private void SaveDataToDB()
         {
@@ -363,9 +363,9 @@ namespace MusicApp
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show(_MainWin, "The scanned songs could not be saved to the database: " + ex.Message, "Scan not saved");
             }
             finally
             {
