@@ -147,6 +147,12 @@ namespace MusicApp.Tests
             Assert.Equal(3, LocalSongs().Count);
             Assert.Equal(4, CloudFiles("songs").Count);
             Assert.Equal("<p>first line</p><p>desktop line</p><p>second & last</p><p>phone line</p>", LocalSongs().Single(s => s.FileName == "phone").Lyrics);
+
+            // A version takes the id of its own cloud file, not of one whose name holds its name.
+            var take = new MusicApp.Models.VersionModel.VersionData { FilePath = Path.Combine(AppInfo.AppSongDir, "take.mp3"), IsEnabled = true };
+            config._AllVersionSongs.Add(take);
+            await cloud.UpdateCloudFileIdsInExistingVersions(new[] { new CloudDriveFileInfo { FileName = "retake.mp3", FileId = "r" }, new CloudDriveFileInfo { FileName = "take.mp3", FileId = "t" } });
+            Assert.Equal("t", take.CloudFileId);
         }
 
         [Fact]

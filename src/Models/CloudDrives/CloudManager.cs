@@ -321,9 +321,9 @@ namespace MusicApp.Models.CloudDrives
                     {
                         string songNameToCompare = Path.GetFileName(song.FilePath);
 
-                        // Versions match by substring. For example, "take" also matches
-                        // "take2.mp3", so the wrong id can be taken.
-                        var cloudFile = cloudFiles.FirstOrDefault(i => i.FileName.Contains(songNameToCompare));
+                        // Versions are uploaded under their own file name, so they match it
+                        // exactly, as songs do.
+                        var cloudFile = cloudFiles.FirstOrDefault(i => i.FileName.Equals(songNameToCompare));
                         if (cloudFile != null)
                         {
                             Logger.Log("UpdateCloudFileIdsInExistingSongs", "UpdateCloudFileIdsInExistingSongs : " + song.FileName + " | " + song.CloudFileId);
