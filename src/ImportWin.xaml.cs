@@ -237,7 +237,11 @@ namespace MusicApp
                 {
                     GridRestoreContent.Visibility = Visibility.Visible;
                     GridRestoreMessage.Visibility = Visibility.Collapsed;
-                    await PerformRestore();
+                    if (!await PerformRestore())
+                    {
+                        AppProgress.IsIndeterminate = false;
+                        MessageBox.Show(this, "The existing data could not be imported.", "Import failed");
+                    }
                 }
                 else
                 {
