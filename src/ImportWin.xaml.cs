@@ -247,11 +247,21 @@ namespace MusicApp
                 {
                     // Choosing "start fresh" closes the configuration connection before deleting
                     // the app data folder recursively, so no open handle blocks the delete. The
-                    // app then restarts.
+                    // app then restarts. If a locked file stops the delete, the connection is
+                    // opened again and the user is told.
                     if (Directory.Exists(AppInfo.AppDataDirPath) == true)
                     {
                         config.CloseConnection();
-                        Directory.Delete(AppInfo.AppDataDirPath, true);
+                        try
+                        {
+                            Directory.Delete(AppInfo.AppDataDirPath, true);
+                        }
+                        catch (Exception ex)
+                        {
+                            config.OpenConnection();
+                            MessageBox.Show(this, "The app data could not be deleted: " + ex.Message, "Start fresh failed");
+                            return;
+                        }
                         Utility.RestartApp();
                     }
 
