@@ -336,14 +336,13 @@ namespace MusicApp.Views.SettingsViews
 
         /// <summary>
         /// System.Timers.Timer raises Elapsed on a thread-pool thread, so the UI updates in
-        /// ShowBackupProgress run off the dispatcher. Their exceptions are swallowed and the
-        /// buttons may not change.
+        /// ShowBackupProgress are run through the dispatcher.
         /// </summary>
         private async void OnDurationTimerElapsed(object sender, ElapsedEventArgs e)
         {
             try
             {
-                ShowBackupProgress(true);
+                Dispatcher.Invoke(() => ShowBackupProgress(true));
                 try
                 {
 
@@ -378,7 +377,7 @@ namespace MusicApp.Views.SettingsViews
             catch (Exception) { }
             finally
             {
-                ShowBackupProgress(false);
+                Dispatcher.Invoke(() => ShowBackupProgress(false));
             }
         }
         private void UpdateBackupStatus()
