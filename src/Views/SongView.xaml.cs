@@ -1724,11 +1724,11 @@ namespace MusicApp.Views
                         {
                             shouldShow = true;
                         }
-                        if (ChkSearchComments.IsChecked == true && i.Comments.ToLower().Contains(searchText))
+                        if (ChkSearchComments.IsChecked == true && !string.IsNullOrEmpty(i.Comments) && i.Comments.ToLower().Contains(searchText))
                         {
                             shouldShow = true;
                         }
-                        if (ChkSearchLyrics.IsChecked == true && i.Lyrics.ToLower().Contains(searchText))
+                        if (ChkSearchLyrics.IsChecked == true && !string.IsNullOrEmpty(i.Lyrics) && i.Lyrics.ToLower().Contains(searchText))
                         {
                             shouldShow = true;
                         }
@@ -1737,7 +1737,7 @@ namespace MusicApp.Views
                             return shouldShow;
                         }
                     }
-                    if (!string.IsNullOrEmpty(cowriters) && i.Cowriters.ToLower().Contains(cowriters))
+                    if (!string.IsNullOrEmpty(cowriters) && !string.IsNullOrEmpty(i.Cowriters) && i.Cowriters.ToLower().Contains(cowriters))
                     {
                         shouldShow = true;
                     }
