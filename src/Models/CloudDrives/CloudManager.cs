@@ -736,9 +736,9 @@ namespace MusicApp.Models.CloudDrives
                     if (sameNameExistData != null)
                     {
                         var txtFile = sameNameExistData.FirstOrDefault(x => Path.GetExtension(x.FileName).Equals(".txt", StringComparison.OrdinalIgnoreCase));
-                        // Only an .mp3 partner is looked for. A .wav or .m4a with a matching .txt
-                        // falls through to the lyrics-only branch.
-                        var audioFile = sameNameExistData.FirstOrDefault(x => Path.GetExtension(x.FileName).Equals(".mp3", StringComparison.OrdinalIgnoreCase));
+                        // The audio partner is any allowed extension other than .txt, so a .wav or
+                        // .m4a is downloaded as a song like an .mp3.
+                        var audioFile = sameNameExistData.FirstOrDefault(x => !Path.GetExtension(x.FileName).Equals(".txt", StringComparison.OrdinalIgnoreCase) && allowedExtensions.Contains(Path.GetExtension(x.FileName).ToLower()));
 
                         if (txtFile != null)
                         {
@@ -808,7 +808,7 @@ namespace MusicApp.Models.CloudDrives
                             }
                             else
                             {
-                                // A .txt with no .mp3 partner becomes a lyrics-only song with an
+                                // A .txt with no audio partner becomes a lyrics-only song with an
                                 // empty FilePath. This only happens for licence types 4, 5 and 7.
                                 if (config.Licence_Type == 4 || config.Licence_Type == 5 || config.Licence_Type == 7)
                                 {
