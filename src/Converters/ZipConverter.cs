@@ -130,6 +130,7 @@ namespace MusicApp.Converters
 			}
 			catch (Exception ex)
 			{
+				throw;
 			}
 		}
 		public async Task CopydatabaseFile()
@@ -147,7 +148,7 @@ namespace MusicApp.Converters
 				// Get all files in the source directory
 				string[] files = Directory.GetFiles(sourceFileName);
 				// Picks the first file whose path contains the name; if none matches, Path.Combine
-				// throws and the empty catch swallows it.
+				// throws, and the error goes to the caller like a failed copy.
 				string fileName1 = files.FirstOrDefault(x => x.Contains("appdata.dat"));
 				// Copy the database file to the destination directory
 				string fileName = Path.GetFileName(fileName1);
@@ -157,6 +158,7 @@ namespace MusicApp.Converters
 			}
 			catch (Exception ex)
 			{
+				throw;
 			}
 		}
 		public async Task CopybackupzipFile()

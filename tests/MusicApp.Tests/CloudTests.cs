@@ -104,13 +104,14 @@ namespace MusicApp.Tests
             Assert.NotNull(config.LastSyncDt);
 
             NewDevice();
+            File.WriteAllText(Path.Combine(CloudFolder("songs"), "demo.wav"), "audio from the phone");
             Assert.True(await cloud.InitializeCloudDriveForAutoSync(true));
 
             var songs = LocalSongs();
-            Assert.Equal(2, songs.Count);
+            Assert.Equal(3, songs.Count);
             Assert.All(songs, s => Assert.False(string.IsNullOrEmpty(s.CloudFileId)));
-            Assert.Equal(2, Directory.GetFiles(AppInfo.AppSongDir).Length);
-            Assert.Equal(2, CloudFiles("songs").Count);
+            Assert.Equal(3, Directory.GetFiles(AppInfo.AppSongDir).Length);
+            Assert.Equal(3, CloudFiles("songs").Count);
         }
 
         [Fact]
@@ -202,6 +203,14 @@ namespace MusicApp.Tests
             var backups = await cloud.cloudDrive.GetFiles(await DataFolder());
             Assert.Equal(new[] { "backup.zip", "before tune.zip" }, backups.Select(b => b.FileName).OrderBy(n => n));
             Assert.NotNull(await cloud.CheakBackupdate());
+
+            // A song that another program holds open fails the backup, and the old one stays.
+            string held = Path.Combine(AppInfo.AppSongDir, "held.mp3");
+            File.WriteAllText(held, "audio");
+            using (new FileStream(held, FileMode.Open, FileAccess.Read, FileShare.None))
+                Assert.False(await cloud.CreateDbBackup(true));
+            File.Delete(held);
+            Assert.Equal(2, (await cloud.cloudDrive.GetFiles(await DataFolder())).Count);
 
             AddLocalSong("New Tune", "tune.mp3");
             // Renamed from the list: inside the zip its files keep the name it was made with.
