@@ -46,6 +46,8 @@ namespace MusicApp.Views.CloudViews
                 {
                     cloudManager.SyncStatusHandler -= CloudSyncStatus;
                 }
+                durationTimer?.Stop();
+                durationTimer?.Dispose();
             }
             catch (Exception) { }
         }
@@ -385,6 +387,12 @@ namespace MusicApp.Views.CloudViews
                 {
                     var data = await _DriveManager.GetDriveFolders(false);
                     _MainWin.AppFrameMain.Navigate(new SelectCloudFolderView(data, _DriveManager));
+                }
+                else
+                {
+                    BtnOk.Visibility = Visibility.Visible;
+                    AppProgressInitialize.IsIndeterminate = false;
+                    TxtStatus.Text = "Failed to connect to '" + _DriveName + "'" + Environment.NewLine + "Please try again after sometime.";
                 }
             }
             catch (Exception) { }
