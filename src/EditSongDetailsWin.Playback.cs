@@ -899,8 +899,8 @@ namespace MusicApp
         /// <summary>
         /// Joins the base audio in tmpRecordingDuplicate.wav with the new take. The take is first
         /// copied to tmpRecording_Marge.wav and the original is removed, then both files are
-        /// resampled to one PCM format and written to newtmpRecording.wav. Every failure is
-        /// swallowed.
+        /// resampled to one PCM format and written to newtmpRecording.wav. A failure is shown to
+        /// the user.
         /// </summary>
         public async Task AppendAudio()
         {
@@ -1010,8 +1010,9 @@ namespace MusicApp
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await ShowDialogMessage(new YesNoMsgBox("Recording Error", "The new recording could not be added to the song:\n" + ex.Message, false, false, false, false, false, false));
             }
         }
 

@@ -1063,7 +1063,7 @@ namespace MusicApp
             }
             catch (Exception ex)
             {
-
+                await ShowDialogMessage(new YesNoMsgBox("Recording Error", "The new recording could not be added to the song:\n" + ex.Message, false, false, false, false, false, false));
             }
 
         }
