@@ -632,9 +632,9 @@ namespace MusicApp
                     string songname = TxtSongTitle.Text;
                     string destinationFilePath = string.Empty;
 
-                    // Unlike the song branch, this import has no duplicate check, and File.Move
-                    // throws if the target name exists. The error reaches the outer catch, which
-                    // shows it to the user.
+                    // Unlike the song branch, this import keeps the chosen file's name, so a file
+                    // of that name that is not the version's own stops the save before anything
+                    // is removed.
                     if (_SelectedTab == 4)
                     {
                         string sourcefilepath = TxtExistingSongFilePath.Text;
@@ -646,6 +646,11 @@ namespace MusicApp
                             // version's own file. That file and its .wav are then removed; the
                             // parent song's audio is left alone.
                             string outputfolder = AppInfo.AppSongDir + "\\" + filename;
+                            if (File.Exists(outputfolder) && !Path.GetFileNameWithoutExtension(filename).Equals(Path.GetFileNameWithoutExtension(_SelectedVersionSong.FilePath), StringComparison.OrdinalIgnoreCase))
+                            {
+                                await ShowDialogMessage(new YesNoMsgBox("Existing Song", "A song file named " + filename + " is already in the app. Please select a file with a different name.", false, false, false, false, false, false));
+                                return;
+                            }
                             File.Copy(sourcefilepath, outputfolder + ".tmp", true);
 
                             Utility.RemoveFileIfExists(_SelectedVersionSong.FilePath);

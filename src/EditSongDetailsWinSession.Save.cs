@@ -622,6 +622,13 @@ namespace MusicApp
                         if (System.IO.File.Exists(filepathdata))
                         {
                             string destinationFilePath1 = AppInfo.AppSongDir + "\\" + songFileName;
+                            // A file of that name that is not the version's own is another song's,
+                            // so the save stops before anything is removed.
+                            if (File.Exists(destinationFilePath1) && !Path.GetFileNameWithoutExtension(songFileName).Equals(Path.GetFileNameWithoutExtension(_SelectedVersionSong.FilePath), StringComparison.OrdinalIgnoreCase))
+                            {
+                                await ShowDialogMessage(new YesNoMsgBox("Existing Song", "A song file named " + songFileName + " is already in the app. Please select a file with a different name.", false, false, false, false, false, false));
+                                return;
+                            }
                             File.Copy(filepathdata, destinationFilePath1 + ".tmp", true);
                             Utility.RemoveFileIfExists(_SelectedVersionSong.FilePath);
                             string wavFileName = Path.GetFileNameWithoutExtension(_SelectedVersionSong.FilePath) + ".wav";
